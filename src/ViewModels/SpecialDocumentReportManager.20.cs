@@ -1,0 +1,6 @@
+namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
+{
+    public static partial class SpecialDocumentReportManager
+    {
+    }
+}
