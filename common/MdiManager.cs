@@ -1,0 +1,64 @@
+using System;
+using System.Windows.Forms;
+
+namespace IS.DaldeNia.UI.Common
+{
+    /// <summary>
+    /// Главное MDI-окно программы: меню экранов и отчётов, дочерние формы и общие сообщения.
+    /// </summary>
+    public static class MdiManager
+    {
+        private static MenuStrip _menu;
+
+        /// <summary>Главное окно (создаётся при запуске).</summary>
+        public static Form MainForm { get; private set; }
+
+        /// <summary>Создаёт главное окно с пустым меню.</summary>
+        public static Form CreateMainForm(string title)
+        {
+            _menu = new MenuStrip();
+            MainForm = new Form { Text = title, IsMdiContainer = true, WindowState = FormWindowState.Maximized, MainMenuStrip = _menu };
+            MainForm.Controls.Add(_menu);
+            return MainForm;
+        }
+
+        /// <summary>Добавляет пункт в меню главного окна; ошибка пункта показывается сообщением, окно остаётся открытым.</summary>
+        public static void AddMenuItem(string menu, string item, Action action)
+        {
+            ToolStripMenuItem parent = null;
+            foreach (ToolStripMenuItem m in _menu.Items)
+            {
+                if (m.Text == menu)
+                {
+                    parent = m;
+                }
+            }
+            if (parent == null)
+            {
+                parent = new ToolStripMenuItem(menu);
+                _menu.Items.Add(parent);
+            }
+            parent.DropDownItems.Add(item, null, (s, e) =>
+            {
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(MainForm, ex.Message, item, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+            });
+        }
+
+        /// <summary>Показывает форму внутри главного окна.</summary>
+        public static void ShowInMainWindow(Form form)
+        {
+            if (MainForm != null && !form.Modal)
+            {
+                form.MdiParent = MainForm;
+            }
+            form.Show();
+        }
+    }
+}
