@@ -18,7 +18,7 @@ using DevExpress.XtraEditors;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         /// <summary>
         /// Печать пооперационной оборотно-сальдовой ведомости (в разрезе ИФНС) для СН.с учетом блоков

@@ -9,7 +9,7 @@ using Application = Microsoft.Office.Interop.Excel.Application;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         /// <summary>
         /// Prints the receipt reference for a waybill. Operation date, number and inspector must

@@ -15,7 +15,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
     /// template, fill sheet 1, restore ReferenceStyle, then release. Restoring before release
     /// returns the user's Excel reference-style setting to what it was before printing.
     /// </summary>
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         /// <summary>
         /// Печать Акта списания сданных ГРЗ

@@ -17,7 +17,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
     /// <summary>
     /// Класс формирует отчет в виде файла Excel
     /// </summary>
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         private static string _ErrorMessage;
         /// <summary>

@@ -15,7 +15,7 @@ using IS.DaldeNia.UI.Common;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         //печать данных в одном из столбцов строки
 

@@ -12,7 +12,7 @@ using System.Windows;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         /// <summary>
         /// A templatesType of "2" selects the OpenOffice output, which this report does not

@@ -18,7 +18,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
     /// Fills Excel templates for the special-document reports. Each method opens Excel, fills the
     /// template and hands the application back through ExcelHelper.ReleaseExcel.
     /// </summary>
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         /// <summary>
         /// Ведомость инвентаризации

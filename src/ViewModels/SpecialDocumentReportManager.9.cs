@@ -14,7 +14,7 @@ using IS.DaldeNia.Platform.Common.Parsers;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
         public static void PrintReportReceiptGaveSpecialDocumentJournal(IS.DaldeNia.Platform.Core.Data.Inspectorate inspectorate, DateTime startDate, DateTime endDate, IS.DaldeNia.Platform.Core.Data.Inspectorate zeroInspectorate = null)
         {

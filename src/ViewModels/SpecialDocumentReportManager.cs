@@ -13,9 +13,8 @@ using Microsoft.Office.Interop.Excel;
 #endregion
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 {
-    public static class SpecialDocumentReportManager
+    public static partial class SpecialDocumentReportManager
     {
-        private static String _ErrorMessage;
 
         public static void PrintReportSpecialDocumentBlockByInspectorate(Inspectorate inspectorate, DateTime startDate,
                                                                   DateTime endDate, String inspectorateName = null)

@@ -1,6 +1,0 @@
-namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
-{
-    public static partial class SpecialDocumentReportManager
-    {
-    }
-}
