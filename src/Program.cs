@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
+using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.UI.Common;
 
 namespace IS.DaldeNia.UI.SpecialDocument
@@ -13,6 +15,8 @@ namespace IS.DaldeNia.UI.SpecialDocument
         public static void Main()
         {
             Application.EnableVisualStyles();
+            // Файл данных берётся из настройки DataFile; при первом запуске UnitOfWork копирует в него SeedData.xml.
+            Current.SignIn(long.Parse(ConfigurationManager.AppSettings["InspectorId"]));
             Form main = MdiManager.CreateMainForm("Спецпродукция");
             Application.Run(main);
         }
