@@ -60,5 +60,29 @@ namespace IS.DaldeNia.UI.Common
             }
             form.Show();
         }
+
+        /// <summary>Сообщение поверх главного окна.</summary>
+        public static void ShowMessage(string message)
+        {
+            ShowMessage(message, MainForm?.Text ?? string.Empty);
+        }
+
+        /// <summary>Сообщение с заголовком поверх главного окна.</summary>
+        public static void ShowMessage(string message, string caption)
+        {
+            MessageBox.Show(MainForm, message, caption);
+        }
+
+        /// <summary>Модальное сообщение с кнопками поверх главного окна; возвращает нажатую кнопку.</summary>
+        public static System.Windows.MessageBoxResult ShowMessage(string message, string caption, System.Windows.MessageBoxButton button, System.Windows.MessageBoxImage image)
+        {
+            return (System.Windows.MessageBoxResult)MessageBox.Show(MainForm, message, caption, (MessageBoxButtons)button, (MessageBoxIcon)image);
+        }
+
+        /// <summary>Отмечает обязательное поле (светло-жёлтый фон).</summary>
+        public static void SetMandatory(Control editor)
+        {
+            editor.BackColor = System.Drawing.Color.LightYellow;
+        }
     }
 }

@@ -18,6 +18,8 @@ namespace IS.DaldeNia.UI.SpecialDocument
             // Файл данных берётся из настройки DataFile; при первом запуске UnitOfWork копирует в него SeedData.xml.
             Current.SignIn(long.Parse(ConfigurationManager.AppSettings["InspectorId"]));
             Form main = MdiManager.CreateMainForm("Спецпродукция");
+            ScreensMenu.Register();
+            ReportsMenu.Register();
             Application.Run(main);
         }
     }

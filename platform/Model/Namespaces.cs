@@ -69,3 +69,9 @@ namespace IS.DaldeNia.Platform.Core.Result
     /// <summary>Пространство имён результатов.</summary>
     public static class PlatformCoreResultNamespace { }
 }
+
+namespace IS.DaldeNia.Platform.Core.Common.Utils
+{
+    /// <summary>Пространство имён служебных средств ядра.</summary>
+    public static class PlatformCoreCommonUtilsNamespace { }
+}
