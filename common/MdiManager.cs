@@ -9,6 +9,7 @@ namespace IS.DaldeNia.UI.Common
     public static class MdiManager
     {
         private static MenuStrip _menu;
+        private static bool _fromMenu;
 
         /// <summary>Главное окно (создаётся при запуске).</summary>
         public static Form MainForm { get; private set; }
@@ -17,7 +18,7 @@ namespace IS.DaldeNia.UI.Common
         public static Form CreateMainForm(string title)
         {
             _menu = new MenuStrip();
-            MainForm = new Form { Text = title, IsMdiContainer = true, WindowState = FormWindowState.Maximized, MainMenuStrip = _menu };
+            MainForm = new Form { Text = title, IsMdiContainer = true, Width = 1200, Height = 850, WindowState = FormWindowState.Maximized, MainMenuStrip = _menu };
             MainForm.Controls.Add(_menu);
             return MainForm;
         }
@@ -42,22 +43,33 @@ namespace IS.DaldeNia.UI.Common
             {
                 try
                 {
+                    _fromMenu = true;
                     action();
                 }
                 catch (Exception ex)
                 {
                     MessageBox.Show(MainForm, ex.Message, item, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+                finally
+                {
+                    _fromMenu = false;
+                }
             });
         }
 
-        /// <summary>Показывает форму внутри главного окна.</summary>
+        /// <summary>
+        /// Показывает форму: открытую из меню — внутри главного окна, открытую из другой формы — диалогом
+        /// (вызывающий код продолжает работу после её закрытия).
+        /// </summary>
         public static void ShowInMainWindow(Form form)
         {
-            if (MainForm != null && !form.Modal)
+            if (MainForm != null && !_fromMenu)
             {
-                form.MdiParent = MainForm;
+                form.ShowDialog(MainForm);
+                return;
             }
+            _fromMenu = false;
+            form.MdiParent = MainForm;
             form.Show();
         }
 

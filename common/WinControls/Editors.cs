@@ -27,7 +27,7 @@ namespace IS.DaldeNia.UI.Common.WinControls
         private bool IsNumberInMask()
         {
             var mask = Properties.Mask;
-            if (mask.MaskType != MaskType.Numeric || mask.EditMask.Length == 0 || EditValue == null)
+            if (mask.MaskType != MaskType.Numeric || mask.EditMask.Length == 0 || !(EditValue is IFormattable))
             {
                 return true;
             }

@@ -67,21 +67,21 @@ namespace IS.DaldeNia.Platform.Core.Data.Enum
     public enum ExecuteType
     {
         Add,
-        New,
-        Create,
-        Insert,
-        eCreate,
+        New = Add,
+        Create = Add,
+        Insert = Add,
+        eCreate = Add,
+        ExecuteForCreate = Add,
         CreateByTemplate,
-        ExecuteForCreate,
         Edit,
-        Modify,
-        Update,
-        eUpdate,
+        Modify = Edit,
+        Update = Edit,
+        eUpdate = Edit,
         LinkedEdit,
         Show,
-        View,
-        Read,
-        eView
+        View = Show,
+        Read = Show,
+        eView = Show
     }
 
     /// <summary>
@@ -90,16 +90,16 @@ namespace IS.DaldeNia.Platform.Core.Data.Enum
     public enum DataFormExecuteType
     {
         None,
-        Nothing,
         Add,
-        Creating,
-        CreateByTemplate,
+        CreateByTemplate = Add,
         Clone,
         Edit,
+        Nothing = Edit,
         Read,
-        View,
+        View = Read,
         Select,
-        ExecuteForSelect
+        Creating = Select,
+        ExecuteForSelect = Select
     }
 
     /// <summary>

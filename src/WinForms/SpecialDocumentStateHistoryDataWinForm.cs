@@ -18,6 +18,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
     {
         private readonly FlowLayoutPanel _admin;
         private SpecialDocumentStateHistoryDataViewModel _viewModel;
+        private long _specialDocumentId;
 
         public SpecialDocumentStateHistoryDataWinForm()
         {
@@ -28,11 +29,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         }
 
         /// <summary>Форма статуса.</summary>
-        public override IExecutableForm<SpecialDocumentState> EditForm => new SpecialDocumentStateHistoryEditWinForm();
+        public override IExecutableForm<SpecialDocumentState> EditForm => new SpecialDocumentStateHistoryEditWinForm { SpecialDocumentId = _specialDocumentId };
 
         protected override object CreateDataViewModel(DataFormExecuteType executeType, object[] properties)
         {
             _viewModel = new SpecialDocumentStateHistoryDataViewModel(executeType, this, properties);
+            _specialDocumentId = (long)properties[0];
             _admin.AddField("Пароль администратора", new TextBox { Width = 150, UseSystemPasswordChar = true }, "Text", _viewModel, "PasswordAdmin");
             var enter = new Button { Text = "Войти", AutoSize = true };
             enter.Click += (s, e) => EnterAdmin();

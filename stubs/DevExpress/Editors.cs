@@ -533,6 +533,13 @@ namespace DevExpress.XtraEditors
             editor.Validated += (s, e) => OnValidated(e);
             item.Changed += ItemChanged;
             Size = new Size(100, 20);
+            DataBindings.CollectionChanged += (s, e) =>
+            {
+                if (e.Element is Binding binding)
+                {
+                    binding.DataSourceNullValue = null;
+                }
+            };
         }
 
         /// <summary>Настройки редактора.</summary>
@@ -548,6 +555,7 @@ namespace DevExpress.XtraEditors
             get => _editValue;
             set
             {
+                value = value is DBNull ? null : value;
                 if (Equals(_editValue, value))
                 {
                     return;
