@@ -1,3 +1,4 @@
+// Простая замена формы другого модуля (реестр утрат и хищений, IS.DaldeNia.UI.Stealing): только то, что вызывает этот модуль.
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.Stealing;
 using IS.DaldeNia.Platform.Core.Data.Enum;

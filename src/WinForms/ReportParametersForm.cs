@@ -31,8 +31,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         private static readonly string[] _months = { "январь", "февраль", "март", "апрель", "май", "июнь", "июль", "август", "сентябрь", "октябрь", "ноябрь", "декабрь" };
 
         private readonly TableLayoutPanel _table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoSize = true };
-        private readonly DateTimePicker _start = new DateTimePicker { Value = new DateTime(DateTime.Today.Year, 1, 1) };
-        private readonly DateTimePicker _end = new DateTimePicker { Value = DateTime.Today };
+        private readonly DateTimePicker _start = new DateTimePicker { Format = DateTimePickerFormat.Short, Value = new DateTime(DateTime.Today.Year, 1, 1) };
+        private readonly DateTimePicker _end = new DateTimePicker { Format = DateTimePickerFormat.Short, Value = DateTime.Today };
         private readonly ComboBox _inspectorate = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 250 };
         private readonly ComboBox _month = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly NumericUpDown _year = new NumericUpDown { Minimum = 1958, Maximum = 2100, Value = DateTime.Today.Year };

@@ -1,3 +1,4 @@
+// Простая замена формы другого модуля (реестр утрат и хищений, IS.DaldeNia.UI.Stealing): только то, что вызывает этот модуль.
 using System.Linq;
 using System.Windows.Forms;
 using IS.DaldeNia.Core.Data;

@@ -1,3 +1,4 @@
+// Замена сервера базы данных: все данные — в одном XML-файле (настройка DataFile).
 using System;
 using System.Collections;
 using System.Collections.Generic;

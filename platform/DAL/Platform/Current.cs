@@ -1,3 +1,4 @@
+// Простая замена входа в систему: пользователь берётся из настройки InspectorId без пароля, права — строки данных.
 using System;
 using System.Linq;
 using IS.DaldeNia.DAL.Common;
