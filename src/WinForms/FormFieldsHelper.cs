@@ -2,6 +2,7 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
+using IS.DaldeNia.UI.Common.WinForms;
 
 namespace IS.DaldeNia.UI.SpecialDocument.WinForms
 {
@@ -17,7 +18,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             panel.Controls.Add(new Label { Text = caption, AutoSize = true, Margin = new Padding(6, 6, 0, 0) });
             if (source != null)
             {
-                editor.DataBindings.Add(editorProperty, source, dataMember, true, DataSourceUpdateMode.OnPropertyChanged);
+                editor.DataBindings.Add(editorProperty, BindingProxy.Of(source), dataMember, true, DataSourceUpdateMode.OnPropertyChanged);
             }
             panel.Controls.Add(editor);
             return editor;

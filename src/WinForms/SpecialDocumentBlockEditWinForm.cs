@@ -5,6 +5,7 @@ using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common;
 using IS.DaldeNia.UI.Common.Converters;
 using IS.DaldeNia.UI.Common.ViewModels;
+using IS.DaldeNia.UI.Common.WinForms;
 using IS.DaldeNia.UI.Common.WinControls;
 using IS.DaldeNia.UI.SpecialDocument.ViewModels;
 
@@ -39,7 +40,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 (ValidationViewModel)properties[1], properties);
             _subtype.Properties.DataSource = viewModel.SubTypeCollection;
             _model.DataSource = viewModel.Model;
-            _viewModelSource.DataSource = viewModel;
+            _viewModelSource.DataSource = BindingProxy.Of(viewModel);
             _buttons.ViewModel = viewModel;
             EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);

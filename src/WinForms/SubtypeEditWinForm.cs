@@ -31,7 +31,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             var viewModel = new SubtypeEditViewModel(executeType, item, this, (bool)properties[0]);
             _type.Properties.DataSource = viewModel.ListSpecialDocumentType;
             _model.DataSource = viewModel.Model;
-            _viewModelSource.DataSource = viewModel;
+            _viewModelSource.DataSource = BindingProxy.Of(viewModel);
+            _type.Enabled = viewModel.IsEditMainFields;
             _buttons.ViewModel = viewModel;
             EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             return viewModel;
@@ -42,7 +43,6 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _buttons = new EditFormButtonsControl();
             _fields = EditFormHelper.CreateLayout(this, _buttons, 460, 190);
             _type = _fields.AddField("Вид", EditFormHelper.LookUp("Name"), "EditValue", _viewModelSource, "SelectedArticleViolations");
-            _type.DataBindings.Add("Enabled", _viewModelSource, "IsEditMainFields");
             _fields.AddField("Наименование", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "Name");
             _fields.AddField("Наименование для печати", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "NameForPrintFull");
             _fields.AddField("Код аналитики", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "ItemAnaliticCode");

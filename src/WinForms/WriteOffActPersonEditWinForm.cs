@@ -3,6 +3,7 @@ using DevExpress.XtraEditors;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common.ViewModels;
+using IS.DaldeNia.UI.Common.WinForms;
 using IS.DaldeNia.UI.Common.WinControls;
 using IS.DaldeNia.UI.SpecialDocument.ViewModels;
 
@@ -47,7 +48,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             {
                 viewModel._context.Remove(viewModel.Model);
             }
-            _viewModelSource.DataSource = viewModel;
+            _viewModelSource.DataSource = BindingProxy.Of(viewModel);
             _buttons.ViewModel = viewModel;
             Text = viewModel.Title ?? Text;
             return viewModel;

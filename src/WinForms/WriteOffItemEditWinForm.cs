@@ -6,6 +6,7 @@ using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common;
 using IS.DaldeNia.UI.Common.Converters;
 using IS.DaldeNia.UI.Common.ViewModels;
+using IS.DaldeNia.UI.Common.WinForms;
 using IS.DaldeNia.UI.Common.WinControls;
 using IS.DaldeNia.UI.SpecialDocument.ViewModels;
 
@@ -45,7 +46,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             viewModel.SpecilaDocumentBlockCollection.ListCollectionChanged +=
                 () => _block.Properties.DataSource = viewModel.SpecilaDocumentBlockCollection.SourceCollection;
             _model.DataSource = viewModel.Model;
-            _viewModelSource.DataSource = viewModel;
+            _viewModelSource.DataSource = BindingProxy.Of(viewModel);
             _buttons.ViewModel = viewModel;
             EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);
