@@ -10,9 +10,15 @@ namespace IS.DaldeNia.Tests
     /// </summary>
     internal static class TestStore
     {
+        private static string _last;
+
         public static string Fresh(long inspectorId = 2)
         {
-            var path = Path.Combine(Path.GetTempPath(), "DaldeNia_" + Guid.NewGuid().ToString("N") + ".xml");
+            if (_last != null)
+            {
+                File.Delete(_last);
+            }
+            var path = _last = Path.Combine(Path.GetTempPath(), "DaldeNia_" + Guid.NewGuid().ToString("N") + ".xml");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SeedData.xml"), path);
             UnitOfWork.DataFile = path;
             Current.SignIn(inspectorId);
