@@ -25,6 +25,7 @@ namespace IS.DaldeNia.UI.SpecialDocument
             MdiManager.AddMenuItem(Menu, "Накладные инспекции", () => new InspectorateReceiptInvoiceWaybillWinForm().Execute(edit, null, ReceiptInvoiceWayBillType.Region));
             MdiManager.AddMenuItem(Menu, "Акты на списание спецбланков", () => new WriteOffActDataWinForm().Execute(edit));
             MdiManager.AddMenuItem(Menu, "Реестр актов на списание", () => new WriteOffActMainDataWinForm().Execute(DataFormExecuteType.View));
+            MdiManager.AddMenuItem(Menu, "Сданные ГРЗ", () => new SurrenderedGrzDataWinForm(System.DateTime.Now).Execute(edit));
             MdiManager.AddMenuItem(Menu, "Акты списания сданных ГРЗ", () => new SurrenderedGrzWriteOffActDataWinForm().Execute(edit));
             MdiManager.AddMenuItem(Menu, "Заявки на спецпродукцию", () => new SpecialProductionRequestDataWinForm().Execute(edit));
             MdiManager.AddMenuItem(Menu, "Типы статусов заявок", () => new SpecialProductionRequestStatusTypeDataWinForm().Execute(DataFormExecuteType.View));

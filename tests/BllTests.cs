@@ -49,7 +49,6 @@ namespace IS.DaldeNia.Tests
         {
             var waybill = Waybill("В-1");
             var range = Uow.Add(new InspectorateSpecialDocumentBlock { StartNumber = start, EndNumber = end, SpecialDocumentBlock = Block, InspectorateReceiptInvoiceWaybill = waybill });
-            waybill.InspectorateSpecialDocumentBlock.Add(range);
             IssueBll.AddSpecialDocumentBlock(range, new IssueSpecialDocumentBlockParamValidate { ReceiptInvoiceWaybill = waybill });
             return range;
         }
@@ -116,6 +115,8 @@ namespace IS.DaldeNia.Tests
         {
             var s = new BllStock();
             var first = s.Issue(1, 5);
+            // The issue dialog sets only the range's waybill: saving the range joins it to the waybill's rows.
+            Assert.Same(first, Assert.Single(first.InspectorateReceiptInvoiceWaybill.InspectorateSpecialDocumentBlock));
             s.Uow.SaveChanges();
             Assert.Equal(new long?[] { 2, 1 }, new[] { s.State(5), s.State(6) });
             var p = new IssueSpecialDocumentBlockParamValidate { ReceiptInvoiceWaybill = s.Waybill("В-2") };

@@ -60,7 +60,7 @@ namespace IS.DaldeNia.Tests
         {
             TestStore.Fresh();
             var dao = new SupplierDAO(new UnitOfWork());
-            dao.DeleteAndCommit(1);
+            dao.DeleteAndCommit(new Supplier { Id = 1 });
             Assert.Null(new SupplierDAO(new UnitOfWork()).GetById(1));
             Assert.Throws<InvalidOperationException>(() => dao.DeleteAndCommit(1));
 

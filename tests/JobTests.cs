@@ -51,7 +51,8 @@ namespace IS.DaldeNia.Tests
                 block.SpecialDocument.Add(blank);
             }
             uow.SaveChanges();
-            var rows = new SpecialDocumentDAO(new UnitOfWork()).GetSpecialDocumentView(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1), Current.Inspectorate_Id);
+            var store = new SpecialDocumentDAO(new UnitOfWork());
+            var rows = store.GetSpecialDocumentView(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1), Current.Inspectorate_Id);
             Assert.Equal(2, rows.Count);
             rows[0].Pick = true;
 
@@ -60,6 +61,8 @@ namespace IS.DaldeNia.Tests
             Assert.False(rows[0].Pick);
             var stored = new SpecialDocumentDAO(new UnitOfWork()).GetByBlock(block.Id);
             Assert.Equal(new[] { true, false }, stored.OrderBy(x => x.Number).Select(x => x.NoUsmt));
+            // The store form's own context reloads its rows after another form wrote the data file.
+            Assert.True(store.GetSpecialDocumentViewRegion(new DateTime(2024, 1, 1), new DateTime(2024, 2, 1), rows[0].Id).NoUsmt);
 
             var written = File.GetLastWriteTimeUtc(path);
             var message = TextOfDismissedBox(() => new NoUsmtRele(new List<SpecialDocumentView>()).AskAndChangeNoUsmtStatus());

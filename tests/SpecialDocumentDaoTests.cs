@@ -318,5 +318,30 @@ namespace IS.DaldeNia.Tests
             Assert.Equal(8, new SpecialProductionRequestDAO(new UnitOfWork()).GetNewNumber());
             Assert.Equal(4, new WriteOffActDAO(new UnitOfWork()).GetMaxDocumentNumber());
         }
-    }
+    
+        [Fact]
+        public void RequestListSeesStatusesAndRequestsSavedByOtherForms()
+        {
+            TestStore.Fresh();
+            var saving = new UnitOfWork(false);
+            var request = new SpecialProductionRequestDAO(saving).Create();
+            request.Inspector_Id = 2;
+            request.SpecialProductionRequestStatus.Add(new SpecialProductionRequestStatus { ChangeDate = T0, SpecialProductionRequestStatusType_Id = 1 });
+            saving.SaveChanges();
+            var list = new SpecialProductionRequestDAO(new UnitOfWork());
+            Assert.Equal(1L, list.GetByInspectorateId(null).Single().LastStatus.SpecialProductionRequestStatusType_Id);
+
+            var other = new UnitOfWork(false);
+            var approved = new SpecialProductionRequestStatusDAO(other).Create();
+            approved.SpecialProductionRequest_Id = request.Id;
+            approved.SpecialProductionRequestStatusType_Id = 2;
+            approved.ChangeDate = T0.AddDays(1);
+            new SpecialProductionRequestDAO(other).Create().Inspector_Id = 2;
+            other.SaveChanges();
+
+            var rows = list.GetByInspectorateId(null);
+            Assert.Equal(2, rows.Count);
+            Assert.Equal(2L, list.GetById(request.Id).LastStatus.SpecialProductionRequestStatusType_Id);
+        }
+}
 }

@@ -104,7 +104,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         protected MyCommand ShowCommand => _showCommand ?? (_showCommand = Command(Show, "Просмотр", "view", true));
 
         /// <summary>Обновить.</summary>
-        protected MyCommand RefreshCommand => _refreshCommand ?? (_refreshCommand = Command(() => RefreshCollection(SelectedItem), "Обновить", "replace2", true));
+        protected MyCommand RefreshCommand => _refreshCommand ?? (_refreshCommand = Command(() => ReloadAndRefresh(SelectedItem), "Обновить", "replace2", true));
 
         /// <summary>Строит панель инструментов, если её ещё нет (вызывает форма).</summary>
         public void EnsureToolBar()
@@ -163,7 +163,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         /// <summary>Новая запись в форме редактирования.</summary>
         protected virtual void Add()
         {
-            EditForm?.Execute(ExecuteType.Add, null, RefreshCollection, EditFormProperties);
+            EditForm?.Execute(ExecuteType.Add, null, ReloadAndRefresh, EditFormProperties);
         }
 
         /// <summary>Изменение текущей записи.</summary>
@@ -171,7 +171,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         {
             if (SelectedItem != null)
             {
-                EditForm?.Execute(ExecuteType.Edit, SelectedItem, RefreshCollection, EditFormProperties);
+                EditForm?.Execute(ExecuteType.Edit, SelectedItem, ReloadAndRefresh, EditFormProperties);
             }
         }
 
@@ -288,6 +288,13 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         protected void OnCollectionRefreshed()
         {
             CollectionRefreshed?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>Перечитывает записи T из хранилища (их сохранила другая форма) и обновляет список.</summary>
+        private void ReloadAndRefresh(T item)
+        {
+            Client.Load();
+            RefreshCollection(item);
         }
 
         private IExecutableForm<T> EditForm => (_view as IDataView<T>)?.EditForm;

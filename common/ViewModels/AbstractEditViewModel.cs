@@ -68,7 +68,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             {
                 SaveAndExit();
             }
-            catch (ApplicationException ex)
+            catch (Exception ex)
             {
                 _view.ShowMessage(ex.Message, null, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }

@@ -11,7 +11,8 @@ namespace IS.DaldeNia.Platform.Core.Data
     {
         public RegionReceiptInvoiceWaybill()
         {
-            SpecialDocumentBlock = new List<SpecialDocumentBlock>();
+            // Форма блока добавляет в накладную и уже входящий в неё блок (при изменении): повтор не добавляется.
+            SpecialDocumentBlock = new HashSet<SpecialDocumentBlock>();
         }
 
         public string Number { get; set; }

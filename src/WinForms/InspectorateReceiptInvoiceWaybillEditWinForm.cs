@@ -45,10 +45,15 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         /// <summary>Заявка, по которой выдаётся спецпродукция.</summary>
         public IExecutableForm<SpecialProductionRequest> SpecialProductionRequestEditForm => new SpecialProductionRequestEditWinForm();
 
-        /// <summary>properties: вид накладной (ReceiptInvoiceWayBillType) и, при выдаче по заявке, id заявки.</summary>
+        /// <summary>
+        /// properties: вид накладной (ReceiptInvoiceWayBillType) и, при выдаче по заявке, id заявки. Модель различает только
+        /// выдачу со склада региона (Inspectorate) и приход, созданный в инспекции (Region): к ним сводятся виды списков и склада.
+        /// </summary>
         protected override IAbstractEditViewModel<InspectorateReceiptInvoiceWaybill> CreateEditViewModel(ExecuteType executeType, InspectorateReceiptInvoiceWaybill item, object[] properties)
         {
-            var viewModel = new InspectorateReceiptInvoiceWaybillEditViewModel(executeType, item, this, this, (ReceiptInvoiceWayBillType)properties[0],
+            var type = (ReceiptInvoiceWayBillType)properties[0];
+            type = type == ReceiptInvoiceWayBillType.Region || type == ReceiptInvoiceWayBillType.Created ? ReceiptInvoiceWayBillType.Region : ReceiptInvoiceWayBillType.Inspectorate;
+            var viewModel = new InspectorateReceiptInvoiceWaybillEditViewModel(executeType, item, this, this, type,
                 properties.Length > 1 ? (long?)properties[1] : null);
             _issueInspector.Properties.DataSource = viewModel.RegionInspectorList;
             _inspector.Properties.DataSource = viewModel.InspectorList;

@@ -36,8 +36,16 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         /// <summary>properties: накладная прихода, модель накладной, признак прихода в регион (bool).</summary>
         protected override IAbstractEditViewModel<SpecialDocumentBlock> CreateEditViewModel(ExecuteType executeType, SpecialDocumentBlock item, object[] properties)
         {
-            var viewModel = new SpecialDocumentBlockEditViewModel(executeType, item, (RegionReceiptInvoiceWaybill)properties[0], this,
-                (ValidationViewModel)properties[1], properties);
+            var waybill = (RegionReceiptInvoiceWaybill)properties[0];
+            var viewModel = new SpecialDocumentBlockEditViewModel(executeType, item, waybill, this, (ValidationViewModel)properties[1], properties);
+            // Модель сразу вносит новый блок в накладную; отменённый новый блок из неё убирается.
+            viewModel.ExecutionFinished += block =>
+            {
+                if (block == null && executeType == ExecuteType.Add)
+                {
+                    waybill.SpecialDocumentBlock.Remove(viewModel.Model);
+                }
+            };
             _subtype.Properties.DataSource = viewModel.SubTypeCollection;
             _model.DataSource = viewModel.Model;
             _viewModelSource.DataSource = BindingProxy.Of(viewModel);

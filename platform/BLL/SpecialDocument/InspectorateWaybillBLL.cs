@@ -166,11 +166,15 @@ namespace IS.DaldeNia.BLL.SpecialDocument
         }
 
         /// <summary>
-        /// В контексте: бланкам добавленных номеров, лежащим на складе региона, — статус «Получена» на получателя
-        /// накладной; у исключённых номеров этот статус снимается.
+        /// В контексте: строка входит в накладную; бланкам добавленных номеров, лежащим на складе региона, — статус
+        /// «Получена» на получателя накладной; у исключённых номеров этот статус снимается.
         /// </summary>
         public void AddSpecialDocumentBlock(InspectorateSpecialDocumentBlock model, IssueSpecialDocumentBlockParamValidate p)
         {
+            if (p.ReceiptInvoiceWaybill != null && !p.ReceiptInvoiceWaybill.InspectorateSpecialDocumentBlock.Contains(model))
+            {
+                p.ReceiptInvoiceWaybill.InspectorateSpecialDocumentBlock.Add(model);
+            }
             foreach (var d in Removed(model, p.OldBlockState))
             {
                 Context.Remove(BlankStates.Chronological(d).LastOrDefault(s => BlankStates.TypeOf(s) == BlankStates.InspectorateReceived));

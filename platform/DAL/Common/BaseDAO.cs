@@ -30,13 +30,14 @@ namespace IS.DaldeNia.DAL.Common
 
         public void DeleteFromLocal(T item) => Context.Remove(item);
 
+        /// <summary>Удаляет запись (для копии — запись контекста с тем же Id) и сохраняет.</summary>
         public void DeleteAndCommit(T item)
         {
             if (item == null)
             {
                 throw new InvalidOperationException("Запись не найдена");
             }
-            Context.Remove(item);
+            Context.Remove(Context.IsNew(item) ? item : GetById(item.Id) ?? item);
             Context.SaveChanges();
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.Domain.SpecialDocument.Views;
 using IS.DaldeNia.DAL.Common;
@@ -15,6 +17,8 @@ namespace IS.DaldeNia.DAL.SpecialDocument
     /// </summary>
     public class SpecialDocumentDAO : BaseDAO<Platform.Core.Data.SpecialDocument>
     {
+        private static readonly ConditionalWeakTable<UnitOfWork, StrongBox<DateTime>> _readAt = new ConditionalWeakTable<UnitOfWork, StrongBox<DateTime>>();
+
         public SpecialDocumentDAO(UnitOfWork uow) : base(uow)
         {
         }
@@ -45,19 +49,19 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         /// <summary>Бланки склада региона (статус без инспекции — за регионом) за период.</summary>
         public List<SpecialDocumentView> GetSpecialDocumentView(DateTime start, DateTime end, long userInspectorateId) =>
-            Rows(start, end, s => (Owner(s) ?? userInspectorateId) == userInspectorateId, userInspectorateId, null).ToList();
+            Fresh(() => Rows(start, end, s => (Owner(s) ?? userInspectorateId) == userInspectorateId, userInspectorateId, null).ToList());
 
         /// <summary>Бланки инспекции за период.</summary>
         public List<SpecialDocumentView> GetSpecialDocumentView(long inspectorateId, DateTime start, DateTime end) =>
-            Rows(start, end, s => Owner(s) == inspectorateId, inspectorateId, null).ToList();
+            Fresh(() => Rows(start, end, s => Owner(s) == inspectorateId, inspectorateId, null).ToList());
 
         /// <summary>Строка бланка инспекции; null, если бланк больше не подходит.</summary>
         public SpecialDocumentView GetSpecialDocumentView(long inspectorateId, DateTime start, DateTime end, long specialDocumentId) =>
-            Rows(start, end, s => Owner(s) == inspectorateId, inspectorateId, specialDocumentId).FirstOrDefault();
+            Fresh(() => Rows(start, end, s => Owner(s) == inspectorateId, inspectorateId, specialDocumentId).FirstOrDefault());
 
         /// <summary>Поиск бланков инспекции (код 0 — склад региона); пустой фильтр не ограничивает.</summary>
         public List<SpecialDocumentView> GetSpecialDocumentView(long inspectorateId, int inspectorateCode, DateTime start, DateTime end, string name, string serie,
-            string number, string stateName, string regionWaybillNumber, string waybillNumber, long? specialDocumentId)
+            string number, string stateName, string regionWaybillNumber, string waybillNumber, long? specialDocumentId) => Fresh(() =>
         {
             var regionWaybills = Context.Set<RegionReceiptInvoiceWaybill>();
             var waybills = Context.Set<InspectorateReceiptInvoiceWaybill>();
@@ -65,24 +69,24 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                 .Where(r => Like(r.Name, name) && Like(r.Serie, serie) && Like(r.NumberWithMask, number) && (string.IsNullOrEmpty(stateName) || r.State == stateName)
                     && Like(regionWaybills.FirstOrDefault(w => w.Id == r.RegionWayBill_Id)?.Number, regionWaybillNumber)
                     && Like(waybills.FirstOrDefault(w => w.Id == r.WayBill_Id)?.Number, waybillNumber)).ToList();
-        }
+        });
 
         /// <summary>Строка бланка без отбора по инспекции (для пользователя регионального уровня).</summary>
         public SpecialDocumentView GetSpecialDocumentViewRegion(DateTime start, DateTime end, long specialDocumentId) =>
-            Rows(start, end, s => true, Current.Inspectorate_Id, specialDocumentId).FirstOrDefault();
+            Fresh(() => Rows(start, end, s => true, Current.Inspectorate_Id, specialDocumentId).FirstOrDefault());
 
         /// <summary>Остатки склада региона на конец периода диапазонами номеров.</summary>
-        public List<StorageRemainsView> GetStorageRemainsRegion(DateTime start, DateTime end)
+        public List<StorageRemainsView> GetStorageRemainsRegion(DateTime start, DateTime end) => Fresh(() =>
         {
             var region = Context.Set<Inspectorate>().FirstOrDefault(x => x.Code == 0);
             return Context.Set<SpecialDocumentBlock>().SelectMany(b => Remains(b, b.SpecialDocument, end, Received, b.ReceiptInvoiceWaybill?.Id, region)).ToList();
-        }
+        });
 
         /// <summary>Остатки всех инспекций на конец периода по накладным выдачи.</summary>
-        public List<StorageRemainsView> GetStorageRemainsAllInspectorate(DateTime start, DateTime end) =>
+        public List<StorageRemainsView> GetStorageRemainsAllInspectorate(DateTime start, DateTime end) => Fresh(() =>
             Context.Set<InspectorateSpecialDocumentBlock>().Where(x => x.SpecialDocumentBlock != null).SelectMany(x => Remains(x.SpecialDocumentBlock,
                 x.SpecialDocumentBlock.SpecialDocument.Where(d => d.Number >= x.StartNumber && d.Number <= x.EndNumber), end, InspectorateReceived,
-                x.InspectorateReceiptInvoiceWaybill?.Id, x.InspectorateReceiptInvoiceWaybill?.Inspector?.Inspectorate)).ToList();
+                x.InspectorateReceiptInvoiceWaybill?.Id, x.InspectorateReceiptInvoiceWaybill?.Inspector?.Inspectorate)).ToList());
 
         public List<StorageRemainsView> GetStorageRemainsInspectorate(long inspectorateId, DateTime start, DateTime end) =>
             GetStorageRemainsAllInspectorate(start, end).Where(x => x.Inspectorate_Id == inspectorateId).ToList();
@@ -186,6 +190,29 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             if (commit)
             {
                 Context.SaveChanges();
+            }
+        }
+
+        /// <summary>
+        /// Запрос склада бланков: форма склада шлёт их из фоновых потоков на одном контексте, а бланки меняют
+        /// другие формы — запросы идут по одному; после записи файла данных накладные, блоки, бланки и статусы перечитываются.
+        /// </summary>
+        private TResult Fresh<TResult>(Func<TResult> query)
+        {
+            lock (Context)
+            {
+                var written = File.GetLastWriteTimeUtc(UnitOfWork.DataFile);
+                var read = _readAt.GetOrCreateValue(Context);
+                if (read.Value != written)
+                {
+                    foreach (var type in new[] { typeof(RegionReceiptInvoiceWaybill), typeof(SpecialDocumentBlock), typeof(Platform.Core.Data.SpecialDocument),
+                        typeof(SpecialDocumentState), typeof(InspectorateReceiptInvoiceWaybill), typeof(InspectorateSpecialDocumentBlock) })
+                    {
+                        Context.Reload(type);
+                    }
+                    read.Value = written;
+                }
+                return query();
             }
         }
 

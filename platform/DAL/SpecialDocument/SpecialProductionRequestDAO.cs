@@ -14,9 +14,14 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
         }
 
-        /// <summary>Заявки инспекции; null — всех инспекций.</summary>
-        public List<SpecialProductionRequest> GetByInspectorateId(long? inspectorateId) =>
-            Items.Where(x => inspectorateId == null || x.Inspector?.Inspectorate_Id == inspectorateId).OrderByDescending(x => x.Date).ToList();
+        /// <summary>Заявки инспекции; null — всех инспекций (заявки, их статусы и накладные перечитываются из хранилища).</summary>
+        public List<SpecialProductionRequest> GetByInspectorateId(long? inspectorateId)
+        {
+            Context.Reload(typeof(Platform.Core.Data.InspectorateReceiptInvoiceWaybill));
+            Load();
+            Context.Reload(typeof(SpecialProductionRequestStatus));
+            return Items.Where(x => inspectorateId == null || x.Inspector?.Inspectorate_Id == inspectorateId).OrderByDescending(x => x.Date).ToList();
+        }
 
         /// <summary>Заявка, по которой создана накладная; null, если нет.</summary>
         public SpecialProductionRequest GetByInspectorateReceiptWayBillId(long waybillId) =>

@@ -15,9 +15,13 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
         }
 
-        /// <summary>Накладные склада региона (без созданных в инспекциях).</summary>
-        public List<RegionReceiptInvoiceWaybill> GetAllRegion() =>
-            Items.Where(x => !x.SpecialDocumentBlock.Any(b => b.IsCreatedInInspectorate)).OrderBy(x => x.OperationDate).ToList();
+        /// <summary>Накладные склада региона (без созданных в инспекциях), перечитанные с блоками: их меняют другие формы.</summary>
+        public List<RegionReceiptInvoiceWaybill> GetAllRegion()
+        {
+            Load();
+            Context.Reload(typeof(SpecialDocumentBlock));
+            return Items.Where(x => !x.SpecialDocumentBlock.Any(b => b.IsCreatedInInspectorate)).OrderBy(x => x.OperationDate).ToList();
+        }
 
         /// <summary>Выданы ли блоки накладной в инспекции.</summary>
         public bool GetChildWayBill(long regionWaybillId) =>
@@ -53,11 +57,11 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         }
 
         /// <summary>Накладные выдачи со склада региона.</summary>
-        public List<InspectorateReceiptInvoiceWaybill> GetAllForRegion() => Items.Where(IsCentral).OrderBy(x => x.OperationDate).ToList();
+        public List<InspectorateReceiptInvoiceWaybill> GetAllForRegion() => Fresh().Where(IsCentral).OrderBy(x => x.OperationDate).ToList();
 
         /// <summary>Накладные инспекции, созданные в ней самой (без выданных централизованно со склада региона).</summary>
         public List<InspectorateReceiptInvoiceWaybill> GetAllWitoutCentralControl(long inspectorateId) =>
-            Items.Where(x => x.Inspector?.Inspectorate_Id == inspectorateId && !IsCentral(x)).OrderBy(x => x.OperationDate).ToList();
+            Fresh().Where(x => x.Inspector?.Inspectorate_Id == inspectorateId && !IsCentral(x)).OrderBy(x => x.OperationDate).ToList();
 
         /// <summary>Есть ли среди бланков накладной выданные, списанные или испорченные.</summary>
         public bool GetBusy(long waybillId) => GetById(waybillId)?.InspectorateSpecialDocumentBlock.Any(b => b.SpecialDocumentBlock != null
@@ -65,6 +69,15 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         /// <summary>Накладная для просмотра.</summary>
         public InspectorateReceiptInvoiceWaybill GetByIdForShow(long id) => GetById(id);
+
+        /// <summary>Накладные, перечитанные с блоками и строками: их сохраняют другие формы.</summary>
+        private List<InspectorateReceiptInvoiceWaybill> Fresh()
+        {
+            Context.Reload(typeof(SpecialDocumentBlock));
+            Load();
+            Context.Reload(typeof(InspectorateSpecialDocumentBlock));
+            return Items;
+        }
 
         private static bool IsCentral(InspectorateReceiptInvoiceWaybill x) => x.InspectorateSpecialDocumentBlock.Any(b => b.SpecialDocumentBlock?.IsCreatedInInspectorate == false);
     }
