@@ -163,7 +163,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         /// <summary>Новая запись в форме редактирования.</summary>
         protected virtual void Add()
         {
-            EditForm?.Execute(ExecuteType.Add, null, ReloadAndRefresh, EditFormProperties);
+            EditForm?.Execute(ExecuteType.Add, null, ReloadAndRefreshRow, EditFormProperties);
         }
 
         /// <summary>Изменение текущей записи.</summary>
@@ -171,7 +171,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         {
             if (SelectedItem != null)
             {
-                EditForm?.Execute(ExecuteType.Edit, SelectedItem, ReloadAndRefresh, EditFormProperties);
+                EditForm?.Execute(ExecuteType.Edit, SelectedItem, ReloadAndRefreshRow, EditFormProperties);
             }
         }
 
@@ -295,6 +295,13 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         {
             Client.Load();
             RefreshCollection(item);
+        }
+
+        /// <summary>После формы редактирования: перечитывает хранилище и строку сохранённой записи.</summary>
+        private void ReloadAndRefreshRow(T item)
+        {
+            Client.Load();
+            RefreshCollectionById(item);
         }
 
         private IExecutableForm<T> EditForm => (_view as IDataView<T>)?.EditForm;

@@ -310,7 +310,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             }
         }
 
-        /// <summary>Заменяет на месте строку с тем же Id, что у item (порядок и текущая строка сохраняются).</summary>
+        /// <summary>Заменяет на месте строку с тем же Id, что у item (порядок и текущая строка сохраняются); новую строку добавляет и делает текущей.</summary>
         public static void RefreshItem(IRangeCollectionView view, object item)
         {
             var list = view.SourceCollection as IList;
@@ -333,6 +333,9 @@ namespace IS.DaldeNia.UI.Common.ViewModels
                     return;
                 }
             }
+            list.Add(item);
+            view.Refresh();
+            view.MoveCurrentTo(item);
         }
 
         private static long? IdOf(object item) => (item as DomainObject)?.Id;
