@@ -15,6 +15,9 @@ namespace IS.DaldeNia.UI.SpecialDocument
         public static void Main()
         {
             Application.EnableVisualStyles();
+            // Ошибка команды любой формы показывается сообщением; главное окно остаётся открытым.
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            Application.ThreadException += (s, e) => MessageBox.Show(e.Exception.Message, "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
             // Файл данных берётся из настройки DataFile; при первом запуске UnitOfWork копирует в него SeedData.xml.
             Current.SignIn(long.Parse(ConfigurationManager.AppSettings["InspectorId"]));
             Form main = MdiManager.CreateMainForm("Спецпродукция");
