@@ -29,14 +29,14 @@ namespace IS.DaldeNia.UI.SpecialDocument
         public static void Register()
         {
             var all = P.Inspectorate | P.AllInspectorates;
-            Add("Счёт-фактура торговой организации", P.Period | P.Inspectorate, p => M.PrintInvoice(Trading(p), Person(p), Current.Inspector, O.TemplatesType));
-            Add("Накладная торговой организации", P.Period | P.Inspectorate, p => M.PrintTraidingOrganizationWayBill(Trading(p), Person(p), Current.Inspector, Current.Inspectorate.LongPrintName, O.TemplatesType));
-            Add("Заключение о выдаче бланков изготовителю", P.Period | P.Inspectorate, p => M.PrintConclusion(Trading(p), Current.RegionCode));
+            Add("Счёт-фактура торговой организации", P.Period | P.Inspectorate, p => { var w = Trading(p.Inspectorate.Id, p.StartDate, p.EndDate); M.PrintInvoice(w, Person(w, p), Current.Inspector, O.TemplatesType); });
+            Add("Накладная торговой организации", P.Period | P.Inspectorate, p => { var w = Trading(p.Inspectorate.Id, p.StartDate, p.EndDate); M.PrintTraidingOrganizationWayBill(w, Person(w, p), Current.Inspector, Current.Inspectorate.LongPrintName, O.TemplatesType); });
+            Add("Заключение о выдаче бланков изготовителю", P.Period | P.Inspectorate, p => M.PrintConclusion(Trading(p.Inspectorate.Id, p.StartDate, p.EndDate), Current.RegionCode));
             Add("Акт уничтожения неиспользованных бланков за месяц", P.Month | P.Inspectorate, p => M.PrintWriteOff(p.Month, p.Year, p.Inspectorate));
-            Add("Акт об уничтожении документов", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOff(p.Inspectorate.Id, p.StartDate, p.EndDate, O.TemplatesType, O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName, O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate, O.LastWorkingDay, SpecialDocumentPrintReportEnum.WriteOff, WrittenOff(p)));
-            Add("Акт об уничтожении документов (по диапазонам)", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOffNew(p.Inspectorate, p.StartDate, p.EndDate, O.TemplatesType, O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName, O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate, O.LastWorkingDay, WrittenOff(p)));
-            Add("Перечень уничтоженных документов (форма 63)", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOff63(p.Inspectorate.Id, p.Inspectorate.Name, Current.Inspector.Post + " " + Current.Inspector.InitialsName, p.StartDate, p.EndDate, WrittenOff(p), O.TemplatesType));
-            Add("Акт бланков строгой отчётности", P.Period | P.Inspectorate, p => M.PrintActBlankStrong(p.Inspectorate, O.TemplatesType, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? p.EndDate, O.LastWorkingDay ?? p.EndDate, p.StartDate, p.EndDate, WrittenOff(p), Commission()));
+            Add("Акт об уничтожении документов", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOff(p.Inspectorate.Id, p.StartDate, p.EndDate, O.TemplatesType, O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName, O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate, O.LastWorkingDay, SpecialDocumentPrintReportEnum.WriteOff, WrittenOff(p.Inspectorate.Id, p.StartDate, p.EndDate)));
+            Add("Акт об уничтожении документов (по диапазонам)", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOffNew(p.Inspectorate, p.StartDate, p.EndDate, O.TemplatesType, O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName, O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate, O.LastWorkingDay, WrittenOff(p.Inspectorate.Id, p.StartDate, p.EndDate)));
+            Add("Перечень уничтоженных документов (форма 63)", P.Period | P.Inspectorate, p => M.PrintIssuedWriteOff63(p.Inspectorate.Id, p.Inspectorate.Name, Current.Inspector.Post + " " + Current.Inspector.InitialsName, p.StartDate, p.EndDate, WrittenOff(p.Inspectorate.Id, p.StartDate, p.EndDate), O.TemplatesType));
+            Add("Акт бланков строгой отчётности", P.Period | P.Inspectorate, p => M.PrintActBlankStrong(p.Inspectorate, O.TemplatesType, O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? p.EndDate, O.LastWorkingDay ?? p.EndDate, p.StartDate, p.EndDate, WrittenOff(p.Inspectorate.Id, p.StartDate, p.EndDate), Commission()));
             Add("Движение бланков по блокам", P.Period | all, p => M.PrintReportSpecialDocumentBlockByInspectorate(p.Inspectorate, p.StartDate, p.EndDate, p.Inspectorate?.Name));
             Add("Движение бланков по блокам (регион)", P.Period, p => M.PrintReportSpecialDocumentBlockByRegion(p.StartDate, p.EndDate, O.TemplatesType, Current.Inspectorate.Name));
             Add("Движение бланков по блокам (форма Ярославля)", P.Period | P.Inspectorate, p => M.PrintReportSpecialDocumentBlockByInspectorateYaroslavl(p.Inspectorate, Moving(p), p.StartDate, p.EndDate));
@@ -83,11 +83,10 @@ namespace IS.DaldeNia.UI.SpecialDocument
         }
 
         /// <summary>Бланки подразделения, списанные за период.</summary>
-        private static List<IssuedWriteOff> WrittenOff(ReportParametersForm p)
+        public static List<IssuedWriteOff> WrittenOff(long inspectorateId, DateTime start, DateTime end)
         {
-            var uow = new UnitOfWork(false);
-            return uow.Set<SpecialDocumentState>()
-                .Where(x => x.SpecialDocumentStateType_Id == 6 && x.ChangeDate >= p.StartDate && x.ChangeDate < p.EndDate.AddDays(1) && x.Inspector?.Inspectorate_Id == p.Inspectorate.Id)
+            return new UnitOfWork(false).Set<SpecialDocumentState>()
+                .Where(x => x.SpecialDocumentStateType_Id == 6 && x.ChangeDate >= start && x.ChangeDate < end.AddDays(1) && x.Inspector?.Inspectorate_Id == inspectorateId)
                 .Select(x => new { Block = x.SpecialDocument.SpecialDocumentBlock, x.SpecialDocument.Number })
                 .OrderBy(x => x.Block.Subtype.Name).ThenBy(x => x.Block.Serie).ThenBy(x => x.Number)
                 .Select(x => new IssuedWriteOff { SubType = x.Block.Subtype.Name, Serie = x.Block.Serie, Number = x.Number ?? 0, StartNumberBlock = x.Block.StartNumber ?? 0, EndNumberBlock = x.Block.EndNumber ?? 0, Amount = 1, Price = x.Block.Price, Reason = "Списание" })
@@ -105,10 +104,10 @@ namespace IS.DaldeNia.UI.SpecialDocument
         }
 
         /// <summary>Последняя за период накладная выдачи в подразделение — как накладная торговой организации.</summary>
-        private static TradingOrganizationIssueWaybill Trading(ReportParametersForm p)
+        public static TradingOrganizationIssueWaybill Trading(long inspectorateId, DateTime start, DateTime end)
         {
             var waybill = new InspectorateReceiptInvoiceWayBillDAO(new UnitOfWork(false)).GetAll()
-                .Where(x => x.Inspector?.Inspectorate_Id == p.Inspectorate.Id && x.OperationDate >= p.StartDate && x.OperationDate < p.EndDate.AddDays(1))
+                .Where(x => x.Inspector?.Inspectorate_Id == inspectorateId && x.OperationDate >= start && x.OperationDate < end.AddDays(1))
                 .OrderBy(x => x.OperationDate).LastOrDefault();
             if (waybill == null)
             {
@@ -122,9 +121,9 @@ namespace IS.DaldeNia.UI.SpecialDocument
             return result;
         }
 
-        private static Person Person(ReportParametersForm p)
+        private static Person Person(TradingOrganizationIssueWaybill waybill, ReportParametersForm p)
         {
-            return new Person { Fullname = Trading(p).ReceivingPerson, Inn = p.Inspectorate.INN };
+            return new Person { Fullname = waybill.ReceivingPerson, Inn = p.Inspectorate.INN };
         }
     }
 }

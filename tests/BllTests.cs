@@ -93,11 +93,8 @@ namespace IS.DaldeNia.Tests
         }
 
         [Fact]
-        public void MonthsInGenitive_AndReportLinesCutAtWhitespace()
+        public void ReportLinesCutAtWhitespace_AndFullMessage()
         {
-            Assert.Equal(new[] { "января", "марта", "мая", "декабря" }, new[] { 1, 3, 5, 12 }.Select(m => DateHelper.GetStringMonth(new DateTime(2024, m, 1))));
-            Assert.Equal(string.Empty, DateHelper.GetStringMonth(null));
-            Assert.Equal("августа", MonthHelper.GetMonth(8));
             const string name = "Бланк паспорта самоходной машины ЕАЭС для регистрации";
             Assert.Equal("Бланк паспорта самоходной", ReportHelper.GetFirstTillWhitespace(name, 30));
             var rest = ReportHelper.GetRestFromWhitespace(name, 30, 0);

@@ -190,6 +190,7 @@ namespace IS.DaldeNia.Tests
             var vm = new WriteOffActPersonEditViewModel(ExecuteType.Add, null, new FakeEditView(), callerArguments);
             vm.ReceivedName = "Петров П.П.";
             vm.ComissionEstablishmentDate = new DateTime(2024, 3, 1);
+            ClientOptionManager.GroupByPriceForReport = true;
             vm.CancelCommand.Execute(null);
             vm._context.SaveChanges();
 
@@ -197,6 +198,7 @@ namespace IS.DaldeNia.Tests
             var next = new WriteOffActPersonEditViewModel(ExecuteType.Add, null, new FakeEditView(), callerArguments);
             Assert.Equal(new object[] { "Петров П.П.", new DateTime(2024, 3, 1), null }, new object[] { next.ReceivedName, next.ComissionEstablishmentDate, next.Title });
             Assert.Equal(new DateTime(2024, 3, 1), ClientOptionManager.ComissionEstablismentOrderDate);
+            Assert.True(ClientOptionManager.GroupByPriceForReport);
             Assert.Empty(new WriteOffActDAO(new UnitOfWork()).GetAll());
         }
 

@@ -28,7 +28,7 @@ namespace IS.DaldeNia.Tests
         /// <summary>Строит историю и входит инспектором signIn (2 — регион, 1 — инспекция № 1, 3 — инспекция № 2).</summary>
         public static ReportJobData Build(long signIn = 2)
         {
-            var data = new ReportJobData { Folder = Path.Combine(Path.GetTempPath(), "DaldeNiaReportJobs") };
+            var data = new ReportJobData { Folder = Path.Combine(Path.GetTempPath(), "DaldeNiaReportJobs" + System.Diagnostics.Process.GetCurrentProcess().Id) };
             if (Directory.Exists(data.Folder))
             {
                 Directory.Delete(data.Folder, true);
@@ -124,29 +124,5 @@ namespace IS.DaldeNia.Tests
 
         /// <summary>Строки документа заглушки Word без заголовка.</summary>
         public string[] Word(string template) => File.ReadAllLines(Directory.GetFiles(Folder, template + "*.txt").Single()).Skip(1).ToArray();
-
-        /// <summary>Списанные за период бланки подразделения, как их собирает меню «Отчёты».</summary>
-        public static List<IssuedWriteOff> WrittenOff(long inspectorateId)
-        {
-            return new UnitOfWork(false).Set<SpecialDocumentState>()
-                .Where(x => x.SpecialDocumentStateType_Id == 6 && x.ChangeDate >= Feb1 && x.ChangeDate < Feb29.AddDays(1) && x.Inspector?.Inspectorate_Id == inspectorateId)
-                .Select(x => new { Block = x.SpecialDocument.SpecialDocumentBlock, x.SpecialDocument.Number })
-                .OrderBy(x => x.Block.Subtype.Name).ThenBy(x => x.Block.Serie).ThenBy(x => x.Number)
-                .Select(x => new IssuedWriteOff { SubType = x.Block.Subtype.Name, Serie = x.Block.Serie, Number = x.Number ?? 0, StartNumberBlock = x.Block.StartNumber ?? 0, EndNumberBlock = x.Block.EndNumber ?? 0, Amount = 1, Price = x.Block.Price, Reason = "Списание" })
-                .ToList();
-        }
-
-        /// <summary>Последняя за февраль накладная выдачи в подразделение как накладная торговой организации (меню «Отчёты»).</summary>
-        public static TradingOrganizationIssueWaybill Trading(long inspectorateId)
-        {
-            var waybill = new UnitOfWork(false).Set<InspectorateReceiptInvoiceWaybill>()
-                .Where(x => x.Inspector?.Inspectorate_Id == inspectorateId && x.OperationDate >= Feb1 && x.OperationDate < Feb29.AddDays(1)).OrderBy(x => x.OperationDate).Last();
-            var result = new TradingOrganizationIssueWaybill { Number = waybill.Number, DocumentDate = waybill.DocumentDate, OperationDate = waybill.OperationDate, Inspector = waybill.IssueInspector, ReceivingPerson = waybill.Inspector.FullName };
-            foreach (var block in waybill.InspectorateSpecialDocumentBlock)
-            {
-                result.TradingSpecialDocumentBlock.Add(new TradingSpecialDocumentBlock { Subtype = block.SpecialDocumentBlock.Subtype, Serie = block.SpecialDocumentBlock.Serie, StartNumber = block.StartNumber, EndNumber = block.EndNumber, Price = block.SpecialDocumentBlock.Price });
-            }
-            return result;
-        }
     }
 }

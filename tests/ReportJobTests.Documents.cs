@@ -5,6 +5,7 @@ using IS.DaldeNia.Core.Data.Enums;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
+using IS.DaldeNia.UI.SpecialDocument;
 using Xunit;
 using static IS.DaldeNia.Tests.ReportJobData;
 using M = IS.DaldeNia.UI.SpecialDocument.ViewModels.SpecialDocumentReportManager;
@@ -219,7 +220,7 @@ namespace IS.DaldeNia.Tests
         public void InvoiceTotalsTheWaybillAndSpellsTheSum()
         {
             var d = Build();
-            var waybill = Trading(InspectorateOf(1).Id);
+            var waybill = ReportsMenu.Trading(InspectorateOf(1).Id, Feb1, Feb29);
             M.PrintInvoice(waybill, new Person { Fullname = waybill.ReceivingPerson, Inn = InspectorateOf(1).INN }, Current.Inspector, "1");
             const string t = "PrintInvoice";
             Assert.Equal("5|Региональное управление Гостехнадзора|Петров П.П.|3800000002", d.Cells(t, 1, 71) + "|" + d.Cells(t, 4, 27) + "|" + d.Cells(t, 8, 27) + "|" + d.Cells(t, 10, 112));
@@ -233,7 +234,7 @@ namespace IS.DaldeNia.Tests
         public void TradingWaybillListsBlocksForTheReceiver()
         {
             var d = Build();
-            var waybill = Trading(InspectorateOf(1).Id);
+            var waybill = ReportsMenu.Trading(InspectorateOf(1).Id, Feb1, Feb29);
             M.PrintTraidingOrganizationWayBill(waybill, new Person { Fullname = waybill.ReceivingPerson }, Current.Inspector, Current.Inspectorate.LongPrintName, "1");
             const string t = "PrintReceptInvoiceWayBillForGive";
             Assert.Equal("Петров Пётр Петрович|Петров П.П.", d.Cells(t, 8, 19) + "|" + d.Cells(t, 23, 32));
@@ -246,7 +247,7 @@ namespace IS.DaldeNia.Tests
         public void ConclusionFillsRangesCountAndDate()
         {
             var d = Build();
-            M.PrintConclusion(Trading(InspectorateOf(1).Id), Current.RegionCode);
+            M.PrintConclusion(ReportsMenu.Trading(InspectorateOf(1).Id, Feb1, Feb29), Current.RegionCode);
             Assert.Equal(new[] { "Region: ", "Blanks: АА 000003 - АА 000007, ВВ 000001 - ВВ 000003", "BlankNumber: 8", "Day: 05", "Month: февраля", "Year: 24" },
                 d.Word("Print76IssueBlankToManufacturerConclusion"));
         }
@@ -272,7 +273,7 @@ namespace IS.DaldeNia.Tests
             var inspectorate = InspectorateOf(1);
             M.PrintIssuedWriteOff(inspectorate.Id, Feb1, Feb29, "1", O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName,
                 O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber,
-                O.ComissionEstablismentOrderDate, O.LastWorkingDay, SpecialDocumentPrintReportEnum.WriteOff, WrittenOff(inspectorate.Id));
+                O.ComissionEstablismentOrderDate, O.LastWorkingDay, SpecialDocumentPrintReportEnum.WriteOff, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29));
             const string t = "PrintIssuedWriteOffAct";
             Assert.Equal("АКТ № 1/2|Инспекция Гостехнадзора № 1|Начальник инспекции|Петров П.П.", d.Cells(t, 6, 1) + "|" + d.Cells(t, 11, 9) + "|" + d.Cells(t, 13, 18) + "|" + d.Cells(t, 12, 34));
             Assert.Equal("ГРЗ тип 1|000002|ВВ|Списание|1", d.Cells(t, 27, 1, 8, 13, 17, 28));
@@ -288,7 +289,7 @@ namespace IS.DaldeNia.Tests
             var inspectorate = InspectorateOf(1);
             M.PrintIssuedWriteOffNew(inspectorate, Feb1, Feb29, "1", O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName,
                 O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber,
-                O.ComissionEstablismentOrderDate, O.LastWorkingDay, WrittenOff(inspectorate.Id));
+                O.ComissionEstablismentOrderDate, O.LastWorkingDay, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29));
             const string t = "SpecialDocumentIssuedWriteOffNew";
             Assert.Equal("1/2|29|февраля|Инспекция Гостехнадзора № 1|3800000002", d.Cells(t, 10, 33) + "|" + d.Cells(t, 14, 20, 25) + "|" + d.Cells(t, 15, 10) + "|" + d.Cells(t, 17, 32));
             Assert.Equal("ГРЗ тип 1|000002|ВВ|1|Списание", d.Cells(t, 37, 1, 2, 12, 22, 23));
@@ -302,7 +303,7 @@ namespace IS.DaldeNia.Tests
         {
             var d = Build();
             var inspectorate = InspectorateOf(1);
-            M.PrintIssuedWriteOff63(inspectorate.Id, inspectorate.Name, Current.Inspector.Post + " " + Current.Inspector.InitialsName, Feb1, Feb29, WrittenOff(inspectorate.Id), "1");
+            M.PrintIssuedWriteOff63(inspectorate.Id, inspectorate.Name, Current.Inspector.Post + " " + Current.Inspector.InitialsName, Feb1, Feb29, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29), "1");
             const string t = "PrintIssuedWriteOffAct63";
             Assert.Equal("с 01.02.2024 по 29.02.2024 Инспекция № 1|Сформировал: Главный специалист Иванов И.И.", d.Cells(t, 2, 1) + "|" + d.Cells(t, 3, 1));
             Assert.Equal("1|ГРЗ тип 1|ВВ|2|Списание", d.Cells(t, 6, 1, 2, 3, 4, 5));
@@ -315,7 +316,7 @@ namespace IS.DaldeNia.Tests
             var d = Build();
             var inspectorate = InspectorateOf(1);
             var commission = new[] { new PersonInfo { Post = O.ComissionChiefPost, Name = O.ComissionChiefName }, new PersonInfo { Post = O.ComissionFirstMemberPost, Name = "Петров П.П." } }.ToList();
-            M.PrintActBlankStrong(inspectorate, "1", O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? Feb29, O.LastWorkingDay ?? Feb29, Feb1, Feb29, WrittenOff(inspectorate.Id), commission);
+            M.PrintActBlankStrong(inspectorate, "1", O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? Feb29, O.LastWorkingDay ?? Feb29, Feb1, Feb29, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29), commission);
             const string t = "PrintWriteOffActSamara";
             Assert.Equal("1/2|Инспекция Гостехнадзора № 1|12", d.Cells(t, 8, 83) + "|" + d.Cells(t, 12, 46) + "|" + d.Cells(t, 19, 111));
             Assert.Equal("Комиссия в составе: Председатель Сидоров С.С., Член комиссии Петров П.П.", d.Cells(t, 17, 1));

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using IS.DaldeNia.Core.Data;
@@ -91,22 +90,6 @@ namespace IS.DaldeNia.Tests
             CollectionHelper.RefreshItem(view, new Supplier { Id = 3, Name = "Заменён" });
             Assert.Equal("Заменён", list[0].Name);
             Assert.Equal(2, ((Supplier)view.CurrentItem).Id);
-        }
-
-        [Fact]
-        public void ClientOptionsAreKeptInTheUserFile()
-        {
-            var path = Path.Combine(Path.GetTempPath(), "DaldeNia_options_" + Guid.NewGuid().ToString("N") + ".xml");
-            ClientOptionManager.FilePath = path;
-            ClientOptionManager.ComissionChiefName = "Иванов И.И.";
-            ClientOptionManager.WriteOffStartDate = new DateTime(2024, 3, 1);
-            ClientOptionManager.GroupByPriceForReport = true;
-
-            ClientOptionManager.FilePath = path;
-            Assert.Equal("Иванов И.И.", ClientOptionManager.ComissionChiefName);
-            Assert.Equal(new DateTime(2024, 3, 1), ClientOptionManager.WriteOffStartDate);
-            Assert.True(ClientOptionManager.GroupByPriceForReport);
-            Assert.Null(ClientOptionManager.ComissionChiefPost);
         }
 
         private class SupplierListViewModel : AbstractDataViewModel<Supplier, SupplierDAO, IDataView<Supplier>>

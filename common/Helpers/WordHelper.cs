@@ -1,4 +1,3 @@
-using System.Runtime.InteropServices;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace IS.DaldeNia.UI.Common.Helpers
@@ -26,14 +25,11 @@ namespace IS.DaldeNia.UI.Common.Helpers
             ((Word.Document)doc).FormFields[placeholder].Result = value;
         }
 
-        /// <summary>Показывает Word с документом (он остаётся открытым у пользователя) и отпускает ссылки COM.</summary>
+        /// <summary>Показывает Word с документом (он остаётся открытым у пользователя).</summary>
         public static void ReleaseWord(object app, object doc)
         {
             if (app is Word.Application word)
                 word.Visible = true;
-            foreach (object o in new[] { doc, app })
-                if (o != null && Marshal.IsComObject(o))
-                    Marshal.ReleaseComObject(o);
         }
     }
 }

@@ -115,12 +115,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             }
         }
 
-        /// <summary>DAO на том же контексте.</summary>
-        protected TD GetDAO<TD>() where TD : class
-        {
-            return DaoFactory.GetDAO<TD>(_context);
-        }
-
         /// <summary>Есть ли у пользователя право на таблицу записей.</summary>
         protected bool UserHasRights(string right)
         {

@@ -4,6 +4,7 @@ using System.Linq.Expressions;
 using System.Windows.Forms;
 using System.Windows.Input;
 using IS.DaldeNia.DAL.Common;
+using IS.DaldeNia.Platform.Common;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.Core.Data.Enum;
 
@@ -83,12 +84,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         /// <inheritdoc />
         protected override IView MessageView => _view;
 
-        /// <summary>DAO на том же контексте.</summary>
-        protected TD GetDAO<TD>() where TD : class
-        {
-            return DaoFactory.GetDAO<TD>(_context);
-        }
-
         /// <summary>Имя свойства записи из выражения <c>x => x.Prop</c>.</summary>
         protected string GetPropertyName<TProperty>(Expression<Func<T, TProperty>> property)
         {
@@ -126,12 +121,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             }
             catch (ApplicationException e)
             {
-                var message = e.Message;
-                for (var ex = e.InnerException; ex != null; ex = ex.InnerException)
-                {
-                    message += Environment.NewLine + ex.Message;
-                }
-                _view.ShowMessage("Невозможно сохранить запись: " + message, null, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                _view.ShowMessage("Невозможно сохранить запись: " + e.GetFullMessage(), null, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
             if (exit)

@@ -52,6 +52,12 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         /// <summary>Представление для сообщений.</summary>
         protected abstract IView MessageView { get; }
 
+        /// <summary>DAO на том же контексте.</summary>
+        protected TD GetDAO<TD>() where TD : class
+        {
+            return DaoFactory.GetDAO<TD>(_context);
+        }
+
         /// <summary>
         /// Показывает ошибку проверки (при showWarning и сообщение успешной проверки) и задаёт вопросы результата.
         /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.InteropServices;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IS.DaldeNia.UI.Common.ViewModels
@@ -47,7 +46,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             return (Excel.Worksheet)((Excel.Workbook)workbook).Worksheets[index];
         }
 
-        /// <summary>Показывает Excel с готовой книгой (она остаётся открытой у пользователя) и отпускает ссылки COM.</summary>
+        /// <summary>Показывает Excel с готовой книгой (она остаётся открытой у пользователя).</summary>
         public static void ReleaseExcel(object app, object workbook, object sheet = null, object range = null)
         {
             if (app is Excel.Application excel)
@@ -55,9 +54,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
                 excel.ScreenUpdating = true;
                 excel.Visible = true;
             }
-            foreach (object o in new[] { range, sheet, workbook, app })
-                if (o != null && Marshal.IsComObject(o))
-                    Marshal.ReleaseComObject(o);
         }
 
         /// <summary>Пишет значение в ячейку.</summary>

@@ -19,15 +19,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         /// <summary>false — изменения списка не обновляют представление до включения.</summary>
         bool CollectionChangedEnabled { get; set; }
 
-        /// <summary>Список заменён, дополнен или очищен.</summary>
-        event Action ListCollectionChanged;
-
-        /// <summary>Добавляет элементы в конец списка.</summary>
-        void AddRangeWithoutClear(IEnumerable items);
-
-        /// <summary>Очищает список.</summary>
-        void Clear();
-
         /// <summary>Заменяет содержимое списка элементами items.</summary>
         void Refresh(IEnumerable items);
     }
@@ -45,7 +36,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             _list = list;
         }
 
-        /// <inheritdoc />
+        /// <summary>Список заменён, дополнен или очищен.</summary>
         public event Action ListCollectionChanged;
 
         /// <inheritdoc />
@@ -63,14 +54,14 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             }
         }
 
-        /// <inheritdoc />
+        /// <summary>Добавляет элементы в конец списка.</summary>
         public void AddRangeWithoutClear(IEnumerable items)
         {
             RangeList.Add(_list, items, false);
             Changed();
         }
 
-        /// <inheritdoc />
+        /// <summary>Очищает список.</summary>
         public void Clear()
         {
             _list.Clear();
@@ -109,9 +100,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             _list = list;
             CurrentPosition = _list.Count > 0 ? 0 : -1;
         }
-
-        /// <inheritdoc />
-        public event Action ListCollectionChanged;
 
         /// <inheritdoc />
         public event NotifyCollectionChangedEventHandler CollectionChanged;
@@ -184,20 +172,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
         public IEnumerable SourceCollection => _list;
 
         /// <inheritdoc />
-        public void AddRangeWithoutClear(IEnumerable items)
-        {
-            RangeList.Add(_list, items, false);
-            Changed();
-        }
-
-        /// <inheritdoc />
-        public void Clear()
-        {
-            _list.Clear();
-            Changed();
-        }
-
-        /// <inheritdoc />
         public void Refresh(IEnumerable items)
         {
             RangeList.Add(_list, items, true);
@@ -263,7 +237,6 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             if (_enabled)
             {
                 Refresh();
-                ListCollectionChanged?.Invoke();
             }
         }
 

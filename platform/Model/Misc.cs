@@ -110,23 +110,18 @@ namespace IS.DaldeNia.Platform.Core.Security
     /// </summary>
     public class UserRights
     {
-        public UserRights()
-        {
-            Rights = new List<KeyValuePair<string, string>>();
-        }
+        private readonly List<KeyValuePair<string, string>> _rights = new List<KeyValuePair<string, string>>();
 
-        public List<KeyValuePair<string, string>> Rights { get; }
-
-        /// <summary>Выдать право на таблицу.</summary>
+        /// <summary>Выдать право на таблицу («*» — на все таблицы).</summary>
         public void Add(string table, string right)
         {
-            Rights.Add(new KeyValuePair<string, string>(table, right));
+            _rights.Add(new KeyValuePair<string, string>(table, right));
         }
 
-        /// <summary>Есть ли у пользователя право на таблицу.</summary>
+        /// <summary>Есть ли у пользователя право на таблицу (или на все таблицы).</summary>
         public bool Has(string table, string right)
         {
-            return Rights.Any(x => x.Key == table && x.Value == right);
+            return _rights.Any(x => (x.Key == table || x.Key == "*") && x.Value == right);
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Mask;
+using IS.DaldeNia.UI.Common.ViewModels;
 using IS.DaldeNia.UI.Common.ViewModels.Controls;
 using IS.DaldeNia.UI.Common.WinControls;
 
@@ -66,7 +67,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         }
 
         /// <summary>Заполняет панель видимыми командами панелей модели; недоступные команды серые.</summary>
-        public static void ShowCommands(this ToolStrip toolBar, IEnumerable<BarModel> bars)
+        public static ToolStrip ShowCommands(this ToolStrip toolBar, IEnumerable<BarModel> bars)
         {
             toolBar.Items.Clear();
             foreach (var command in bars.SelectMany(b => b.Commands).Where(c => c != null && c.IsVisible))
@@ -74,6 +75,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 var run = command;
                 toolBar.Items.Add(new ToolStripButton(run.Caption, run.SmallGlyph, (s, e) => run.Execute(null)) { Enabled = run.IsEnabled });
             }
+            return toolBar;
         }
 
         /// <summary>Кнопка команды формы (печать и т. п.).</summary>
@@ -110,6 +112,14 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             {
                 edit.Properties.Mask.EditMask = isTaxiType ? "0000000" : "000000";
             }
+        }
+
+        /// <summary>Показывает запись модели в полях, отдаёт модель кнопкам ОК/Отмена и закрывает поля в режиме просмотра.</summary>
+        public static void Bind<T>(IAbstractEditViewModel<T> viewModel, BindingSource model, EditFormButtonsControl buttons, Control fields)
+        {
+            model.DataSource = viewModel.Model;
+            buttons.ViewModel = viewModel;
+            SetReadOnly(fields, viewModel.IsReadOnly);
         }
 
         /// <summary>Поля формы только для чтения (режим просмотра).</summary>

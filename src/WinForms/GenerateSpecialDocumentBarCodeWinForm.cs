@@ -20,9 +20,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             fields.AddField("Серия", new TextBox { Width = 80 }, "Text", viewModel, "Serie");
             fields.AddField("Номера с", new TextBox { Width = 90 }, "Text", viewModel, "StartNumber");
             fields.AddField("по", new TextBox { Width = 90 }, "Text", viewModel, "EndNumber");
-            var print = new Button { Text = "Печать", AutoSize = true };
-            print.Click += (s, e) => viewModel.Print(ClientOptionManager.TemplatesType);
-            fields.Controls.Add(print);
+            fields.AddButton("Печать", () => viewModel.Print(ClientOptionManager.TemplatesType));
         }
     }
 }

@@ -57,11 +57,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 properties.Length > 1 ? (long?)properties[1] : null);
             _issueInspector.Properties.DataSource = viewModel.RegionInspectorList;
             _inspector.Properties.DataSource = viewModel.InspectorList;
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _grid.ShowRows(viewModel.SpecialDocumentBlockDataCollection);
             _toolBar.ShowCommands(viewModel.BarForSpecialDocumentBlock);
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             viewModel.DataSourceUpdated += (s, e) => ShowRequest(viewModel);
             ShowRequest(viewModel);
             _printButtons.AddButton("Справка к накладной", viewModel.PrintWaybillReference);

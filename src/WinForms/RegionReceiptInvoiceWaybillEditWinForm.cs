@@ -33,11 +33,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _inspector.Properties.DataSource = viewModel.InspectorListCollectionView;
             _supplier.Properties.DataSource = viewModel.SupplierListCollectionView;
             _fields.Controls[_fields.Controls.GetChildIndex(_inspector) - 1].Text = viewModel.LabelInspectoreRole ?? "Получил";
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _grid.ShowRows(viewModel.SpecialDocumentBlockDataCollection);
             _toolBar.ShowCommands(viewModel.BarSpecialDocumentBlock);
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             _printButtons.AddButton("Справка к накладной", viewModel.PrintWaybillReference);
             _printButtons.AddButton("Накладная", viewModel.PrintWayBill).Visible = viewModel.IsVisiblyPrintWayBillButton;
             return viewModel;

@@ -45,8 +45,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            DataGrid.DataSource = _viewModel.DataCollectionHistory.SourceCollection;
-            DataGrid.SetCollection(_viewModel.DataCollectionHistory);
+            DataGrid.ShowRows(_viewModel.DataCollectionHistory);
         }
     }
 }

@@ -49,11 +49,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             var uow = new UnitOfWork(false);
             if (parameters.HasFlag(ReportParameters.Period))
             {
-                AddRow("С даты", _start);
+                _table.AddField("С даты", _start);
             }
             if (parameters.HasFlag(ReportParameters.Period) || parameters.HasFlag(ReportParameters.EndDate))
             {
-                AddRow("По дату", _end);
+                _table.AddField("По дату", _end);
             }
             if (parameters.HasFlag(ReportParameters.Inspectorate))
             {
@@ -64,24 +64,25 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 }
                 items.AddRange(new InspectorateDAO(uow).GetAll().OrderBy(x => x.Code));
                 _inspectorate.DisplayMember = "Name";
-                _inspectorate.DataSource = items;
+                _inspectorate.Items.AddRange(items.ToArray());
                 _inspectorate.SelectedItem = items.OfType<Inspectorate>().FirstOrDefault(x => x.Id == Current.Inspectorate_Id) ?? items[0];
-                AddRow("Подразделение", _inspectorate);
+                _table.AddField("Подразделение", _inspectorate);
             }
             if (parameters.HasFlag(ReportParameters.Month))
             {
                 _month.Items.AddRange(_months);
                 _month.SelectedIndex = DateTime.Today.Month - 1;
-                AddRow("Месяц", _month);
-                AddRow("Год", _year);
+                _table.AddField("Месяц", _month);
+                _table.AddField("Год", _year);
             }
             if (parameters.HasFlag(ReportParameters.Subtype))
             {
                 var items = new List<object> { "(все)" };
                 items.AddRange(new SubtypeDAO(uow).GetAll());
                 _subtype.DisplayMember = "Name";
-                _subtype.DataSource = items;
-                AddRow("Подтип", _subtype);
+                _subtype.Items.AddRange(items.ToArray());
+                _subtype.SelectedIndex = 0;
+                _table.AddField("Подтип", _subtype);
             }
             var ok = new Button { Text = "Сформировать", DialogResult = DialogResult.OK, AutoSize = true };
             var cancel = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel, AutoSize = true };
@@ -105,11 +106,5 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
 
         /// <summary>Выбранный подтип; null — все.</summary>
         public long? SubtypeId => (_subtype.SelectedItem as Subtype)?.Id;
-
-        private void AddRow(string caption, Control editor)
-        {
-            _table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left });
-            _table.Controls.Add(editor);
-        }
     }
 }

@@ -47,10 +47,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 }
             };
             _subtype.Properties.DataSource = viewModel.SubTypeCollection;
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _viewModelSource.DataSource = BindingProxy.Of(viewModel);
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);
             viewModel.PropertyChanged += (s, e) => EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);
             return viewModel;

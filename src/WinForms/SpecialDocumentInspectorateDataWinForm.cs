@@ -12,13 +12,12 @@ using IS.DaldeNia.UI.SpecialDocument.ViewModels;
 namespace IS.DaldeNia.UI.SpecialDocument.WinForms
 {
     /// <summary>
-    /// Бланки, числящиеся за выбранной инспекцией (по умолчанию — своей или с id из первого параметра Execute).
+    /// Бланки, числящиеся за выбранной инспекцией (по умолчанию — своей).
     /// </summary>
     public class SpecialDocumentInspectorateDataWinForm : FakeSpecialDocumentInspectorateDataWinForm
     {
         private readonly ComboBox _inspectorate = new ComboBox { Width = 300, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
         private SpecialDocumentInspectorateDataViewModel _viewModel;
-        private long _inspectorateId;
 
         public SpecialDocumentInspectorateDataWinForm()
         {
@@ -31,10 +30,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
 
         protected override object CreateDataViewModel(DataFormExecuteType executeType, object[] properties)
         {
-            _inspectorateId = properties.Length > 0 ? (long)properties[0] : Current.Inspectorate_Id;
-            _viewModel = properties.Length > 0
-                ? new SpecialDocumentInspectorateDataViewModel(executeType, this, _inspectorateId)
-                : new SpecialDocumentInspectorateDataViewModel(executeType, this);
+            _viewModel = new SpecialDocumentInspectorateDataViewModel(executeType, this);
             var inspectorates = DaoFactory.GetDAO<InspectorateDAO>(_viewModel._context).GetAll();
             _viewModel.InspectorateListCollectionView = new ListCollectionView(inspectorates);
             _inspectorate.DataSource = inspectorates;
@@ -45,9 +41,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            DataGrid.DataSource = _viewModel.SpecialDocumentListCollectionView.SourceCollection;
-            DataGrid.SetCollection(_viewModel.SpecialDocumentListCollectionView);
-            _inspectorate.SelectedItem = _viewModel.InspectorateListCollectionView.Cast<Inspectorate>().FirstOrDefault(i => i.Id == _inspectorateId);
+            DataGrid.ShowRows(_viewModel.SpecialDocumentListCollectionView);
+            _inspectorate.SelectedItem = _viewModel.InspectorateListCollectionView.Cast<Inspectorate>().FirstOrDefault(i => i.Id == Current.Inspectorate_Id);
             _inspectorate.SelectedIndexChanged += (s, a) => Reload();
             Reload();
         }

@@ -36,9 +36,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _viewModel = new SpecialDocumentStateHistoryDataViewModel(executeType, this, properties);
             _specialDocumentId = (long)properties[0];
             _admin.AddField("Пароль администратора", new TextBox { Width = 150, UseSystemPasswordChar = true }, "Text", _viewModel, "PasswordAdmin");
-            var enter = new Button { Text = "Войти", AutoSize = true };
-            enter.Click += (s, e) => EnterAdmin();
-            _admin.Controls.Add(enter);
+            _admin.AddButton("Войти", EnterAdmin);
             return _viewModel;
         }
 
@@ -46,8 +44,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            DataGrid.DataSource = _viewModel.DataCollectionHistory.SourceCollection;
-            DataGrid.SetCollection(_viewModel.DataCollectionHistory);
+            DataGrid.ShowRows(_viewModel.DataCollectionHistory);
         }
 
         private void EnterAdmin()

@@ -32,9 +32,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         {
             var viewModel = new SpecialDocumentStateHistoryEditViewModel(executeType, item, this) { SpecilaDocument_Id = SpecialDocumentId };
             _state.Properties.DataSource = viewModel.listState;
-            _model.DataSource = viewModel.Model;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             return viewModel;
         }
 

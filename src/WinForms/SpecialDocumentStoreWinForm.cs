@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
@@ -11,7 +10,6 @@ using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common.ViewModels;
-using IS.DaldeNia.UI.Common.ViewModels.Controls;
 using IS.DaldeNia.UI.Common.Views;
 using IS.DaldeNia.UI.Common.WinControls;
 using IS.DaldeNia.UI.Common.WinForms;
@@ -68,7 +66,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             var split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal };
             split.Panel1.Controls.Add(remains);
             split.Panel2.Controls.Add(forms);
-            split.Panel2.Controls.Add(ToolBar(vm.BarSpecialDocument));
+            split.Panel2.Controls.Add(new ToolStrip().ShowCommands(vm.BarSpecialDocument));
             _store.Controls.Add(split);
             var fields = _store.AddFieldsPanel();
             var remainsPicker = fields.AddField("Остатки", Picker(vm.InspectorateRemiensListCollectionView, vm.IsRegion ? "Регион и все инспекции" : null,
@@ -78,7 +76,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 i => vm.SelectedInspectorateBlanks = (Inspectorate)i));
             fields.AddField("С", new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short }, "Value", vm, "StartDate");
             fields.AddField("по", new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short }, "Value", vm, "EndDate");
-            AddButton(fields, "Обновить", () =>
+            fields.AddButton("Обновить", () =>
             {
                 vm.RefreshAllSpecialDocumentListCollectionView();
                 vm.RefreshSpecialDocumentListCollectionView(null);
@@ -88,7 +86,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
 
             var found = Grid(vm.SpecialDocumentSearchResultListCollectionView, FormColumns, true, vm.ssHistory);
             _search.Controls.Add(found);
-            _search.Controls.Add(ToolBar(vm.BarSearchSpecialDocument));
+            _search.Controls.Add(new ToolStrip().ShowCommands(vm.BarSearchSpecialDocument));
             var search = _search.AddFieldsPanel();
             search.AddField("Наименование", new TextBox { Width = 150 }, "Text", vm, "SearchSpecialDocumentName");
             search.AddField("Серия", new TextBox { Width = 70 }, "Text", vm, "SearchSpecialDocumentSerie");
@@ -99,7 +97,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             search.AddField("Инспекция", Picker(vm.InspectorateSearchResultListCollectionView, "Все", null, i => vm.SearchSpecialDocumentInspectorate = (Inspectorate)i));
             search.AddField("С", new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short }, "Value", vm, "StartDateSearch");
             search.AddField("по", new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short }, "Value", vm, "EndDateSearch");
-            AddButton(search, "Найти", vm.StartSearch);
+            search.AddButton("Найти", vm.StartSearch);
             vm.ssEventToSelectVisible += () => ToggleAll(vm.SpecialDocumentSearchResultListCollectionView, found);
             vm.ssEventToRefreshGrid += () => CommitTicks(found);
             return vm;
@@ -109,8 +107,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         {
             var grid = new DataGridControl { Dock = DockStyle.Fill, MainView = new GridView { OptionsBehavior = { Editable = ticks } } };
             grid.SetColumns(columns.Split('|'));
-            grid.DataSource = collection.SourceCollection;
-            grid.SetCollection(collection);
+            grid.ShowRows(collection);
             grid.DoubleClick += (s, e) => open();
             Inner(grid).CellBeginEdit += (s, e) => e.Cancel = ((GridColumn)Inner(grid).Columns[e.ColumnIndex].Tag).FieldName != "Pick";
             return grid;
@@ -147,23 +144,6 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             picker.SelectedItem = selected ?? (nullText != null ? (object)nullText : null);
             picker.SelectedIndexChanged += (s, e) => select(picker.SelectedItem is string ? null : picker.SelectedItem);
             return picker;
-        }
-
-        private static ToolStrip ToolBar(IEnumerable<BarModel> bars)
-        {
-            var strip = new ToolStrip();
-            foreach (var command in bars.SelectMany(b => b.Commands))
-            {
-                strip.Items.Add(new ToolStripButton(command.Caption, command.SmallGlyph, (s, e) => command.Execute(null)) { Enabled = command.IsEnabled });
-            }
-            return strip;
-        }
-
-        private static void AddButton(Control panel, string text, Action action)
-        {
-            var button = new Button { Text = text, AutoSize = true };
-            button.Click += (s, e) => action();
-            panel.Controls.Add(button);
         }
     }
 }

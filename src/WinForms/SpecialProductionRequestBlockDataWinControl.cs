@@ -34,6 +34,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 {
                     _grid.ShowRows(value.DataCollection);
                     _toolBar.ShowCommands(value.Bars);
+                    value.CollectionRefreshed += (s, e) => _toolBar.ShowCommands(value.Bars);
                 }
             }
         }

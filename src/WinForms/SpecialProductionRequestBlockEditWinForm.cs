@@ -28,9 +28,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         {
             var viewModel = new SpecialProductionRequestBlockEditViewModel(executeType, item, this);
             _subtype.Properties.DataSource = viewModel.SubtypeCollection;
-            _model.DataSource = viewModel.Model;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             return viewModel;
         }
 

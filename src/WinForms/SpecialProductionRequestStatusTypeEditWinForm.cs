@@ -26,9 +26,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         protected override IAbstractEditViewModel<SpecialProductionRequestStatusType> CreateEditViewModel(ExecuteType executeType, SpecialProductionRequestStatusType item, object[] properties)
         {
             var viewModel = new SpecialProductionRequestStatusTypeEditViewModel(executeType, item, this);
-            _model.DataSource = viewModel.Model;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             return viewModel;
         }
 

@@ -30,11 +30,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         {
             var viewModel = new SubtypeEditViewModel(executeType, item, this, (bool)properties[0]);
             _type.Properties.DataSource = viewModel.ListSpecialDocumentType;
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _viewModelSource.DataSource = BindingProxy.Of(viewModel);
             _type.Enabled = viewModel.IsEditMainFields;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             return viewModel;
         }
 

@@ -29,9 +29,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         {
             var viewModel = new SurrenderedGrzEditViewModel(executeType, item, this);
             _subtype.Properties.DataSource = viewModel.SubTypeCollection;
-            _model.DataSource = viewModel.Model;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _fields.AddButton("Очистить серию", () =>
             {
                 viewModel.ClearSerie();

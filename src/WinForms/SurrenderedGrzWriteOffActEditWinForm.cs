@@ -28,12 +28,10 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         protected override IAbstractEditViewModel<SurrenderedGrzWriteOffAct> CreateEditViewModel(ExecuteType executeType, SurrenderedGrzWriteOffAct item, object[] properties)
         {
             var viewModel = new SurrenderedGrzWriteOffActEditViewModel(executeType, item, this);
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _grid.ShowRows(viewModel.WriteOffItemDataCollection);
             _toolBar.ShowCommands(viewModel.Bars);
             _toolBar.Enabled = !viewModel.IsReadOnly;
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             _printButtons.AddButton("Печать акта", viewModel.PrintWriteOff);
             _printButtons.AddButton("Акт (приказ № 52)", viewModel.PrintWriteOffOrder52);
             return viewModel;

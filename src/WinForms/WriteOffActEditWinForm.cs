@@ -39,11 +39,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _regionInspector.Properties.DataSource = viewModel.RegionInspectorListCollectionView;
             _writeOffType.Properties.DataSource = viewModel.TypeOffWriteOffListCollectionView;
             _fields.Controls[_fields.Controls.GetChildIndex(_inspector) - 1].Text = viewModel.LabelInspectoreRole ?? "Сотрудник";
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _grid.ShowRows(viewModel.WriteOffItemDataCollection);
             _toolBar.ShowCommands(viewModel.BarWriteOffItem);
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             _printButtons.AddButton("Акт списания", () => viewModel.PrintWriteOffCommand.Execute(null));
             _printButtons.AddButton("Справка", viewModel.PrintWriteOffReference);
             _printButtons.AddButton("Испорченные", viewModel.PrintSpoil);

@@ -28,9 +28,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _fields.AddField("по", new DateTimePicker { Width = 110, Format = DateTimePickerFormat.Short }, "Value", viewModel, "EndDate");
             _fields.AddField("Инспекция", new ComboBox { Width = 250, DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name",
                 DataSource = viewModel.InspectorateList.SourceCollection }, "SelectedItem", viewModel, "Inspectorate");
-            var all = new Button { Text = "Все инспекции", AutoSize = true };
-            all.Click += (s, e) => viewModel.Refresh1();
-            _fields.Controls.Add(all);
+            _fields.AddButton("Все инспекции", viewModel.Refresh1);
             return viewModel;
         }
     }

@@ -45,10 +45,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             // Блоки перечитываются при смене подтипа в тот же список: выбор перестраивается по новым строкам.
             viewModel.SpecilaDocumentBlockCollection.ListCollectionChanged +=
                 () => _block.Properties.DataSource = viewModel.SpecilaDocumentBlockCollection.SourceCollection;
-            _model.DataSource = viewModel.Model;
+            EditFormHelper.Bind(viewModel, _model, _buttons, _fields);
             _viewModelSource.DataSource = BindingProxy.Of(viewModel);
-            _buttons.ViewModel = viewModel;
-            EditFormHelper.SetReadOnly(_fields, viewModel.IsReadOnly);
             EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);
             viewModel.PropertyChanged += (s, e) => EditFormHelper.SetNumberMask(viewModel.IsTaxiType, _startNumber, _endNumber);
             return viewModel;

@@ -20,13 +20,26 @@ namespace DevExpress.Utils
     public enum DefaultBoolean { Default, True, False }
 
     /// <summary>Положение подписи элемента разметки.</summary>
-    public enum Locations { Default, Left, Top }
+    public enum Locations { Default, Top }
 
     /// <summary>Тип форматирования колонки.</summary>
-    public enum FormatType { None, Numeric, DateTime }
+    public enum FormatType { None }
 
     /// <summary>Горизонтальное выравнивание.</summary>
-    public enum HorzAlignment { Default, Near, Center, Far }
+    public enum HorzAlignment { Near }
+
+    /// <summary>Коллекция с добавлением массива элементов.</summary>
+    public class AddRangeCollection<T> : Collection<T>
+    {
+        /// <summary>Добавить элементы.</summary>
+        public void AddRange(T[] items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
+    }
 
     /// <summary>Чтение значений по пути свойств ("A.B.C") и приведение источников данных к списку.</summary>
     internal static class MemberPath
@@ -165,7 +178,7 @@ namespace DevExpress.XtraEditors.Mask
 namespace DevExpress.XtraEditors.Controls
 {
     /// <summary>Вид кнопки редактора.</summary>
-    public enum ButtonPredefines { Combo, Undo, Ellipsis }
+    public enum ButtonPredefines { Combo, Undo }
 
     /// <summary>Кнопка редактора.</summary>
     public class EditorButton
@@ -181,28 +194,13 @@ namespace DevExpress.XtraEditors.Controls
     }
 
     /// <summary>Кнопки редактора.</summary>
-    public class EditorButtonCollection : Collection<EditorButton>
+    public class EditorButtonCollection : AddRangeCollection<EditorButton>
     {
         internal event EventHandler Changed;
-
-        /// <summary>Добавить кнопки.</summary>
-        public void AddRange(EditorButton[] buttons)
-        {
-            foreach (var button in buttons)
-            {
-                Add(button);
-            }
-        }
 
         protected override void InsertItem(int index, EditorButton item)
         {
             base.InsertItem(index, item);
-            Changed?.Invoke(this, EventArgs.Empty);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            base.RemoveItem(index);
             Changed?.Invoke(this, EventArgs.Empty);
         }
     }
@@ -230,31 +228,14 @@ namespace DevExpress.XtraEditors.Controls
         public LookUpColumnInfo(string fieldName, string caption, int width, FormatType formatType, string formatString, bool visible, HorzAlignment alignment)
         {
             FieldName = fieldName;
-            Caption = caption;
             Visible = visible;
         }
 
         /// <summary>Поле строки.</summary>
         public string FieldName { get; }
 
-        /// <summary>Заголовок.</summary>
-        public string Caption { get; }
-
         /// <summary>Видимость.</summary>
         public bool Visible { get; }
-    }
-
-    /// <summary>Колонки выпадающего списка.</summary>
-    public class LookUpColumnInfoCollection : Collection<LookUpColumnInfo>
-    {
-        /// <summary>Добавить колонки.</summary>
-        public void AddRange(LookUpColumnInfo[] columns)
-        {
-            foreach (var column in columns)
-            {
-                Add(column);
-            }
-        }
     }
 
     /// <summary>Аргументы получения текста значения.</summary>
@@ -357,11 +338,6 @@ namespace DevExpress.XtraEditors.Repository
         public CharacterCasing CharacterCasing { get => _characterCasing; set { _characterCasing = value; OnChanged(); } }
     }
 
-    /// <summary>Настройки многострочного редактора.</summary>
-    public class RepositoryItemMemoEdit : RepositoryItemTextEdit
-    {
-    }
-
     /// <summary>Настройки редактора с кнопками.</summary>
     public class RepositoryItemButtonEdit : RepositoryItemTextEdit
     {
@@ -375,20 +351,8 @@ namespace DevExpress.XtraEditors.Repository
         public EditorButtonCollection Buttons { get; } = new EditorButtonCollection();
     }
 
-    /// <summary>Настройки редактора с выпадающей частью.</summary>
-    public class RepositoryItemPopupBase : RepositoryItemButtonEdit
-    {
-        /// <summary>Открытие выпадающей части (sender — редактор).</summary>
-        public event EventHandler Popup;
-
-        internal void RaisePopup(BaseEdit editor)
-        {
-            Popup?.Invoke(editor, EventArgs.Empty);
-        }
-    }
-
     /// <summary>Настройки редактора выбора из списка.</summary>
-    public class RepositoryItemLookUpEditBase : RepositoryItemPopupBase
+    public class RepositoryItemLookUpEditBase : RepositoryItemButtonEdit
     {
         private object _dataSource;
         private string _displayMember;
@@ -427,6 +391,14 @@ namespace DevExpress.XtraEditors.Repository
         /// <summary>Можно ли выбрать пустое значение.</summary>
         public DefaultBoolean AllowNullInput { get => _allowNullInput; set { _allowNullInput = value; OnChanged(); } }
 
+        /// <summary>Открытие выпадающей части (sender — редактор).</summary>
+        public event EventHandler Popup;
+
+        internal void RaisePopup(BaseEdit editor)
+        {
+            Popup?.Invoke(editor, EventArgs.Empty);
+        }
+
         internal object GetValue(object row)
         {
             return string.IsNullOrEmpty(_valueMember) ? row : MemberPath.GetValue(row, _valueMember);
@@ -448,7 +420,7 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemLookUpEdit : RepositoryItemLookUpEditBase
     {
         /// <summary>Колонки списка (первая видимая показывается, если не задан DisplayMember).</summary>
-        public LookUpColumnInfoCollection Columns { get; } = new LookUpColumnInfoCollection();
+        public AddRangeCollection<LookUpColumnInfo> Columns { get; } = new AddRangeCollection<LookUpColumnInfo>();
 
         /// <summary>Показывать заголовок колонок.</summary>
         public bool ShowHeader { get; set; } = true;
@@ -472,20 +444,8 @@ namespace DevExpress.XtraEditors.Repository
     /// <summary>Настройки редактора выбора из списка с таблицей в выпадающей части.</summary>
     public class RepositoryItemGridLookUpEdit : RepositoryItemLookUpEditBase
     {
-        private GridView _view;
-
-        /// <summary>Создать настройки.</summary>
-        public RepositoryItemGridLookUpEdit()
-        {
-            View = new GridView();
-        }
-
         /// <summary>Таблица выпадающей части.</summary>
-        public GridView View
-        {
-            get => _view;
-            set => _view = value ?? new GridView();
-        }
+        public GridView View { get; set; } = new GridView();
 
         internal override string GetRowText(object row)
         {
@@ -493,12 +453,12 @@ namespace DevExpress.XtraEditors.Repository
             {
                 return base.GetRowText(row);
             }
-            if (_view.Columns.Count == 0)
+            if (View.Columns.Count == 0)
             {
-                _view.PopulateColumns(MemberPath.ItemType(DataSource));
+                View.PopulateColumns(MemberPath.ItemType(DataSource));
             }
-            var cellValue = _view.Columns.Count == 0 ? row : MemberPath.GetValue(row, _view.Columns[0].FieldName);
-            var text = _view.GetCellText(cellValue, Convert.ToString(cellValue, CultureInfo.CurrentCulture));
+            var cellValue = View.Columns.Count == 0 ? row : MemberPath.GetValue(row, View.Columns[0].FieldName);
+            var text = View.GetCellText(cellValue, Convert.ToString(cellValue, CultureInfo.CurrentCulture));
             return GetDisplayText(GetValue(row), text);
         }
 
@@ -759,13 +719,10 @@ namespace DevExpress.XtraEditors
     public class MemoEdit : TextEdit
     {
         /// <summary>Создать редактор.</summary>
-        public MemoEdit() : base(new RepositoryItemMemoEdit(), new TextBox { Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical })
+        public MemoEdit() : base(new RepositoryItemTextEdit(), new TextBox { Multiline = true, AcceptsReturn = true, ScrollBars = ScrollBars.Vertical })
         {
             Editor.Dock = DockStyle.None;
         }
-
-        /// <summary>Настройки редактора.</summary>
-        public new RepositoryItemMemoEdit Properties => (RepositoryItemMemoEdit)Item;
 
         protected override void OnLayout(LayoutEventArgs levent)
         {
@@ -779,11 +736,6 @@ namespace DevExpress.XtraEditors
     public class ButtonEdit : TextEdit
     {
         private readonly FlowLayoutPanel _buttons = new FlowLayoutPanel { Dock = DockStyle.Right, AutoSize = true, WrapContents = false, Margin = Padding.Empty };
-
-        /// <summary>Создать редактор.</summary>
-        public ButtonEdit() : this(new RepositoryItemButtonEdit(), new TextBox())
-        {
-        }
 
         /// <summary>Создать редактор с заданными настройками над элементом ввода.</summary>
         protected ButtonEdit(RepositoryItemButtonEdit item, Control editor) : base(item, editor)
@@ -836,7 +788,7 @@ namespace DevExpress.XtraEditors
                 var pressed = button;
                 var control = new Button
                 {
-                    Text = pressed.Kind == ButtonPredefines.Undo ? "<" : pressed.Kind == ButtonPredefines.Combo ? "v" : "...",
+                    Text = pressed.Kind == ButtonPredefines.Undo ? "<" : "v",
                     Size = new Size(20, 20),
                     Margin = Padding.Empty,
                     Padding = Padding.Empty,
@@ -954,11 +906,6 @@ namespace DevExpress.XtraEditors
     /// <summary>Выбор из списка с таблицей в выпадающей части (редактор ячейки таблицы).</summary>
     public class GridLookUpEdit : LookUpEdit
     {
-        /// <summary>Создать редактор.</summary>
-        public GridLookUpEdit() : this(new RepositoryItemGridLookUpEdit())
-        {
-        }
-
         internal GridLookUpEdit(RepositoryItemGridLookUpEdit item) : base(item)
         {
         }

@@ -1,7 +1,6 @@
 // Replacement of the DevExpress grid written for this project on System.Windows.Forms.DataGridView (not DevExpress code).
 using System;
 using System.Collections;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
@@ -16,7 +15,7 @@ using DevExpress.XtraGrid.Views.Grid;
 namespace DevExpress.XtraGrid.Columns
 {
     /// <summary>Закрепление колонки.</summary>
-    public enum FixedStyle { None, Left, Right }
+    public enum FixedStyle { None, Left }
 
     /// <summary>Колонка таблицы: поле строки (допускается путь "A.B"), подпись, порядок и редактор.</summary>
     public class GridColumn : Component
@@ -44,19 +43,6 @@ namespace DevExpress.XtraGrid.Columns
 
         /// <summary>Закрепление (Left — колонка не прокручивается).</summary>
         public FixedStyle Fixed { get; set; }
-    }
-
-    /// <summary>Колонки таблицы.</summary>
-    public class GridColumnCollection : Collection<GridColumn>
-    {
-        /// <summary>Добавить колонки.</summary>
-        public void AddRange(GridColumn[] columns)
-        {
-            foreach (var column in columns)
-            {
-                Add(column);
-            }
-        }
     }
 }
 
@@ -110,10 +96,10 @@ namespace DevExpress.XtraGrid.Views.Base
 namespace DevExpress.XtraGrid.Views.Grid
 {
     /// <summary>Показ подвала групп.</summary>
-    public enum GroupFooterShowMode { Hidden, VisibleIfExpanded, VisibleAlways }
+    public enum GroupFooterShowMode { Hidden, VisibleAlways }
 
     /// <summary>Рамка фокуса.</summary>
-    public enum DrawFocusRectStyle { None, CellFocus, RowFocus }
+    public enum DrawFocusRectStyle { CellFocus, RowFocus }
 
     /// <summary>Поведение таблицы.</summary>
     public class GridOptionsBehavior
@@ -149,7 +135,7 @@ namespace DevExpress.XtraGrid.Views.Grid
     public class GridView : BaseView
     {
         /// <summary>Колонки.</summary>
-        public GridColumnCollection Columns { get; } = new GridColumnCollection();
+        public AddRangeCollection<GridColumn> Columns { get; } = new AddRangeCollection<GridColumn>();
 
         /// <summary>Показ подвала групп.</summary>
         public GroupFooterShowMode GroupFooterShowMode { get; set; }
@@ -233,33 +219,11 @@ namespace DevExpress.XtraGrid.Views.Grid
 
 namespace DevExpress.XtraGrid
 {
-    /// <summary>Представления таблицы.</summary>
-    public class BaseViewCollection : Collection<BaseView>
-    {
-        /// <summary>Добавить представления.</summary>
-        public void AddRange(BaseView[] views)
-        {
-            foreach (var view in views)
-            {
-                Add(view);
-            }
-        }
-    }
-
     /// <summary>Редакторы ячеек таблицы.</summary>
-    public class RepositoryItemCollection : Collection<RepositoryItem>
+    public class RepositoryItemCollection : AddRangeCollection<RepositoryItem>
     {
         /// <summary>Редактор по имени (null — нет такого).</summary>
         public RepositoryItem this[string name] => this.FirstOrDefault(i => i.Name == name);
-
-        /// <summary>Добавить редакторы.</summary>
-        public void AddRange(RepositoryItem[] items)
-        {
-            foreach (var item in items)
-            {
-                Add(item);
-            }
-        }
     }
 
     /// <summary>Таблица: строки DataSource в колонках MainView; ячейки со списочным ColumnEdit правятся выпадающим списком.</summary>
@@ -333,7 +297,7 @@ namespace DevExpress.XtraGrid
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
 
         /// <summary>Все представления таблицы.</summary>
-        public BaseViewCollection ViewCollection { get; } = new BaseViewCollection();
+        public AddRangeCollection<BaseView> ViewCollection { get; } = new AddRangeCollection<BaseView>();
 
         internal int FocusedRow
         {

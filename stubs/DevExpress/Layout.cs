@@ -1,7 +1,6 @@
 // Replacement of the DevExpress layout control written for this project on System.Windows.Forms (not DevExpress code).
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
@@ -210,7 +209,6 @@ namespace DevExpress.XtraLayout
     /// <summary>Элемент разметки: положение, размер и подпись.</summary>
     public class BaseLayoutItem : Component, ISupportInitialize
     {
-        private string _text;
         private bool _textVisible = true;
         private LayoutVisibility _visibility;
         private Label _caption;
@@ -231,18 +229,7 @@ namespace DevExpress.XtraLayout
         public int Height => Size.Height;
 
         /// <summary>Подпись.</summary>
-        public string Text
-        {
-            get => _text;
-            set
-            {
-                _text = value;
-                if (_caption != null)
-                {
-                    _caption.Text = value;
-                }
-            }
-        }
+        public string Text { get; set; }
 
         /// <summary>Размер подписи (ширина — место под подпись).</summary>
         public Size TextSize { get; set; }
@@ -286,7 +273,7 @@ namespace DevExpress.XtraLayout
         internal virtual void Arrange(LayoutControl owner, Rectangle bounds)
         {
             var inner = Rectangle.Inflate(bounds, -2, -2);
-            if (!_textVisible || string.IsNullOrEmpty(_text))
+            if (!_textVisible || string.IsNullOrEmpty(Text))
             {
                 SetCaption(null, Rectangle.Empty);
                 return;
@@ -309,7 +296,7 @@ namespace DevExpress.XtraLayout
 
         internal int MeasureCaption(Control owner)
         {
-            return string.IsNullOrEmpty(_text) ? 0 : TextRenderer.MeasureText(_text, owner.Font).Width + 4;
+            return string.IsNullOrEmpty(Text) ? 0 : TextRenderer.MeasureText(Text, owner.Font).Width + 4;
         }
 
         internal void SetCaption(LayoutControl owner, Rectangle bounds)
@@ -330,7 +317,7 @@ namespace DevExpress.XtraLayout
             {
                 owner.Controls.Add(_caption);
             }
-            _caption.Text = _text;
+            _caption.Text = Text;
             _caption.Bounds = bounds;
             _caption.Visible = true;
         }
@@ -351,22 +338,13 @@ namespace DevExpress.XtraLayout
     }
 
     /// <summary>Элементы группы.</summary>
-    public class LayoutItemCollection : Collection<BaseLayoutItem>
+    public class LayoutItemCollection : AddRangeCollection<BaseLayoutItem>
     {
         private readonly LayoutControlGroup _group;
 
         internal LayoutItemCollection(LayoutControlGroup group)
         {
             _group = group;
-        }
-
-        /// <summary>Добавить элементы.</summary>
-        public void AddRange(BaseLayoutItem[] items)
-        {
-            foreach (var item in items)
-            {
-                Add(item);
-            }
         }
 
         protected override void InsertItem(int index, BaseLayoutItem item)

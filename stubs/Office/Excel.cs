@@ -14,7 +14,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         private bool _visible;
 
-        /// <summary>Стиль ссылок (A1/R1C1); dynamic, как у COM.</summary>
+        /// <summary>Стиль ссылок; dynamic, как у COM.</summary>
         public dynamic ReferenceStyle { get; set; } = XlReferenceStyle.xlA1;
         /// <summary>Показывать ли предупреждения.</summary>
         public bool DisplayAlerts { get; set; } = true;
@@ -49,8 +49,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>Открывает новую книгу по шаблону: шаблонов нет, книга пустая и называется по имени шаблона с номером.</summary>
         public Workbook Add(object Template = null)
         {
-            string name = Template == null ? "Книга" : Path.GetFileNameWithoutExtension(Template.ToString().Replace('\\', '/'));
-            var wb = new Workbook(name + (Items.Count + 1));
+            var wb = new Workbook(StandInOutput.NewName(Template, "Книга", Items.Count + 1));
             Items.Add(wb);
             return wb;
         }
@@ -199,8 +198,6 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <summary>Число ячеек, а у Rows/Columns — строк/столбцов.</summary>
         public int Count => _countBy == CountRows ? R2 - R1 + 1 : _countBy == CountColumns ? C2 - C1 + 1 : (R2 - R1 + 1) * (C2 - C1 + 1);
-        /// <summary>Номер первой строки.</summary>
-        public int Row => R1;
         /// <summary>Номер первого столбца.</summary>
         public int Column => C1;
         /// <summary>Строки диапазона.</summary>
@@ -370,7 +367,7 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>Стиль ссылок.</summary>
-    public enum XlReferenceStyle { xlA1 = 1, xlR1C1 = -4150 }
+    public enum XlReferenceStyle { xlA1 = 1 }
     /// <summary>Выравнивание по горизонтали.</summary>
     public enum XlHAlign { xlHAlignCenter = -4108, xlHAlignLeft = -4131, xlHAlignRight = -4152 }
     /// <summary>Выравнивание по вертикали.</summary>
@@ -380,9 +377,9 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>Края и внутренние линии диапазона.</summary>
     public enum XlBordersIndex { xlEdgeLeft = 7, xlEdgeTop = 8, xlEdgeBottom = 9, xlEdgeRight = 10, xlInsideVertical = 11, xlInsideHorizontal = 12 }
     /// <summary>Тип линии.</summary>
-    public enum XlLineStyle { xlContinuous = 1, xlLineStyleNone = -4142 }
+    public enum XlLineStyle { xlContinuous = 1 }
     /// <summary>Толщина линии.</summary>
-    public enum XlBorderWeight { xlThin = 2, xlMedium = -4138, xlThick = 4 }
+    public enum XlBorderWeight { xlThin = 2, xlMedium = -4138 }
     /// <summary>Сдвиг при вставке.</summary>
     public enum XlInsertShiftDirection { xlShiftDown = -4121 }
     /// <summary>Откуда берётся формат вставленных строк.</summary>
@@ -391,6 +388,12 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>Запись листов и документов заглушки в текстовые файлы.</summary>
     internal static class StandInOutput
     {
+        /// <summary>Имя новой книги или документа: имя файла шаблона (или fallback) с номером.</summary>
+        internal static string NewName(object template, string fallback, int number)
+        {
+            return (template == null ? fallback : Path.GetFileNameWithoutExtension(template.ToString().Replace('\\', '/'))) + number;
+        }
+
         internal static void Write(string fileName, string header, IEnumerable<string> lines)
         {
             string folder = Environment.GetEnvironmentVariable("DALDENIA_REPORTS");

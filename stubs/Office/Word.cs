@@ -1,7 +1,6 @@
 // Заглушка (stand-in) Word: не настоящий Word и не COM. Документы и значения полей шаблона хранятся в памяти;
 // когда Word делают видимым, каждый открытый документ записывается простым текстом в папку DALDENIA_REPORTS.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Microsoft.Office.Interop.Excel;
 
@@ -40,8 +39,7 @@ namespace Microsoft.Office.Interop.Word
         /// <summary>Открывает новый документ по шаблону: шаблонов нет, документ пустой и называется по имени шаблона с номером.</summary>
         public Document Add(object Template = null)
         {
-            string name = Template == null ? "Документ" : Path.GetFileNameWithoutExtension(Template.ToString().Replace('\\', '/'));
-            var doc = new Document(name + (Items.Count + 1));
+            var doc = new Document(StandInOutput.NewName(Template, "Документ", Items.Count + 1));
             Items.Add(doc);
             return doc;
         }

@@ -8,13 +8,13 @@ namespace MessagingToolkit.QRCode.Codec
     public class QRCodeEncoder
     {
         /// <summary>Режим кодирования.</summary>
-        public enum ENCODE_MODE { ALPHA_NUMERIC, NUMERIC, BYTE }
+        public enum ENCODE_MODE { BYTE }
 
         /// <summary>Уровень коррекции ошибок.</summary>
         public enum ERROR_CORRECTION { L, M, Q, H }
 
-        /// <summary>Режим кодирования (BYTE — байтами).</summary>
-        public ENCODE_MODE QRCodeEncodeMode { get; set; } = ENCODE_MODE.BYTE;
+        /// <summary>Режим кодирования: есть только байтовый.</summary>
+        public ENCODE_MODE QRCodeEncodeMode { get; set; }
         /// <summary>Пикселей на модуль.</summary>
         public int QRCodeScale { get; set; } = 4;
         /// <summary>Уровень коррекции ошибок.</summary>
@@ -24,7 +24,7 @@ namespace MessagingToolkit.QRCode.Codec
         public Bitmap Encode(string content)
         {
             var ecc = (QRCodeGenerator.ECCLevel)(int)QRCodeErrorCorrect;
-            using (QRCodeData data = QRCodeGenerator.GenerateQrCode(content, ecc, QRCodeEncodeMode == ENCODE_MODE.BYTE, false, QRCodeGenerator.EciMode.Default, 7))
+            using (QRCodeData data = QRCodeGenerator.GenerateQrCode(content, ecc, true, false, QRCodeGenerator.EciMode.Default, 7))
             using (var code = new QRCoder.QRCode(data))
                 return code.GetGraphic(QRCodeScale, Color.Black, Color.White, false);
         }

@@ -70,13 +70,10 @@ namespace IS.DaldeNia.UI.Common.ViewModels.Controls
     /// <summary>Значки панели инструментов.</summary>
     public static class BarIconHelper
     {
-        /// <summary>Папка значков (по умолчанию Images рядом с программой).</summary>
-        public static string IconsFolder { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
-
-        /// <summary>Значок по пути вида /Images/Icons16/x_16.png; нет файла — пустой значок того же размера.</summary>
+        /// <summary>Значок по пути вида /Images/Icons16/x_16.png рядом с программой; нет файла — пустой значок того же размера.</summary>
         public static Image GetGlyph(string path)
         {
-            var file = Path.Combine(IconsFolder, path.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('/').Replace('/', Path.DirectorySeparatorChar));
             if (File.Exists(file))
             {
                 return Image.FromFile(file);

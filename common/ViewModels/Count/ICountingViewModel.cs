@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using IS.DaldeNia.UI.Common.Infrastructure.Count;
 
@@ -9,11 +8,5 @@ namespace IS.DaldeNia.UI.Common.ViewModels.Count
     {
         /// <summary>Счётчики.</summary>
         IEnumerable<TotalCountable> DataSource { get; }
-
-        /// <summary>Счётчики обновлены.</summary>
-        event EventHandler<TotalCountableEventArgs> DataSourceUpdated;
-
-        /// <summary>Модель закрывается.</summary>
-        event EventHandler Closing;
     }
 }

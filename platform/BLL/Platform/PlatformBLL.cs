@@ -59,7 +59,7 @@ namespace IS.DaldeNia.Platform.BLL
         protected Inspector CurrentInspector => Context.Set<Inspector>().FirstOrDefault(x => x.Id == Current.Inspector_Id);
 
         /// <summary>Есть ли у пользователя право right на таблицу сущности (или на все таблицы).</summary>
-        protected bool HasRight(string right) => UserRights != null && (UserRights.Has(typeof(T).Name, right) || UserRights.Has("*", right));
+        protected bool HasRight(string right) => UserRights != null && UserRights.Has(typeof(T).Name, right);
 
         /// <summary>Одна и та же запись: тот же объект или тот же сохранённый Id.</summary>
         protected static bool Same(DomainObject a, DomainObject b) => a != null && b != null && (ReferenceEquals(a, b) || a.Id != 0 && a.Id == b.Id);
@@ -183,17 +183,13 @@ namespace IS.DaldeNia.Platform.BLL.Param
     }
 
     /// <summary>
-    /// Параметры запроса из строки вида "имя=значение;имя=значение" ("" — без параметров).
+    /// Параметры запроса удаления; модуль передаёт "" — параметров нет, и удаление их не читает.
     /// </summary>
     public class QueryParamDeserialize
     {
         public QueryParamDeserialize(string serialized)
         {
-            Values = (serialized ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(x => x.Split(new[] { '=' }, 2)).ToDictionary(x => x[0].Trim(), x => x.Length > 1 ? x[1].Trim() : string.Empty);
         }
-
-        public IReadOnlyDictionary<string, string> Values { get; }
     }
 
     /// <summary>

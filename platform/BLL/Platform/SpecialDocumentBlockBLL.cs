@@ -85,7 +85,7 @@ namespace IS.DaldeNia.Platform.BLL.SpecialDocument
                 return new ValidateResult();
             }
             var lastFree = p.IsRegion ? 1 : 2;
-            bool Busy(Core.Data.SpecialDocument d) => d.SpecialDocumentState.Any(s => (s.SpecialDocumentStateType_Id ?? s.SpecialDocumentStateType?.Id) > lastFree);
+            bool Busy(Core.Data.SpecialDocument d) => d.SpecialDocumentState.Any(s => BlankStates.TypeOf(s) > lastFree);
             var dropped = block.SpecialDocument.Where(d => d.Number < block.StartNumber || d.Number > block.EndNumber).ToList();
             var stuck = dropped.FirstOrDefault(Busy);
             if (stuck != null)

@@ -573,14 +573,11 @@ namespace IS.DaldeNia.DAL.Common
                 private void Call(object owner, string method, object item)
                 {
                     var list = Get(owner);
-                    if (list == null && Prop.CanWrite)
+                    if (list == null)
                     {
                         Prop.SetValue(owner, list = Activator.CreateInstance(typeof(List<>).MakeGenericType(Elem)));
                     }
-                    if (list != null)
-                    {
-                        typeof(ICollection<>).MakeGenericType(Elem).GetMethod(method).Invoke(list, new[] { item });
-                    }
+                    typeof(ICollection<>).MakeGenericType(Elem).GetMethod(method).Invoke(list, new[] { item });
                 }
             }
         }

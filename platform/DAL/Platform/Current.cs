@@ -32,7 +32,7 @@ namespace IS.DaldeNia.Platform.DAL.Common
         /// <summary>
         /// Есть ли у пользователя право right на таблицу table (или на все таблицы).
         /// </summary>
-        public static bool UserHasRights(string table, string right) => UserRights.Has(table, right) || UserRights.Has("*", right);
+        public static bool UserHasRights(string table, string right) => UserRights.Has(table, right);
 
         /// <summary>
         /// Вход инспектора: загружает его, его инспекцию и права из файла данных.

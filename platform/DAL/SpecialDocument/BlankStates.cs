@@ -100,25 +100,25 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         };
 
         /// <summary>Непрерывные диапазоны номеров.</summary>
-        public static IEnumerable<Tuple<int, int>> Runs(IEnumerable<int> numbers)
+        public static IEnumerable<Tuple<int, int>> Runs(IEnumerable<int> numbers) => Runs(numbers.Distinct(), x => x).Select(r => Tuple.Create(r[0], r[r.Count - 1]));
+
+        /// <summary>Разбивает номера на непрерывные отрезки (n, n+1, ...).</summary>
+        public static List<List<T>> Runs<T>(IEnumerable<T> items, Func<T, int> number)
         {
-            int? start = null, end = null;
-            foreach (var n in numbers.Distinct().OrderBy(x => x))
+            var runs = new List<List<T>>();
+            foreach (var item in items.OrderBy(number))
             {
-                if (end != n - 1)
+                var last = runs.LastOrDefault();
+                if (last != null && number(item) == number(last[last.Count - 1]) + 1)
                 {
-                    if (start != null)
-                    {
-                        yield return Tuple.Create(start.Value, end.Value);
-                    }
-                    start = n;
+                    last.Add(item);
                 }
-                end = n;
+                else
+                {
+                    runs.Add(new List<T> { item });
+                }
             }
-            if (start != null)
-            {
-                yield return Tuple.Create(start.Value, end.Value);
-            }
+            return runs;
         }
 
         private static int Level(SpecialDocumentState s) => s.SpecialDocumentStateType?.Level ?? 0;

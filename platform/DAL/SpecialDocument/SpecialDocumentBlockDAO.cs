@@ -99,7 +99,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             Blank(specialDocumentId).Select(s => Row(s, s.Id, Owner(s))).ToList();
 
         public SpecialDocumentStateHistoryView GetByIdHistory(long specialDocumentId, long stateId) =>
-            Blank(specialDocumentId).Where(s => s.Id == stateId).Select(s => Row(s, s.Id, Owner(s))).FirstOrDefault();
+            GetHistory(specialDocumentId).FirstOrDefault(x => x.Id == stateId);
 
         private List<SpecialDocumentState> Blank(long specialDocumentId)
         {

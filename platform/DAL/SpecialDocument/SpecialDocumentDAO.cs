@@ -78,7 +78,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         /// <summary>Остатки склада региона на конец периода диапазонами номеров.</summary>
         public List<StorageRemainsView> GetStorageRemainsRegion(DateTime start, DateTime end) => Fresh(() =>
         {
-            var region = Context.Set<Inspectorate>().FirstOrDefault(x => x.Code == 0);
+            var region = new InspectorateDAO(Context).GetZeroInspectorate();
             return Context.Set<SpecialDocumentBlock>().SelectMany(b => Remains(b, b.SpecialDocument, end, Received, b.ReceiptInvoiceWaybill?.Id, region)).ToList();
         });
 
@@ -100,7 +100,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             NotCorrect(inspectorateId).Select(x => Row(x.CurrentState, x.Id, inspectorateId)).ToList();
 
         public SpecialDocumentStateHistoryView GetNotCorrectSpecialDocumentById(long inspectorateId, long specialDocumentId) =>
-            NotCorrect(inspectorateId).Where(x => x.Id == specialDocumentId).Select(x => Row(x.CurrentState, x.Id, inspectorateId)).FirstOrDefault();
+            GetNotCorrectSpecialDocument(inspectorateId).FirstOrDefault(x => x.Id == specialDocumentId);
 
         /// <summary>Исправляет истории статусов бланков инспекции и сохраняет.</summary>
         public void CorrectState(long inspectorateId)

@@ -140,7 +140,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             var from = new DateTime(year, MonthOf(month), 1);
             return StepsIn(from, from.AddMonths(1)).Where(x => x.Type == 6)
                 .GroupBy(x => new { Inspectorate = InspectorateOf(x.From ?? HolderOf(InspectorId(x.State)))?.Name, x.SubtypeId, x.Block.Serie, x.Block.Price, Reason = Reason(x) })
-                .SelectMany(g => Runs(g, x => x.Number).Select(run => new ReportWriteOffRow
+                .SelectMany(g => BlankStates.Runs(g, x => x.Number).Select(run => new ReportWriteOffRow
                 {
                     InspectorateName = g.Key.Inspectorate, SubtypeName = SubtypeName(g.Key.SubtypeId), Serie = g.Key.Serie,
                     StartNumber = run[0].Number, EndNumber = run[run.Count - 1].Number, PriceOfOne = g.Key.Price, Reason = g.Key.Reason
@@ -288,7 +288,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                 .Where(x => x.From.HasValue && x.To.HasValue && x.Type != 5 && (x.From != RegionStore || x.To == RegionStore)
                     && InspectorId(x.State) != InspectorId(x.Previous.State) && (holder == null || x.From == holder || x.To == holder))
                 .GroupBy(x => new { x.Date, FromId = InspectorId(x.Previous.State), ToId = InspectorId(x.State), x.From, x.To, x.SubtypeId, x.Block.Serie })
-                .SelectMany(g => Runs(g, x => x.Number).Select(run => new TransferSpecialDocumentView
+                .SelectMany(g => BlankStates.Runs(g, x => x.Number).Select(run => new TransferSpecialDocumentView
                 {
                     OperationDate = g.Key.Date,
                     IssueInspectorateCode = InspectorateOf(g.Key.From)?.Code,
@@ -309,7 +309,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             var (from, to) = Period(start, end);
             return StepsIn(from, to).Where(x => IsWriteOff(x.Type) && (holder == null || x.From == holder))
                 .GroupBy(x => new { Act = WriteOffItemOf(x)?.WriteOffAct_Id, x.Date.Date, Inspector = InspectorId(x.State), x.From, Reason = Reason(x), x.SubtypeId, x.Block.Serie })
-                .SelectMany(g => Runs(g, x => x.Number).Select(run => new WriteOffSpecialDocumentView
+                .SelectMany(g => BlankStates.Runs(g, x => x.Number).Select(run => new WriteOffSpecialDocumentView
                 {
                     OperationDate = run[0].Date,
                     InspectorName = InspectorOf(g.Key.Inspector)?.FullName,

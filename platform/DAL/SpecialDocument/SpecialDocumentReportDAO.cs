@@ -139,25 +139,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         /// <summary>Статусы, проставленные за период [from, to).</summary>
         private List<Step> StepsIn(DateTime from, DateTime to) => Steps().Where(x => x.Date >= from && x.Date < to).ToList();
 
-        /// <summary>Разбивает номера на непрерывные отрезки (n, n+1, ...).</summary>
-        private static List<List<T>> Runs<T>(IEnumerable<T> items, Func<T, int> number)
-        {
-            var runs = new List<List<T>>();
-            foreach (var item in items.OrderBy(number))
-            {
-                var last = runs.LastOrDefault();
-                if (last != null && number(item) == number(last[last.Count - 1]) + 1)
-                {
-                    last.Add(item);
-                }
-                else
-                {
-                    runs.Add(new List<T> { item });
-                }
-            }
-            return runs;
-        }
-
         /// <summary>
         /// Диапазоны бланков: группы по подтипу, серии, (цене) и ключу операции, разбитые на непрерывные отрезки.
         /// operation = true: строки операций (дата, сотрудник, тип статуса и списанные берутся из статуса).
@@ -166,7 +147,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             bool operation = false, Func<Step, object> key = null)
         {
             return steps.GroupBy(x => new { x.SubtypeId, x.Block.Serie, Price = byPrice ? x.Block.Price : null, Key = key?.Invoke(x) })
-                .SelectMany(g => Runs(g, x => x.Number)).Select(run =>
+                .SelectMany(g => BlankStates.Runs(g, x => x.Number)).Select(run =>
                 {
                     var first = run[0];
                     var prices = run.Select(x => x.Block.Price).Distinct().ToList();

@@ -1,6 +1,5 @@
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.SpecialDocument;
-using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common.ViewModels;
 
 namespace IS.DaldeNia.UI.SpecialDocument.ViewModels.SpecialProductionRequestModels
@@ -14,8 +13,6 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels.SpecialProductionRequestMode
         public SpecialProductionRequestStatusHistoryDataViewModel(IDataView<SpecialProductionRequestStatus> view, SpecialProductionRequestStatusHistoryArgument argument)
             : base(view, null)
         {
-            _executeType = DataFormExecuteType.Read;
-            IsEditing = false;
             DataCollection = new RangeCollectionView(argument.Statuses);
         }
 
