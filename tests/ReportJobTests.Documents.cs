@@ -286,6 +286,7 @@ namespace IS.DaldeNia.Tests
         public void IssuedWriteOffNewActGroupsNumbersAndTotalsThem()
         {
             var d = Build();
+            O.ComissionSecondMemberPost = "Второй член комиссии";
             var inspectorate = InspectorateOf(1);
             M.PrintIssuedWriteOffNew(inspectorate, Feb1, Feb29, "1", O.InspectorateDirector, O.WriteOffResponsiblePerson, O.ComissionChiefPost, O.ComissionChiefName,
                 O.ComissionFirstMemberPost, O.ComissionFirstMemberName, O.ComissionSecondMemberPost, O.ComissionSecondMemberName, O.ComissionEstablismentOrderNumber,
@@ -296,6 +297,7 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("Талон ТО|000005 - 000006|2", d.Cells(t, 38, 1, 2, 22));
             Assert.Equal("Итого|3", d.Cells(t, 39, 1, 22));
             Assert.Equal("Председатель|Сидоров С.С.", d.Cells(t, 42, 13, 44));
+            Assert.Equal("Второй член комиссии", d.Cells(t, 48, 13));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.DAL.SpecialDocument;
+using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 using Xunit;
 using static IS.DaldeNia.Tests.ReportJobData;
@@ -23,7 +24,7 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("Талон ТО|1|АА|000003|000007|5|1|000004", d.Cells(t, 13, 1, 9, 10, 11, 12, 13, 15, 17));
             Assert.Equal("2|АА|000008|000009|2|2|2", d.Cells(t, 14, 9, 10, 11, 12, 13, 19, 20));
             Assert.Equal("2|000008|2", d.Cells(t, 15, 22, 24, 26));
-            Assert.Equal("Итого за период:|10|335|5|3|5|120", d.Cells(t, 16, 1, 11, 12, 16, 17, 22, 23));
+            Assert.Equal("Итого за период:|10|335|5|3|5|120", d.Cells(t, 16, 1, 13, 14, 19, 20, 26, 27));
         }
 
         [Fact]
@@ -162,6 +163,20 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("Инспекция Гостехнадзора № 1", d.Cells(t, 1, 1));
             Assert.Equal("1|Региональное управление Гостехнадзора,  Накладная №5|5|АА 000003-000007", d.Cells(t, 7, 1, 3, 4, 5));
             Assert.Equal("2|3|ВВ 000001-000003", d.Cells(t, 8, 1, 4, 5));
+        }
+
+        [Fact]
+        public void RegionJournalWithMoreReceiptsThanIssuesShowsTheIssueWaybill()
+        {
+            var d = Build();
+            var uow = new UnitOfWork();
+            uow.Add(new RegionReceiptInvoiceWaybill { Number = "2", OperationDate = new DateTime(2024, 2, 1), Inspector_Id = 2, Supplier_Id = 1 })
+                .SpecialDocumentBlock.Add(new SpecialDocumentBlock { Serie = "ББ", StartNumber = 1, EndNumber = 5, Price = 5, Subtype_Id = 1 });
+            uow.SaveChanges();
+            M.PrintReportReceiptGaveSpecialDocumentJournalRegion(new DateTime(2024, 1, 1), new DateTime(2024, 2, 5), Current.Inspectorate.LongPrintName);
+            const string t = "ReportGaveReceiptSpecialDocumentJournal";
+            Assert.Equal("1|Накладная №1|Накладная №5|5|АА 000003-000007", d.Cells(t, 7, 1, 3, 7, 9, 10));
+            Assert.Equal("3|Накладная №2||", d.Cells(t, 9, 1, 3, 7, 9));
         }
 
         [Fact]

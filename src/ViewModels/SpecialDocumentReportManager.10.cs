@@ -83,7 +83,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             using var unitOfWork = new UnitOfWork(false);
                             arr[row, 7] = $"{new InspectorateDAO(unitOfWork).GetById(gave.Inspectorate_Id.Value).LongPrintName}, {new InspectorDAO(unitOfWork).GetById(gave.Inspector_Id.Value).InitialsName}";
                         }
-                        
+                        arr[row, 6] = $"Накладная №{gave.WayBillNumber}";
                         arr[row, 8] = gave.SdCount;
                         arr[row, 9] = gave.SerieNumberRange;
                     }

@@ -263,7 +263,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             ExcelHelper.SetCellHeight(ExSheet, IssuedWriteOffNews.Count + 46, 13, 39.75);
             ExcelHelper.SetCellHeight(ExSheet, IssuedWriteOffNews.Count + 48, 13, 4.5);
-            ExcelHelper.SetCell(ExSheet, IssuedWriteOffNews.Count + 46, 2, comissionSecondMemberPost);
+            ExcelHelper.SetCell(ExSheet, IssuedWriteOffNews.Count + 46, 13, comissionSecondMemberPost);
             ExcelHelper.SetCell(ExSheet, IssuedWriteOffNews.Count + 46, 44, comissionSecondMemberName);
 
             ExcelHelper.SetCellHeight(ExSheet, IssuedWriteOffNews.Count + 49, 13, 39.75);

@@ -425,9 +425,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             ExcelHelper.SetCellValues(Worksheet, 5, 1, report.Count + 5 - 1, countColumns, rows);
 
-            // The table frame starts at row 3 to include both header rows and ends one row short
-            // of the last data row written at report.Count + 4.
-            ExcelHelper.MakeTableAtRange(Worksheet, 3, 1, report.Count + 5 - 2, countColumns, false);
+            // The table frame starts at row 3 to include both header rows and ends at the last
+            // data row, report.Count + 4.
+            ExcelHelper.MakeTableAtRange(Worksheet, 3, 1, report.Count + 5 - 1, countColumns, false);
             ExcelHelper.VerticalText(Worksheet, 3, 4, countColumns, 4);
 
             if (referenceStyle != null)

@@ -289,17 +289,19 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             ExcelHelper.MergeCells(objWS, 1, 8 + currentRow, 2, 8 + currentRow);
             ExcelHelper.SetCell(objWS, 8 + currentRow, 1, "Итого за период:");
-            // Totals use 1-based sheet columns in the single-office layout. For example, column 6
-            // holds the start count and column 7 the start sum.
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 6, String.Format(@"{0:0}", totalCount));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 7, String.Format(@"{0:0.00}", sumStart));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 11, String.Format(@"{0:0}", totalCountRec));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 12, String.Format(@"{0:0.00}", sumRec));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 16, String.Format(@"{0:0}", totalCountGav));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 17, String.Format(@"{0:0}", totalCountWriteOff));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 18, String.Format(@"{0:0.00}", sumGav));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 22, String.Format(@"{0:0}", totalCountEnd));
-            ExcelHelper.SetCell(objWS, 8 + currentRow, 23, String.Format(@"{0:0.00}", sumEnd));
+            // Totals use 1-based sheet columns of the single-office layout, each section shifted
+            // right like its data rows when all offices are shown. For example, the start count
+            // sits in column 6 for one office and 7 for all, the received count in 11 or 13.
+            Int32 shift = inspectorateId == null ? 1 : 0;
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 6 + shift, String.Format(@"{0:0}", totalCount));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 7 + shift, String.Format(@"{0:0.00}", sumStart));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 11 + 2 * shift, String.Format(@"{0:0}", totalCountRec));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 12 + 2 * shift, String.Format(@"{0:0.00}", sumRec));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 16 + 3 * shift, String.Format(@"{0:0}", totalCountGav));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 17 + 3 * shift, String.Format(@"{0:0}", totalCountWriteOff));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 18 + 3 * shift, String.Format(@"{0:0.00}", sumGav));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 22 + 4 * shift, String.Format(@"{0:0}", totalCountEnd));
+            ExcelHelper.SetCell(objWS, 8 + currentRow, 23 + 4 * shift, String.Format(@"{0:0.00}", sumEnd));
             // The closing-balance line sits one blank row below the totals.
             ExcelHelper.MergeCells(objWS, 1, 8 + currentRow + 2, numCols, 8 + currentRow + 2);
             ExcelHelper.SetCell(objWS, 8 + currentRow + 2, 1, String.Format("Общая сумма спецпродукции (исходящее сальдо) на {0:dd.MM.yyyy} : {1:0.00}", endDate, sumEnd));
