@@ -355,8 +355,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             BarForSpecialDocumentBlock.Add(reoleBar1);
 
-            // Add, edit and delete appear only outside Show mode. The request button depends on
-            // _specialProductionRequest at the moment this runs.
+            // Add, edit and delete appear only outside Show mode. The request button appears when
+            // a request is linked: the constructor calls this after loading it.
             if (_executeType != ExecuteType.Show)
             {
                 reoleBar1.Commands.Add(AddBlockCommand);
@@ -403,9 +403,6 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 InspectorList = new RangeListCollectionView(GetDAO<InspectorDAO>().GetByInspectorateId(IS.DaldeNia.Platform.DAL.Common.Current.Inspectorate_Id));
             }
 
-            BarForSpecialDocumentBlock = new ObservableCollection<BarModel>();
-            CreateToolBarSpecialDocumentBlock();
-
             SpecialDocumentBlockDataCollection = new RangeListCollectionView(new List<InspectorateSpecialDocumentBlock>());
             _specialDocumentBlockView = view;
 
@@ -432,6 +429,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 _specialProductionRequest = GetDAO<SpecialProductionRequestDAO>().GetById((long)requestId);
 
             }
+
+            BarForSpecialDocumentBlock = new ObservableCollection<BarModel>();
+            CreateToolBarSpecialDocumentBlock();
 
             if (_specialProductionRequest != null)
             {

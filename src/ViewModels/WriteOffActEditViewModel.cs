@@ -61,8 +61,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         public RangeListCollectionView WriteOffItemDataCollection { get; protected set; }
 
         /// <summary>
-        /// A new array is built on every read, so a write to an element such as index 2 is not seen
-        /// by the next read.
+        /// A new array is built on every read; EditBlock sets the edit-mode flag (index 2) on the
+        /// array it passes to the form.
         /// </summary>
         protected object[] EditFormPropertiesSpecialDocumentBlockView
         {
@@ -91,15 +91,16 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             if (SelectedItem != null)
             {
+                var properties = EditFormPropertiesSpecialDocumentBlockView;
                 if (_executeType == ExecuteType.Edit)
                 {
-                    EditFormPropertiesSpecialDocumentBlockView[2] = true;
+                    properties[2] = true;
                 }
 
                 _specialDocumentBlockView.EditForm.Execute(ExecuteType.Edit, SelectedItem, item =>
                     {
                         CollectionHelper.Refresh(WriteOffItemDataCollection, Model.WriteOffItem.ToList(), item);
-                    }, EditFormPropertiesSpecialDocumentBlockView);
+                    }, properties);
             }
             else
             {
