@@ -318,6 +318,74 @@ namespace IS.DaldeNia.Tests
             Assert.Equal(8, new SpecialProductionRequestDAO(new UnitOfWork()).GetNewNumber());
             Assert.Equal(4, new WriteOffActDAO(new UnitOfWork()).GetMaxDocumentNumber());
         }
+
+        [Fact]
+        public void RegionWaybillChecksSeeBlanksIssuedByAnotherForm()
+        {
+            var h = new History();
+            var block = h.Block(1, 2);
+            h.Save();
+            var list = new UnitOfWork();
+            Assert.False(new RegionReceiptInvoiceWaybillDAO(list).GetChildWayBill(h.Waybill.Id));
+            Assert.Empty(new SpecialDocumentDAO(list).GetBusyReceptWayBill(h.Waybill.Id));
+
+            h.Issue(block, 1, 1);
+            h.Save();
+
+            Assert.True(new RegionReceiptInvoiceWaybillDAO(list).GetChildWayBill(h.Waybill.Id));
+            Assert.Equal(new[] { 1 }, Numbers(new SpecialDocumentDAO(list).GetBusyReceptWayBill(h.Waybill.Id)));
+        }
+
+        [Fact]
+        public void NotCorrectListAndCorrectionSeeAStateDeletedByAnotherForm()
+        {
+            var h = new History();
+            var blank = h.Block(1, 1).SpecialDocument.Single();
+            h.State(blank, 2, T0.AddDays(-1));
+            h.Save();
+            var list = new SpecialDocumentDAO(new UnitOfWork());
+            var correction = new SpecialDocumentDAO(new UnitOfWork());
+            Assert.Single(list.GetNotCorrectSpecialDocument(2));
+            Assert.Single(correction.GetNotCorrectSpecialDocument(2));
+
+            new SpecialDocumentStateDAO(new UnitOfWork(false)).DeleteAndCommit(blank.SpecialDocumentState.Single(x => x.SpecialDocumentStateType_Id == 2).Id);
+
+            Assert.Empty(list.GetNotCorrectSpecialDocument(2));
+            correction.CorrectState(2);
+            Assert.Equal(new long?[] { 1 }, Reload(blank.Id).SpecialDocumentState.Select(x => x.SpecialDocumentStateType_Id));
+        }
+
+        [Fact]
+        public void WriteOffActRegisterSeesActsSavedAndDeletedByAnotherForm()
+        {
+            TestStore.Fresh();
+            var register = new WriteOffActViewDAO(new UnitOfWork());
+            Assert.Empty(register.Get(null, T0, T0.AddDays(1)));
+
+            var uow = new UnitOfWork(false);
+            var act = new WriteOffActDAO(uow).Create();
+            act.OperationDate = T0;
+            act.Inspector = new InspectorDAO(uow).GetById(2);
+            uow.SaveChanges();
+            Assert.Equal(act.Id, register.Get(null, T0, T0.AddDays(1)).Single().Id);
+
+            new WriteOffActDAO(new UnitOfWork(false)).DeleteAndCommit(act.Id);
+            Assert.Empty(register.Get(null, T0, T0.AddDays(1)));
+        }
+
+        [Fact]
+        public void SpoilingAWrittenOffBlankIsRefusedAndSavesNothing()
+        {
+            var h = new History();
+            var blank = h.Block(1, 1).SpecialDocument.Single();
+            h.State(blank, 6, T0.AddDays(1), 2);
+            h.Save();
+
+            var error = Assert.Throws<InvalidOperationException>(() => new SpecialDocumentDAO(new UnitOfWork(false)).SpoiledOrRecoverSpecialDocument(blank.Id, 2));
+
+            Assert.Contains(blank.SerieNumber, error.Message);
+            Assert.Equal(6L, Reload(blank.Id).CurrentState.SpecialDocumentStateType_Id);
+        }
     
         [Fact]
         public void RequestListSeesStatusesAndRequestsSavedByOtherForms()

@@ -123,7 +123,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         private static int Level(SpecialDocumentState s) => s.SpecialDocumentStateType?.Level ?? 0;
 
-        private static bool Allowed(long from, long to) => _next.TryGetValue(from, out var next) && next.Contains(to);
+        public static bool Allowed(long from, long to) => _next.TryGetValue(from, out var next) && next.Contains(to);
     }
 }
 

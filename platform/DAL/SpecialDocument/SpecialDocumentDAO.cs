@@ -37,9 +37,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         }
 
         /// <summary>Выданные или списанные бланки всех блоков накладной прихода в регион.</summary>
-        public List<Platform.Core.Data.SpecialDocument> GetBusyReceptWayBill(long regionWaybillId) =>
+        public List<Platform.Core.Data.SpecialDocument> GetBusyReceptWayBill(long regionWaybillId) => Fresh(() =>
             Context.Set<SpecialDocumentBlock>().Where(b => b.ReceiptInvoiceWaybill?.Id == regionWaybillId)
-                .SelectMany(b => b.SpecialDocument).Where(BusyInRegion).OrderBy(x => x.Number).ToList();
+                .SelectMany(b => b.SpecialDocument).Where(BusyInRegion).OrderBy(x => x.Number).ToList());
 
         public List<Platform.Core.Data.SpecialDocument> GetByBlock(long blockId) => Items.Where(x => x.SpecialDocumentBlock?.Id == blockId).ToList();
 
@@ -97,7 +97,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         /// <summary>Бланки инспекции с нарушенной последовательностью статусов.</summary>
         public List<SpecialDocumentStateHistoryView> GetNotCorrectSpecialDocument(long inspectorateId) =>
-            NotCorrect(inspectorateId).Select(x => Row(x.CurrentState, x.Id, inspectorateId)).ToList();
+            Fresh(() => NotCorrect(inspectorateId).Select(x => Row(x.CurrentState, x.Id, inspectorateId)).ToList());
 
         public SpecialDocumentStateHistoryView GetNotCorrectSpecialDocumentById(long inspectorateId, long specialDocumentId) =>
             GetNotCorrectSpecialDocument(inspectorateId).FirstOrDefault(x => x.Id == specialDocumentId);
@@ -105,7 +105,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         /// <summary>Исправляет истории статусов бланков инспекции и сохраняет.</summary>
         public void CorrectState(long inspectorateId)
         {
-            foreach (var d in NotCorrect(inspectorateId).ToList())
+            foreach (var d in Fresh(() => NotCorrect(inspectorateId).ToList()))
             {
                 Repair(d, Context);
             }
@@ -126,13 +126,17 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             Context.SaveChanges();
         }
 
-        /// <summary>Испорченный бланк возвращает в прежний статус, иначе помечает испорченным; сохраняет.</summary>
+        /// <summary>Испорченный бланк возвращает в прежний статус, иначе помечает испорченным (если статус это допускает); сохраняет.</summary>
         public void SpoiledOrRecoverSpecialDocument(long specialDocumentId, long inspectorId)
         {
             var d = GetById(specialDocumentId) ?? throw new InvalidOperationException("Бланк не найден.");
             if (TypeOf(d.CurrentState) == Spoiled)
             {
                 Context.Remove(d.CurrentState);
+            }
+            else if (!Allowed(TypeOf(d.CurrentState), Spoiled))
+            {
+                throw new InvalidOperationException(string.Format("Бланк {0} в статусе «{1}» нельзя перевести в статус «Испорчен».", d.SerieNumber, d.CurrentState?.SpecialDocumentStateType?.Name));
             }
             else
             {
@@ -194,10 +198,10 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         }
 
         /// <summary>
-        /// Запрос склада бланков: форма склада шлёт их из фоновых потоков на одном контексте, а бланки меняют
+        /// Запрос склада бланков и проверок списков: форма склада шлёт их из фоновых потоков на одном контексте, а бланки меняют
         /// другие формы — запросы идут по одному; после записи файла данных накладные, блоки, бланки и статусы перечитываются.
         /// </summary>
-        private TResult Fresh<TResult>(Func<TResult> query)
+        internal TResult Fresh<TResult>(Func<TResult> query)
         {
             lock (Context)
             {

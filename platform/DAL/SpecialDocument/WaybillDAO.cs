@@ -23,9 +23,9 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             return Items.Where(x => !x.SpecialDocumentBlock.Any(b => b.IsCreatedInInspectorate)).OrderBy(x => x.OperationDate).ToList();
         }
 
-        /// <summary>Выданы ли блоки накладной в инспекции.</summary>
-        public bool GetChildWayBill(long regionWaybillId) =>
-            Context.Set<InspectorateSpecialDocumentBlock>().Any(x => x.SpecialDocumentBlock?.ReceiptInvoiceWaybill?.Id == regionWaybillId);
+        /// <summary>Выданы ли блоки накладной в инспекции (по перечитанным выдачам: их сохраняют другие формы).</summary>
+        public bool GetChildWayBill(long regionWaybillId) => new SpecialDocumentDAO(Context).Fresh(() =>
+            Context.Set<InspectorateSpecialDocumentBlock>().Any(x => x.SpecialDocumentBlock?.ReceiptInvoiceWaybill?.Id == regionWaybillId));
 
         public RegionReceiptInvoiceWaybill GetByIdOnSpecBlock(long specialDocumentBlockId) =>
             Context.Set<SpecialDocumentBlock>().FirstOrDefault(x => x.Id == specialDocumentBlockId)?.ReceiptInvoiceWaybill;

@@ -97,9 +97,11 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
         }
 
-        /// <summary>Акты инспекции (null — всех) с датой операции в периоде.</summary>
-        public List<WriteOffActView> Get(Inspectorate inspectorate, DateTime start, DateTime end) =>
-            Context.Set<WriteOffAct>().Where(x => (inspectorate == null || x.Inspector?.Inspectorate_Id == inspectorate.Id) && x.OperationDate >= start && x.OperationDate <= end)
+        /// <summary>Акты инспекции (null — всех) с датой операции в периоде (акты перечитываются: их сохраняют другие формы).</summary>
+        public List<WriteOffActView> Get(Inspectorate inspectorate, DateTime start, DateTime end)
+        {
+            Context.Reload(typeof(WriteOffAct));
+            return Context.Set<WriteOffAct>().Where(x => (inspectorate == null || x.Inspector?.Inspectorate_Id == inspectorate.Id) && x.OperationDate >= start && x.OperationDate <= end)
                 .OrderBy(x => x.Number).Select(x => new WriteOffActView
                 {
                     Id = x.Id,
@@ -109,5 +111,6 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                     WriteOffTypeName = x.WriteOffType?.Name,
                     InspectorateName = x.Inspector?.Inspectorate?.Name
                 }).ToList();
+        }
     }
 }
