@@ -24,8 +24,8 @@ namespace IS.DaldeNia.UI.Common
             set { _filePath = value; _values = null; }
         }
 
-        /// <summary>Вид шаблонов печати: "2" — OpenOffice/HTML, иначе MS Office.</summary>
-        public static string TemplatesType { get => Get(); set => Set(value); }
+        /// <summary>Вид шаблонов печати: "2" — OpenOffice/HTML, иначе MS Office; не задан — "1" (MS Office).</summary>
+        public static string TemplatesType { get => Get() ?? "1"; set => Set(value); }
 
         /// <summary>Группировать по цене в отчёте о движении.</summary>
         public static bool GroupByPriceForReport { get => Get() == bool.TrueString; set => Set(value.ToString()); }

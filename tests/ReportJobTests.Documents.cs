@@ -276,7 +276,7 @@ namespace IS.DaldeNia.Tests
                 O.ComissionEstablismentOrderDate, O.LastWorkingDay, SpecialDocumentPrintReportEnum.WriteOff, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29));
             const string t = "PrintIssuedWriteOffAct";
             Assert.Equal("АКТ № 1/2|Инспекция Гостехнадзора № 1|Начальник инспекции|Петров П.П.", d.Cells(t, 6, 1) + "|" + d.Cells(t, 11, 9) + "|" + d.Cells(t, 13, 18) + "|" + d.Cells(t, 12, 34));
-            Assert.Equal("ГРЗ тип 1|000002|ВВ|Списание|1", d.Cells(t, 27, 1, 8, 13, 17, 28));
+            Assert.Equal("ГРЗ тип 1|000002|ВВ|Уничтожение|1", d.Cells(t, 27, 1, 8, 13, 17, 28));
             Assert.Equal("Талон ТО|000005 - 000006|2", d.Cells(t, 28, 1, 8, 28));
             Assert.Equal("Итого|=SUM(AB27:AB28)", d.Cells(t, 29, 1, 28));
             Assert.Equal("Председатель|Сидоров С.С.", d.Cells(t, 31, 11, 32));
@@ -293,7 +293,7 @@ namespace IS.DaldeNia.Tests
                 O.ComissionEstablismentOrderDate, O.LastWorkingDay, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29));
             const string t = "SpecialDocumentIssuedWriteOffNew";
             Assert.Equal("1/2|29|февраля|Инспекция Гостехнадзора № 1|3800000002", d.Cells(t, 10, 33) + "|" + d.Cells(t, 14, 20, 25) + "|" + d.Cells(t, 15, 10) + "|" + d.Cells(t, 17, 32));
-            Assert.Equal("ГРЗ тип 1|000002|ВВ|1|Списание", d.Cells(t, 37, 1, 2, 12, 22, 23));
+            Assert.Equal("ГРЗ тип 1|000002|ВВ|1|Уничтожение", d.Cells(t, 37, 1, 2, 12, 22, 23));
             Assert.Equal("Талон ТО|000005 - 000006|2", d.Cells(t, 38, 1, 2, 22));
             Assert.Equal("Итого|3", d.Cells(t, 39, 1, 22));
             Assert.Equal("Председатель|Сидоров С.С.", d.Cells(t, 42, 13, 44));
@@ -308,8 +308,36 @@ namespace IS.DaldeNia.Tests
             M.PrintIssuedWriteOff63(inspectorate.Id, inspectorate.Name, Current.Inspector.Post + " " + Current.Inspector.InitialsName, Feb1, Feb29, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29), "1");
             const string t = "PrintIssuedWriteOffAct63";
             Assert.Equal("с 01.02.2024 по 29.02.2024 Инспекция № 1|Сформировал: Главный специалист Иванов И.И.", d.Cells(t, 2, 1) + "|" + d.Cells(t, 3, 1));
-            Assert.Equal("1|ГРЗ тип 1|ВВ|2|Списание", d.Cells(t, 6, 1, 2, 3, 4, 5));
+            Assert.Equal("1|ГРЗ тип 1|ВВ|2|Уничтожение", d.Cells(t, 6, 1, 2, 3, 4, 5));
             Assert.Equal("3|Талон ТО|АА|6", d.Cells(t, 8, 1, 2, 3, 4));
+        }
+
+        [Fact]
+        public void WrittenOffListsGiveEachFormItsActAndTheStrictActItsRanges()
+        {
+            var d = Build();
+            var inspectorate = InspectorateOf(1);
+            var feb22 = new DateTime(2024, 2, 22);
+            var uow = new UnitOfWork();
+            var act = uow.Add(new WriteOffAct { Number = 2, DocumentDate = feb22, OperationDate = feb22, Inspector = uow.Set<Inspector>().Single(x => x.Id == 1), WriteOffType_Id = 1 });
+            foreach (var doc in uow.Set<Platform.Core.Data.SpecialDocument>().Where(x => x.Number == 3 || x.Number == 7))
+            {
+                act.WriteOffItem.Add(new WriteOffItem(doc.Number.Value, doc.Number.Value, null, act, doc.SpecialDocumentBlock));
+                doc.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocument = doc, ChangeDate = feb22, SpecialDocumentStateType_Id = 6, Inspector = act.Inspector });
+            }
+            uow.SaveChanges();
+            M.PrintIssuedWriteOff63(inspectorate.Id, inspectorate.Name, "", Feb1, Feb29, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29), "1");
+            Assert.Equal("1|ВВ|3|Порча|" + string.Format("{0}", feb22) + "|Петров Пётр Петрович|1", d.Cells("PrintIssuedWriteOffAct63", 6, 1, 3, 4, 5, 6, 7, 8));
+            Assert.Equal("2|ВВ|2|Уничтожение|" + string.Format("{0}", new DateTime(2024, 2, 20)), d.Cells("PrintIssuedWriteOffAct63", 7, 1, 3, 4, 5, 6));
+            M.PrintIssuedWriteOff(inspectorate.Id, Feb1, Feb29, "1", null, null, null, null, null, null, null, null, null, null, null, SpecialDocumentPrintReportEnum.WriteOff, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29));
+            Assert.Equal("000003, 000007|Порча|000005 - 000006|Уничтожение", d.Cells("PrintIssuedWriteOffAct", 29, 8, 17) + "|" + d.Cells("PrintIssuedWriteOffAct", 30, 8, 17));
+            var commission = new[] { new PersonInfo { Post = O.ComissionChiefPost, Name = O.ComissionChiefName } }.ToList();
+            M.PrintActBlankStrong(inspectorate, "1", null, Feb29, Feb29, Feb1, Feb29, ReportsMenu.WrittenOffRanges(inspectorate.Id, Feb1, Feb29), commission);
+            const string t = "PrintWriteOffActSamara";
+            Assert.Equal("ВВ|3|3|1|100|100|Порча", d.Cells(t, 26, 30, 48, 66, 81, 100, 115, 127));
+            Assert.Equal("АА|3|3|1|АА|7|7|1", d.Cells(t, 28, 30, 48, 66, 81) + "|" + d.Cells(t, 29, 30, 48, 66, 81));
+            Assert.Equal("Талон ТО|АА|5|6|2|5|10|Уничтожение", d.Cells(t, 30, 1, 30, 48, 66, 81, 100, 115, 127));
+            Assert.Equal("Председатель|Сидоров С.С.", d.Cells(t, 34, 34, 96));
         }
 
         [Fact]
@@ -318,13 +346,13 @@ namespace IS.DaldeNia.Tests
             var d = Build();
             var inspectorate = InspectorateOf(1);
             var commission = new[] { new PersonInfo { Post = O.ComissionChiefPost, Name = O.ComissionChiefName }, new PersonInfo { Post = O.ComissionFirstMemberPost, Name = "Петров П.П." } }.ToList();
-            M.PrintActBlankStrong(inspectorate, "1", O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? Feb29, O.LastWorkingDay ?? Feb29, Feb1, Feb29, ReportsMenu.WrittenOff(inspectorate.Id, Feb1, Feb29), commission);
+            M.PrintActBlankStrong(inspectorate, "1", O.ComissionEstablismentOrderNumber, O.ComissionEstablismentOrderDate ?? Feb29, O.LastWorkingDay ?? Feb29, Feb1, Feb29, ReportsMenu.WrittenOffRanges(inspectorate.Id, Feb1, Feb29), commission);
             const string t = "PrintWriteOffActSamara";
             Assert.Equal("1/2|Инспекция Гостехнадзора № 1|12", d.Cells(t, 8, 83) + "|" + d.Cells(t, 12, 46) + "|" + d.Cells(t, 19, 111));
             Assert.Equal("Комиссия в составе: Председатель Сидоров С.С., Член комиссии Петров П.П.", d.Cells(t, 17, 1));
-            Assert.Equal("ГРЗ тип 1|ВВ|1|4|100|1|Списание", d.Cells(t, 26, 1, 30, 48, 66, 100, 115, 127));
-            Assert.Equal("Талон ТО|АА|1|10|5", d.Cells(t, 28, 1, 30, 48, 66, 100));
-            Assert.Equal("Член комиссии|Петров П.П.", d.Cells(t, 30, 34, 96));
+            Assert.Equal("ГРЗ тип 1|ВВ|2|2|1|100|100|Уничтожение", d.Cells(t, 26, 1, 30, 48, 66, 81, 100, 115, 127));
+            Assert.Equal("Талон ТО|АА|5|6|2|5|10", d.Cells(t, 27, 1, 30, 48, 66, 81, 100, 115));
+            Assert.Equal("Член комиссии|Петров П.П.", d.Cells(t, 32, 34, 96));
         }
     }
 }

@@ -206,10 +206,12 @@ namespace IS.DaldeNia.UI.Common.ViewModels
             Cells(sheet, startRow, startColumn, endRow, endColumn).Copy();
         }
 
-        /// <summary>Вставляет скопированное в прямоугольник, повторяя его.</summary>
+        /// <summary>Вставляет скопированные строки на место строк startRow..endRow, сдвигая нижние вниз (как вставка скопированных ячеек Excel).</summary>
         public static void Paste(object sheet, int startRow, int startColumn, int endRow, int endColumn)
         {
-            ((Excel.Worksheet)sheet).Paste(Cells(sheet, startRow, startColumn, endRow, endColumn));
+            var range = Cells(sheet, startRow, startColumn, endRow, endColumn);
+            range.Insert(Excel.XlInsertShiftDirection.xlShiftDown);
+            ((Excel.Worksheet)sheet).Paste(range);
         }
 
         /// <summary>Заливка прямоугольника цветом.</summary>

@@ -100,7 +100,8 @@ namespace IS.DaldeNia.Core.Data
 
         public int EndNumberBlock { get; set; }
 
-        public int Amount { get; set; }
+        /// <summary>Сумма строки: количество × цена.</summary>
+        public decimal? Amount { get; set; }
 
         public decimal? Price { get; set; }
 

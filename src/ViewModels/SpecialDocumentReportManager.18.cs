@@ -306,8 +306,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 ExcelHelper.SetCell(mySheet, 29 + i, 96, persons[i].Name);
             }
 
-            // Row 26 is the row format for data. It is copied down so that rows 26 to 25 +
-            // source.Count share its layout before filling.
+            // Row 26 is the row format for data. Copies of it are inserted below it, pushing the
+            // signature rows down, so that the data rows share its layout before filling.
             ExcelHelper.Copy(mySheet, 26, 1, 26, 164);
             ExcelHelper.Paste(mySheet, 27, 1, 26 + source.Count, 164);
 
