@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.Common;
@@ -11,6 +12,7 @@ using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.UI.Common.ViewModels;
 using IS.DaldeNia.UI.Common.WinControls;
 using IS.DaldeNia.UI.Common.WinForms;
+using IS.DaldeNia.UI.SpecialDocument.WinForms;
 using IS.DaldeNia.UI.Stealing.WinForms;
 using Xunit;
 
@@ -96,6 +98,36 @@ namespace IS.DaldeNia.Tests
             form.Execute(DataFormExecuteType.View);
             Assert.Equal(new System.Drawing.Size(640, 480), form.Size);
             form.Close();
+        }
+
+        [Fact]
+        public void ViewFormLeavesNoFieldEditable()
+        {
+            TestStore.Fresh();
+            var form = new SubtypeEditWinForm();
+            form.Execute(ExecuteType.Show, new SubtypeDAO(new UnitOfWork()).GetById(1), null, true);
+            var fields = form.Controls.OfType<TableLayoutPanel>().Single().Controls.Cast<Control>().Where(c => !(c is Label)).ToList();
+            Assert.Equal(5, fields.Count);
+            Assert.All(fields, c => Assert.False(c is DevExpress.XtraEditors.BaseEdit edit ? !edit.ReadOnly : c.Enabled, c.GetType().Name));
+            form.Close();
+        }
+
+        [Fact]
+        public void ListClosedAfterEscInItsDropDownLeavesNoKeyboardCaptureBehind()
+        {
+            TestStore.Fresh();
+            var form = new SpecialProductionRequestDataWinForm();
+            form.Execute(DataFormExecuteType.Edit);
+            var toolBar = form.Controls.OfType<ToolStrip>().Single();
+            var status = toolBar.Items.OfType<ToolStripDropDownButton>().First();
+            status.ShowDropDown();
+            var esc = Message.Create(status.DropDown.Handle, 0x100, (IntPtr)Keys.Escape, IntPtr.Zero);
+            status.DropDown.PreProcessMessage(ref esc);
+            // Mono's message loop sends each key and click to the Handle of the tool strip holding the keyboard.
+            var capture = typeof(Application).GetProperty("KeyboardCapture", BindingFlags.NonPublic | BindingFlags.Static);
+            Assert.Same(toolBar, capture.GetValue(null));
+            form.Close();
+            Assert.Null(capture.GetValue(null));
         }
 
         private static System.Collections.Generic.IEnumerable<Button> Buttons(Control control)

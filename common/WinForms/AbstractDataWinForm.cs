@@ -20,7 +20,7 @@ namespace IS.DaldeNia.UI.Common.WinForms
     /// </summary>
     public abstract class AbstractDataWinForm<T> : AbstractViewWinForm, IDataView<T>, IExecutableDataForm<T>, ISaveForm
     {
-        private readonly ToolStrip _toolBar = new ToolStrip();
+        private readonly ToolStrip _toolBar = new CommandToolStrip();
         private Action<T> _callback;
         private bool _selectMode;
         private bool _picked;
@@ -175,6 +175,22 @@ namespace IS.DaldeNia.UI.Common.WinForms
         private static IEnumerable<ToolStripItem> AllItems(ToolStripItemCollection items)
         {
             return items.Cast<ToolStripItem>().SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? AllItems(d.DropDownItems) : new ToolStripItem[0]));
+        }
+
+        /// <summary>
+        /// Панель команд, которая, закрываясь, отдаёт клавиатуру: Mono после Esc в выпадающем списке оставляет её панели
+        /// и после закрытия окна обращается к закрытой панели в цикле сообщений (ObjectDisposedException завершает программу).
+        /// </summary>
+        private sealed class CommandToolStrip : ToolStrip
+        {
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                {
+                    ProcessDialogKey(Keys.Escape);
+                }
+                base.Dispose(disposing);
+            }
         }
     }
 }

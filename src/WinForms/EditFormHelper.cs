@@ -132,6 +132,10 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 {
                     edit.ReadOnly = readOnly;
                 }
+                else if (control is CheckBox)
+                {
+                    control.Enabled = !readOnly;
+                }
                 else
                 {
                     SetReadOnly(control, readOnly);
