@@ -50,6 +50,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _fields.AddField("Дата прихода", new DateEdit { Dock = DockStyle.Fill }, "EditValue", _model, "OperationDate");
             _supplier = _fields.AddField("Поставщик", EditFormHelper.LookUp("Name"), "EditValue", _model, "Supplier");
             _inspector = _fields.AddField("Получил", EditFormHelper.LookUp("FullName"), "EditValue", _model, "Inspector");
+            _fields.AddField("Сопроводительный документ", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "CoveringDocument");
             _fields.AddField("Примечание", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "Note");
             _grid = EditFormHelper.AddGrid(this, _toolBar, "Subtype.Name", "Тип", "Serie", "Серия", "StartNumberWithMask", "Номер от",
                 "EndNumberWithMask", "до", "Count", "Количество", "Price", "Цена", "Note", "Примечание");

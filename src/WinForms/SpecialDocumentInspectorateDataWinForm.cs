@@ -4,9 +4,12 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Forms;
 using IS.DaldeNia.DAL.Common;
+using IS.DaldeNia.DAL.SpecialDocument;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.Platform.DAL.Common;
+using IS.DaldeNia.UI.Common.ViewModels;
+using IS.DaldeNia.UI.Common.ViewModels.Controls;
 using IS.DaldeNia.UI.SpecialDocument.ViewModels;
 
 namespace IS.DaldeNia.UI.SpecialDocument.WinForms
@@ -34,6 +37,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             var inspectorates = DaoFactory.GetDAO<InspectorateDAO>(_viewModel._context).GetAll();
             _viewModel.InspectorateListCollectionView = new ListCollectionView(inspectorates);
             _inspectorate.DataSource = inspectorates;
+            // Список только читается: на панели одно «Обновить» показанного списка (команды основы действуют на список всех бланков).
+            var refresh = new MyCommand(ReloadFromStore, true) { Caption = "Обновить", SmallGlyph = BarIconHelper.GetGlyph("/Images/Icons16/replace2_16.png") };
+            _viewModel.Bars.Add(new BarModel { Commands = { refresh } });
             return _viewModel;
         }
 
@@ -44,6 +50,14 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             DataGrid.ShowRows(_viewModel.SpecialDocumentListCollectionView);
             _inspectorate.SelectedItem = _viewModel.InspectorateListCollectionView.Cast<Inspectorate>().FirstOrDefault(i => i.Id == Current.Inspectorate_Id);
             _inspectorate.SelectedIndexChanged += (s, a) => Reload();
+            Reload();
+        }
+
+        /// <summary>«Обновить»: перечитывает из хранилища бланки и их статусы (их меняют другие формы) и бланки выбранной инспекции.</summary>
+        private void ReloadFromStore()
+        {
+            DaoFactory.GetDAO<SpecialDocumentDAO>(_viewModel._context).Load();
+            DaoFactory.GetDAO<SpecialDocumentStateDAO>(_viewModel._context).Load();
             Reload();
         }
 
