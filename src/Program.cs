@@ -1,5 +1,7 @@
 using System;
 using System.Configuration;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.UI.Common;
@@ -14,6 +16,9 @@ namespace IS.DaldeNia.UI.SpecialDocument
         [STAThread]
         public static void Main()
         {
+            // Тексты и документы модуля рассчитаны на русскую культуру (даты dd.MM.yyyy, «31 декабря 2025»).
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("ru-RU");
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = CultureInfo.DefaultThreadCurrentCulture;
             Application.EnableVisualStyles();
             // Ошибка команды любой формы показывается сообщением; главное окно остаётся открытым.
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
