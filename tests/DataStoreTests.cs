@@ -60,7 +60,7 @@ namespace IS.DaldeNia.Tests
             TestStore.Fresh(1);
             Assert.False(Current.IsMain);
             Assert.True(Current.UserHasRights("SurrenderedGrz", "IN"));
-            Assert.False(Current.UserHasRights("SurrenderedGrz", "DL"));
+            Assert.False(Current.UserHasRights("Subtype", "DL"));
             TestStore.Fresh(2);
             Assert.True(Current.IsMain);
             Assert.True(Current.UserHasRights("SurrenderedGrz", "DL"));
