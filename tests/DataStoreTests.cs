@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.Common;
+using IS.DaldeNia.DAL.SpecialDocument;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 using Xunit;
@@ -64,6 +66,39 @@ namespace IS.DaldeNia.Tests
             TestStore.Fresh(2);
             Assert.True(Current.IsMain);
             Assert.True(Current.UserHasRights("SurrenderedGrz", "DL"));
+        }
+
+        [Fact]
+        public void ARowStillReferencedIsNotDeletedUntilTheReferencingRowsGo()
+        {
+            TestStore.Fresh();
+            var uow = new UnitOfWork(false);
+            var waybill = new RegionReceiptInvoiceWaybillDAO(uow).Create();
+            waybill.Supplier = new SupplierDAO(uow).GetById(1);
+            uow.SaveChanges();
+            var suppliers = new SupplierDAO(new UnitOfWork());
+
+            var refused = Assert.Throws<InvalidOperationException>(() => suppliers.DeleteAndCommit(suppliers.GetById(1)));
+            Assert.Contains("RegionReceiptInvoiceWaybill", refused.Message);
+            Assert.Single(suppliers.GetAll());
+            Assert.Single(new SupplierDAO(new UnitOfWork()).GetAll());
+
+            new RegionReceiptInvoiceWaybillDAO(new UnitOfWork(false)).DeleteAndCommit(waybill);
+            suppliers.DeleteAndCommit(suppliers.GetById(1));
+            Assert.Empty(new SupplierDAO(new UnitOfWork()).GetAll());
+        }
+
+        [Fact]
+        public void ARowAddedAgainToTheCollectionThatHoldsItIsHeldOnce()
+        {
+            TestStore.Fresh();
+            var uow = new UnitOfWork(false);
+            new WriteOffActDAO(uow).Create().WriteOffItem.Add(new WriteOffItem { StartNumber = 1, EndNumber = 2 });
+            uow.SaveChanges();
+
+            var act = new WriteOffActDAO(new UnitOfWork()).GetAll().Single();
+            act.WriteOffItem.Add(act.WriteOffItem.Single());
+            Assert.Single(act.WriteOffItem);
         }
     }
 }

@@ -225,6 +225,29 @@ namespace IS.DaldeNia.Tests
             Assert.Equal(new long?[] { 1, 1, 1 }, new UnitOfWork().Set<Blank>().Select(x => x.CurrentState.SpecialDocumentStateType_Id));
         }
 
+        [Fact]
+        public void RemovingAnUnsavedWriteOffLineTakesItOutOfTheActAndReturnsItsBlanks()
+        {
+            var h = new History();
+            var block = h.Block(1, 2);
+            h.Save();
+            var act = new WriteOffActDAO(h.Uow).Create();
+            var item = new WriteOffItemDAO(h.Uow).Create();
+            item.StartNumber = 1;
+            item.EndNumber = 2;
+            item.SpecialDocumentBlock = block;
+            act.WriteOffItem.Add(item);
+            foreach (var blank in block.SpecialDocument)
+            {
+                h.State(blank, 6, T0.AddDays(1), 2);
+            }
+
+            new WriteOffItemDAO(h.Uow).Delete(item, false, false, false);
+
+            Assert.Empty(act.WriteOffItem);
+            Assert.All(block.SpecialDocument, d => Assert.Equal(1L, d.CurrentState.SpecialDocumentStateType_Id));
+        }
+
         private static SurrenderedGrz Plate(UnitOfWork uow, int number, DateTime surrendered, long? operationId, SurrenderedGrzWriteOffAct act = null)
         {
             var plate = new SurrenderedGrzDAO(uow).Create();

@@ -11,7 +11,7 @@ namespace IS.DaldeNia.Platform.Core.Data
     {
         public InspectorateReceiptInvoiceWaybill()
         {
-            InspectorateSpecialDocumentBlock = new List<InspectorateSpecialDocumentBlock>();
+            InspectorateSpecialDocumentBlock = new HashSet<InspectorateSpecialDocumentBlock>();
         }
 
         public string Number { get; set; }

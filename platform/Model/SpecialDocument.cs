@@ -52,7 +52,7 @@ namespace IS.DaldeNia.Platform.Core.Data
 
         public SpecialDocumentBlock()
         {
-            SpecialDocument = new List<SpecialDocument>();
+            SpecialDocument = new HashSet<SpecialDocument>();
         }
 
         /// <summary>Копия блока (снимок перед редактированием).</summary>
@@ -121,7 +121,7 @@ namespace IS.DaldeNia.Platform.Core.Data
     {
         public SpecialDocument()
         {
-            SpecialDocumentState = new List<SpecialDocumentState>();
+            SpecialDocumentState = new HashSet<SpecialDocumentState>();
         }
 
         public int? Number { get; set; }

@@ -12,8 +12,8 @@ namespace IS.DaldeNia.Core.Data
     {
         public SpecialProductionRequest()
         {
-            SpecialProductionRequestBlocks = new List<SpecialProductionRequestBlock>();
-            SpecialProductionRequestStatus = new List<SpecialProductionRequestStatus>();
+            SpecialProductionRequestBlocks = new HashSet<SpecialProductionRequestBlock>();
+            SpecialProductionRequestStatus = new HashSet<SpecialProductionRequestStatus>();
         }
 
         public long Number { get; set; }

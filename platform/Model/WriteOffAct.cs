@@ -14,7 +14,7 @@ namespace IS.DaldeNia.Core.Data
 
         public WriteOffAct()
         {
-            WriteOffItem = new List<WriteOffItem>();
+            WriteOffItem = new HashSet<WriteOffItem>();
         }
 
         public long? Number { get; set; }

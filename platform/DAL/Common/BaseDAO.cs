@@ -30,15 +30,24 @@ namespace IS.DaldeNia.DAL.Common
 
         public void DeleteFromLocal(T item) => Context.Remove(item);
 
-        /// <summary>Удаляет запись (для копии — запись контекста с тем же Id) и сохраняет.</summary>
+        /// <summary>Удаляет запись (для копии — запись контекста с тем же Id) и сохраняет; при отказе запись остаётся в контексте.</summary>
         public void DeleteAndCommit(T item)
         {
             if (item == null)
             {
                 throw new InvalidOperationException("Запись не найдена");
             }
-            Context.Remove(Context.IsNew(item) ? item : GetById(item.Id) ?? item);
-            Context.SaveChanges();
+            var entity = Context.IsNew(item) ? item : GetById(item.Id) ?? item;
+            Context.Remove(entity);
+            try
+            {
+                Context.SaveChanges();
+            }
+            catch
+            {
+                Context.Add(entity);
+                throw;
+            }
         }
 
         public void DeleteAndCommit(long id) => DeleteAndCommit(Find(id));

@@ -96,6 +96,21 @@ namespace IS.DaldeNia.DAL.Common
                     nav.Pair.Remove(parent, entity);
                 }
             }
+            // Строка, добавленная в коллекцию без навигационного свойства, уходит из каждой коллекции, что её держит.
+            if (Meta.Of(entity.GetType()).Navs.Any(n => n.Pair != null && n.Get(entity) != null))
+            {
+                return;
+            }
+            foreach (var type in _stored.Keys.ToList())
+            {
+                foreach (var coll in Meta.Of(type).Colls.Where(c => c.Elem.IsInstanceOfType(entity)))
+                {
+                    foreach (var owner in _stored[type].Values.Concat(_added.Where(x => x.GetType() == type)).Where(x => coll.Contains(x, entity)).ToList())
+                    {
+                        coll.Remove(owner, entity);
+                    }
+                }
+            }
         }
 
         public void SaveChanges()
@@ -132,17 +147,23 @@ namespace IS.DaldeNia.DAL.Common
                 {
                     Relink(c, owners);
                 }
+                var doomed = new HashSet<DomainObject>(_deleted, RefComparer.Instance);
                 for (bool more = true; more;)
                 {
                     more = false;
-                    foreach (var c in Live().ToList())
+                    foreach (var c in Live().Where(x => !doomed.Contains(x)).ToList())
                     {
-                        if (Meta.Of(c.GetType()).Navs.Any(n => n.Pair != null && n.Get(c) is DomainObject p && _deleted.Contains(p)))
+                        if (Meta.Of(c.GetType()).Navs.Any(n => n.Pair != null && n.Get(c) is DomainObject p && doomed.Contains(p)))
                         {
-                            Remove(c);
+                            doomed.Add(c);
                             more = true;
                         }
                     }
+                }
+                CheckReferences(fresh, doomed);
+                foreach (var c in doomed.Where(x => !_deleted.Contains(x)).ToList())
+                {
+                    Remove(c);
                 }
                 var written = new Dictionary<DomainObject, XElement>(RefComparer.Instance);
                 var index = new Dictionary<string, XElement>();
@@ -429,6 +450,33 @@ namespace IS.DaldeNia.DAL.Common
             }
         }
 
+        /// <summary>
+        /// Как внешний ключ в базе: строку, на которую по X_Id ссылается строка, остающаяся после записи, удалить нельзя.
+        /// </summary>
+        private void CheckReferences(XDocument fresh, HashSet<DomainObject> doomed)
+        {
+            var gone = doomed.Where(IsTracked).ToList();
+            if (gone.Count == 0)
+            {
+                return;
+            }
+            var changed = Live().Where(e => !doomed.Contains(e) && !(_original.TryGetValue(e, out var old) && SameRow(old, ToRow(e)))).ToList();
+            var own = new HashSet<string>(gone.Concat(changed).Select(e => e.GetType().Name + "#" + e.Id));
+            foreach (var type in typeof(DomainObject).Assembly.GetTypes().Where(t => typeof(DomainObject).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                var rows = Rows(fresh, type).Where(r => !own.Contains(type.Name + "#" + RowId(r))).Concat(changed.Where(e => e.GetType() == type).Select(ToRow)).ToList();
+                foreach (var nav in Meta.Of(type).Navs)
+                {
+                    var ids = new HashSet<string>(rows.Select(r => r.Attribute(nav.Fk.Name)?.Value));
+                    var used = gone.FirstOrDefault(d => nav.Target.IsInstanceOfType(d) && ids.Contains(Format(d.Id)));
+                    if (used != null)
+                    {
+                        throw new InvalidOperationException(string.Format("Запись таблицы {0} не удалена: на неё ссылаются записи таблицы {1}.", used.GetType().Name, type.Name));
+                    }
+                }
+            }
+        }
+
         private XDocument ReadFile()
         {
             if (!File.Exists(DataFile))
@@ -575,7 +623,7 @@ namespace IS.DaldeNia.DAL.Common
                     var list = Get(owner);
                     if (list == null)
                     {
-                        Prop.SetValue(owner, list = Activator.CreateInstance(typeof(List<>).MakeGenericType(Elem)));
+                        Prop.SetValue(owner, list = Activator.CreateInstance(typeof(HashSet<>).MakeGenericType(Elem)));
                     }
                     typeof(ICollection<>).MakeGenericType(Elem).GetMethod(method).Invoke(list, new[] { item });
                 }
