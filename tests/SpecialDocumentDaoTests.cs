@@ -248,6 +248,27 @@ namespace IS.DaldeNia.Tests
             Assert.All(block.SpecialDocument, d => Assert.Equal(1L, d.CurrentState.SpecialDocumentStateType_Id));
         }
 
+        [Fact]
+        public void DeletingAWriteOffActReturnsTheBlanksOfItsLines()
+        {
+            var h = new History();
+            var block = h.Block(1, 2);
+            var act = new WriteOffActDAO(h.Uow).Create();
+            act.WriteOffItem.Add(new WriteOffItem(1, 2, null, act, block));
+            foreach (var blank in block.SpecialDocument)
+            {
+                h.State(blank, 6, T0.AddDays(1), 2);
+            }
+            h.Save();
+
+            BaseDAO<WriteOffAct> list = new WriteOffActDAO(new UnitOfWork());
+            list.DeleteAndCommit(act);
+
+            var uow = new UnitOfWork();
+            Assert.Empty(uow.Set<WriteOffItem>());
+            Assert.Equal(new long?[] { 1, 1 }, uow.Set<Blank>().Select(x => x.CurrentState.SpecialDocumentStateType_Id));
+        }
+
         private static SurrenderedGrz Plate(UnitOfWork uow, int number, DateTime surrendered, long? operationId, SurrenderedGrzWriteOffAct act = null)
         {
             var plate = new SurrenderedGrzDAO(uow).Create();

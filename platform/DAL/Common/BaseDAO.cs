@@ -31,7 +31,7 @@ namespace IS.DaldeNia.DAL.Common
         public void DeleteFromLocal(T item) => Context.Remove(item);
 
         /// <summary>Удаляет запись (для копии — запись контекста с тем же Id) и сохраняет; при отказе запись остаётся в контексте.</summary>
-        public void DeleteAndCommit(T item)
+        public virtual void DeleteAndCommit(T item)
         {
             if (item == null)
             {

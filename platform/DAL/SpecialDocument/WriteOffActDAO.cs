@@ -40,6 +40,17 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             return !later && act.WriteOffItem.All(i => i.SpecialDocumentBlock == null || i.SpecialDocumentBlock.SpecialDocument
                 .Where(d => d.Number >= i.StartNumber && d.Number <= i.EndNumber).All(StillWrittenOff));
         }
+
+        /// <summary>Удаляет акт и сохраняет; бланки его строк возвращаются в статус до списания, как при удалении строки.</summary>
+        public override void DeleteAndCommit(WriteOffAct item)
+        {
+            var act = item == null || Context.IsNew(item) ? item : GetById(item.Id) ?? item;
+            foreach (var row in act?.WriteOffItem.ToList() ?? new List<WriteOffItem>())
+            {
+                new WriteOffItemDAO(Context).Delete(row, false, false, false);
+            }
+            base.DeleteAndCommit(item);
+        }
     }
 
     /// <summary>
