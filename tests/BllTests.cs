@@ -360,5 +360,23 @@ namespace IS.DaldeNia.Tests
                 Assert.Single(check.Set<InspectorateReceiptInvoiceWaybill>());
             }
         }
+
+        [Fact]
+        public void InspectorateOwnWaybill_GoesWithTheRegionWaybillMadeForIt()
+        {
+            var s = new BllStock();
+            s.Block.IsCreatedInInspectorate = true;
+            var waybill = s.Issue(1, 10).InspectorateReceiptInvoiceWaybill;
+            s.Uow.Set<RegionOption>().First(x => x.Id == 27).ValueData = "0";
+            s.Uow.Add(new UserRight { Inspector_Id = 1, TableName = "*", Right = "DL" });
+            s.Uow.SaveChanges();
+            Current.SignIn(1);
+
+            Assert.True(Delete(waybill.Id, new SpecialProductionRequestParamValidate()).IsSaved);
+            using (var check = new UnitOfWork(false))
+            {
+                Assert.Empty(check.Set<RegionReceiptInvoiceWaybill>());
+            }
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace IS.DaldeNia.BLL.SpecialDocument
         }
 
         /// <summary>
-        /// Удаляет накладную с её диапазонами и статусами «Получена» (блоки, созданные в инспекции, — с бланками)
+        /// Удаляет накладную с её диапазонами и статусами «Получена» (блоки, созданные в инспекции, — с бланками и заведённой для них накладной прихода)
         /// и сохраняет. Отказ — без права, по настройке 27 или если бланки уже выданы, списаны, испорчены;
         /// накладная по заявке удаляется после ответа «да» на вопрос о снятии отметки «Выполнено».
         /// </summary>
@@ -69,6 +69,7 @@ namespace IS.DaldeNia.BLL.SpecialDocument
                 {
                     block.SpecialDocument.ToList().ForEach(Context.Remove);
                     Context.Remove(block);
+                    Context.Remove(block.ReceiptInvoiceWaybill);
                 }
             }
             if (request != null)
