@@ -122,16 +122,17 @@ namespace IS.DaldeNia.UI.SpecialDocument.Helpers
                 if (stolenProduction.Count > 0)
                 {
                     String message = GetStolenProductionMessage(stolenProduction) + Environment.NewLine + "Продолжить?";
-                    // On OK the stolen records are deleted and committed at once, before the
-                    // written-off check below can still refuse the deletion.
+                    // On OK the stolen records are only marked deleted in this unit of work. They
+                    // are committed with the plates below, and nothing is saved when the
+                    // written-off check refuses the deletion.
                     if (view.ShowMessage(message, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk) == MessageBoxResult.OK)
                     {
-                        dao.DeleteAndCommit(stolenProduction);
+                        stolenProduction.ForEach(dao.DeleteFromLocal);
                     }
                     else
                     {
-                        // On Cancel the records are only unlinked from the operation and the
-                        // deletion still goes on.
+                        // On Cancel the records are only unlinked from the operation, committed
+                        // the same way, and the deletion still goes on.
                         dao.ClearOperation(stolenProduction);
                     }
                 }

@@ -33,12 +33,17 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         /// <summary>
         /// Удаляет несписанные записи операции и возвращает списанные (с актом); если удаление не запрещено,
-        /// списанные отвязываются от удаляемой операции. Сохраняет.
+        /// списанные отвязываются от удаляемой операции. Сохраняет (вместе с прочими изменениями контекста);
+        /// если удаление операции будет запрещено (есть списанные при запрете), ничего не меняет и не сохраняет.
         /// </summary>
         public List<SurrenderedGrz> RetrieveDocumentsByOperation(long operationId, bool protectedFromDeleting)
         {
             var items = Items.Where(x => x.Operation_Id == operationId).ToList();
             var writtenOff = items.Where(IsWrittenOff).ToList();
+            if (protectedFromDeleting && writtenOff.Count > 0)
+            {
+                return writtenOff;
+            }
             items.Except(writtenOff).ToList().ForEach(Context.Remove);
             if (!protectedFromDeleting)
             {

@@ -16,7 +16,7 @@ namespace IS.DaldeNia.DAL.Stealing
 
         public List<StealingSpecialDocument> GetProductionForOperation(long operationId) => Items.Where(x => x.Operation_Id == operationId).ToList();
 
-        /// <summary>Отвязывает записи от операции и сохраняет.</summary>
+        /// <summary>Отвязывает записи от операции в контексте (сохранит следующий SaveChanges).</summary>
         public void ClearOperation(List<StealingSpecialDocument> items)
         {
             foreach (var x in items)
@@ -24,7 +24,6 @@ namespace IS.DaldeNia.DAL.Stealing
                 x.Operation = null;
                 x.Operation_Id = null;
             }
-            Context.SaveChanges();
         }
     }
 }
