@@ -52,9 +52,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.Infrastructure.NoUsmtReleFolder
             // each other.
             ChangeListUseToBeNoUSMT();
             ChangeListUseToBeWithUSMT();
-            UnitOfWork uow = new UnitOfWork(false);
-            SpecialDocumentDAO dao = new SpecialDocumentDAO(uow);
-            dao.SaveNoUsmtStatus(listAllSelected);
+            using (UnitOfWork uow = new UnitOfWork(false))
+            {
+                SpecialDocumentDAO dao = new SpecialDocumentDAO(uow);
+                dao.SaveNoUsmtStatus(listAllSelected);
+            }
         }
         private static void ShowMessageIfSelectNothin()
         {
