@@ -886,8 +886,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
         /// <summary>
         /// Needs the support password once per view model instance. Checked rows take priority.
-        /// With none checked, the current row alone is used. That row can be null here, because
-        /// this path has no 'nothing selected' check, unlike the search version.
+        /// With none checked, the current row alone is used. With no current row either, an empty
+        /// list is passed, and NoUsmtRele reports that nothing is selected.
         /// </summary>
         public void NoUSMT_DO()
         {
@@ -902,7 +902,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             if (allSelected.Count == 0)
             {
                 Core.Data.SpecialDocumentView item = (Core.Data.SpecialDocumentView)((CollectionView)SpecialDocumentListCollectionView).CurrentItem;
-                NoUsmtRele nus = new NoUsmtRele(new List<Core.Data.SpecialDocumentView>() { item });
+                NoUsmtRele nus = new NoUsmtRele(item == null ? new List<Core.Data.SpecialDocumentView>() : new List<Core.Data.SpecialDocumentView>() { item });
                 nus.AskAndChangeNoUsmtStatus();
             }
             else
