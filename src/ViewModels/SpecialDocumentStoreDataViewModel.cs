@@ -740,8 +740,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         }
 
         /// <summary>
-        /// EndInvoke rethrows any exception from the background load. That exception is discarded
-        /// here, so a failed load leaves the grid as it was, with no message shown.
+        /// EndInvoke rethrows any exception from the background load. That exception is shown
+        /// through the UI dispatcher, and a failed load leaves the grid as it was.
         /// </summary>
         private void CallbackMyAsyncRangeListCollection(IAsyncResult result)
         {
@@ -749,7 +749,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             {
                 _myAsyncRangeListCollectionDelegate.EndInvoke(result);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Dispatcher.BeginInvoke(new ThreadStart(delegate
+                {
+                    _view.ShowMessage("Ошибка загрузки остатков спецпродукции. " + ExceptionHelper.GetFullMessage(ex), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                }));
+            }
         }
 
         public void CallbackMyAsyncRangeListCollectionSD(IAsyncResult result)
@@ -759,7 +765,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 _myAsyncRangeListCollectionDelegateSD.EndInvoke(result);
                 
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Dispatcher.BeginInvoke(new ThreadStart(delegate
+                {
+                    _view.ShowMessage("Ошибка загрузки списка бланков. " + ExceptionHelper.GetFullMessage(ex), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                }));
+            }
         }
 
         /// <summary>
