@@ -808,37 +808,43 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         /// <summary>
         /// Runs on the calling thread and queries each inspectorate in turn, appending the results.
         /// With no inspectorate filter, every inspectorate is queried, so the time grows with their
-        /// number. If a query throws, the loading form is never hidden.
+        /// number. The loading form is hidden even when a query throws.
         /// </summary>
         public void RefreshSpecialDocumentSearchResultListCollectionView()
         {
            
             _view.VisibleLoadForm(true);
-           SpecialDocumentSearchResultListCollectionView.Clear();
-           foreach (Inspectorate item in InspectorateSearchResultListCollectionView)
+           try
            {
-               // A null filter means all inspectorates.
-               if (SearchSpecialDocumentInspectorate == null || item.Id == SearchSpecialDocumentInspectorate.Id)
+               SpecialDocumentSearchResultListCollectionView.Clear();
+               foreach (Inspectorate item in InspectorateSearchResultListCollectionView)
                {
-                   _view.SetLoadText(string.Format("Поиск в инспекции № {0:00}",item.CodeString));
+                   // A null filter means all inspectorates.
+                   if (SearchSpecialDocumentInspectorate == null || item.Id == SearchSpecialDocumentInspectorate.Id)
+                   {
+                       _view.SetLoadText(string.Format("Поиск в инспекции № {0:00}",item.CodeString));
 
-                   SpecialDocumentSearchResultListCollectionView.AddRangeWithoutClear(
-                    Client.GetSpecialDocumentView(item.Id,
-                                                  item.Code.GetValueOrDefault(),
-                                                  StartDateSearch,
-                                                  EndDateSearch,
-                                                  SearchSpecialDocumentName,
-                                                  SearchSpecialDocumentSerie,
-                                                  SearchSpecialDocumentNumber,
-                                                  SearchSpecialDocumentStateType == null ? null : SearchSpecialDocumentStateType.Name,
-                                                  SearchSpecialDocumentRegionWaybillNumber,
-                                                  SearchSpecialDocumentWaybillNumber,
-                                                  null));
+                       SpecialDocumentSearchResultListCollectionView.AddRangeWithoutClear(
+                        Client.GetSpecialDocumentView(item.Id,
+                                                      item.Code.GetValueOrDefault(),
+                                                      StartDateSearch,
+                                                      EndDateSearch,
+                                                      SearchSpecialDocumentName,
+                                                      SearchSpecialDocumentSerie,
+                                                      SearchSpecialDocumentNumber,
+                                                      SearchSpecialDocumentStateType == null ? null : SearchSpecialDocumentStateType.Name,
+                                                      SearchSpecialDocumentRegionWaybillNumber,
+                                                      SearchSpecialDocumentWaybillNumber,
+                                                      null));
+
+                   }
 
                }
-
            }
-           _view.VisibleLoadForm(false);
+           finally
+           {
+               _view.VisibleLoadForm(false);
+           }
             
         }
 
