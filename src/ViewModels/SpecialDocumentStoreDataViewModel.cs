@@ -139,10 +139,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             get { return _startDateSearch; }
             set
             {
-                // The start is clamped to midnight and the end to 23:59, so a range covers whole
-                // days. For example, picking 5 March to 7 March gives 05.03 00:00 through 07.03
-                // 23:59. Note that times in the last minute of the day, after 23:59:00, fall
-                // outside the range.
+                // The start is clamped to midnight and the end to the last moment of its day, so a
+                // range covers whole days. For example, picking 5 March to 7 March gives 05.03
+                // 00:00 through 07.03 23:59:59.9999999.
                 DateTime newValue = new DateTime(value.Year, value.Month, value.Day, 0, 0, 0);
                 _startDateSearch = newValue; OnPropertyChanged(() => StartDateSearch);
             }
@@ -153,7 +152,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             get { return _endDateSearch; }
             set
             {
-                DateTime newValue = new DateTime(value.Year, value.Month, value.Day, 23, 59, 0);
+                DateTime newValue = new DateTime(value.Year, value.Month, value.Day).AddDays(1).AddTicks(-1);
                 _endDateSearch = newValue; OnPropertyChanged(() => EndDateSearch);
             }
         }
@@ -309,7 +308,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             get { return _endDate; }
             set
             {
-                DateTime newValue = new DateTime(value.Year, value.Month, value.Day, 23, 59, 0);
+                DateTime newValue = new DateTime(value.Year, value.Month, value.Day).AddDays(1).AddTicks(-1);
                 _endDate = newValue;
             }
         }
