@@ -4,6 +4,7 @@ using System.Linq;
 using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.DAL.SpecialDocument;
+using IS.DaldeNia.DAL.Stealing;
 using IS.DaldeNia.Platform.Core.Data;
 using IS.DaldeNia.Platform.DAL.Common;
 using Xunit;
@@ -299,6 +300,21 @@ namespace IS.DaldeNia.Tests
             var left = new SurrenderedGrzDAO(new UnitOfWork()).GetAll();
             Assert.Equal(new int?[] { 2, 3 }, left.Select(x => x.Number).OrderBy(x => x));
             Assert.Null(left.Single(x => x.Number == 2).Operation_Id);
+
+            // Под запретом областной опции списанная запись отказывает в удалении: ничего не удаляется и не сохраняется,
+            // в том числе отмеченное к удалению в том же контексте (записи реестра хищений).
+            uow = new UnitOfWork(false);
+            Plate(uow, 4, T0, 9);
+            Plate(uow, 5, T0, 9, new SurrenderedGrzWriteOffActDAO(uow).GetAll().Single());
+            new StealingSpecialDocumentDAO(uow).Create().Operation_Id = 9;
+            uow.SaveChanges();
+            uow = new UnitOfWork(false);
+            var stolen = new StealingSpecialDocumentDAO(uow);
+            stolen.GetProductionForOperation(9).ForEach(stolen.DeleteFromLocal);
+            Assert.Single(new SurrenderedGrzDAO(uow).RetrieveDocumentsByOperation(9, true));
+            uow = new UnitOfWork();
+            Assert.Equal(2, new SurrenderedGrzDAO(uow).GetAll().Count(x => x.Operation_Id == 9));
+            Assert.Single(new StealingSpecialDocumentDAO(uow).GetProductionForOperation(9));
         }
 
         [Fact]
