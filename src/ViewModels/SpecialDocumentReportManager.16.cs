@@ -237,7 +237,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         // Removes the row directly after the last item block. Row 18 + i*5 is one
                         // past the final block.
                         ExcelHelper.DeleteRows(templateSheet, 18 + i * 5, 1, 18 + i * 5, 31);
-                        ExcelHelper.SetCellValues(templateSheet, 23, 1, i + 22, 31, dataValuesToSet);
+                        // The array is never filled: written over rows 23 on, it would blank the
+                        // item blocks, so it is written only when it holds rows.
+                        if (dataValuesToSet.GetLength(0) > 0)
+                        {
+                            ExcelHelper.SetCellValues(templateSheet, 23, 1, i + 22, 31, dataValuesToSet);
+                        }
 
                         #endregion
 
