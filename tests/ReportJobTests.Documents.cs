@@ -37,12 +37,16 @@ namespace IS.DaldeNia.Tests
         public void RegionWaybillPricesBlocksWithVat()
         {
             var d = Build();
-            M.PrintRegionWayBill(new UnitOfWork().Set<RegionReceiptInvoiceWaybill>().Single(), Current.Inspectorate.LongPrintName, "1");
+            var waybill = new UnitOfWork().Set<RegionReceiptInvoiceWaybill>().Single();
+            M.PrintRegionWayBill(waybill, Current.Inspectorate.LongPrintName, "1");
             const string t = "PrintReceptInvoiceWayBillForRegion";
             Assert.Equal("АО «Гознак»|001|Счёт № 7", d.Cells(t, 10, 11, 21, 53));
             Assert.Equal(Talon + " (серия:АА)|000001-000010|10|50|9|59", d.Cells(t, 15, 1, 16, 27, 42, 48, 54));
             Assert.Equal("000001-000004|4|400|72|472", d.Cells(t, 16, 16, 27, 42, 48, 54));
             Assert.Equal("14|450|81|531", d.Cells(t, 17, 31, 42, 48, 54));
+            waybill.SpecialDocumentBlock.First().Price = null;
+            M.PrintRegionWayBill(waybill, Current.Inspectorate.LongPrintName, "1");
+            Assert.Equal("0|14|400|72|472", d.Cells(t, 15, 42) + "|" + d.Cells(t, 17, 31, 42, 48, 54));
         }
 
         [Fact]
@@ -62,7 +66,8 @@ namespace IS.DaldeNia.Tests
         public void InspectorateWaybillListsIssuedRangesAndSigners()
         {
             var d = Build();
-            M.PrintInspectorateWayBill(Issue(), Current.Inspectorate.LongPrintName, "1");
+            var issue = Issue();
+            M.PrintInspectorateWayBill(issue, Current.Inspectorate.LongPrintName, "1");
             const string t = "PrintReceptInvoiceWayBillForGive";
             Assert.Equal("ТРЕБОВАНИЕ-НАКЛАДНАЯ № 5", d.Cells(t, 2, 2));
             Assert.Equal("Региональное управление Гостехнадзора|Инспекция Гостехнадзора № 1", d.Cells(t, 8, 7, 19));
@@ -70,6 +75,9 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("201|000001-000003|3|300", d.Cells(t, 17, 9, 21, 30, 41));
             Assert.Equal("8|8|325", d.Cells(t, 18, 30, 34, 41));
             Assert.Equal("Иванов И.И.|Петров П.П.", d.Cells(t, 20, 32) + "|" + d.Cells(t, 23, 32));
+            issue.InspectorateSpecialDocumentBlock.First().SpecialDocumentBlock.Price = null;
+            M.PrintInspectorateWayBill(issue, Current.Inspectorate.LongPrintName, "1");
+            Assert.Equal("|300", d.Cells(t, 16, 41) + "|" + d.Cells(t, 18, 41));
         }
 
         [Fact]
@@ -89,14 +97,19 @@ namespace IS.DaldeNia.Tests
         public void InspectorateRequisitionSlipTotalsTheBlocks()
         {
             var d = Build();
-            M.PrintInspectorateRequisitionSlip(Issue(), Current.Inspectorate.LongPrintName, O.RequestedName, O.RequestedPost, O.PermittedPost, O.PermittedName,
+            var issue = Issue();
+            void Print() => M.PrintInspectorateRequisitionSlip(issue, Current.Inspectorate.LongPrintName, O.RequestedName, O.RequestedPost, O.PermittedPost, O.PermittedName,
                 O.ReleasedPost, O.ReleasedName, O.ReceivedName, O.ResponsiblePerformerPost, O.ResponsiblePerformerName, O.ReceivedPost, "1");
+            Print();
             const string t = "PrintRequisitionSlip";
             Assert.Equal("Запросил", d.Cells(t, 11, 20));
             Assert.Equal("Региональное управление Гостехнадзора|Инспекция Гостехнадзора № 1", d.Cells(t, 7, 13) + "|" + d.Cells(t, 8, 13));
             Assert.Equal(Talon + "|АА 3-7|5|25", d.Cells(t, 18, 1, 14, 50, 56));
             Assert.Equal("ВВ 1-3|3|300", d.Cells(t, 19, 14, 50, 56));
             Assert.Equal("325", d.Cells(t, 20, 56));
+            issue.InspectorateSpecialDocumentBlock.First().SpecialDocumentBlock.Price = null;
+            Print();
+            Assert.Equal("|300", d.Cells(t, 18, 56) + "|" + d.Cells(t, 20, 56));
         }
 
         [Fact]
@@ -182,14 +195,18 @@ namespace IS.DaldeNia.Tests
             var uow = new UnitOfWork();
             var act = Act(3);
             var regionInspector = new InspectorDAO(uow).GetById(act.RegionInspector_Id.Value);
-            M.PrintWriteOffActRequisitionSlip(act, Current.Inspectorate.LongPrintName, new InspectorateDAO(uow).GetById(act.Inspector.Inspectorate_Id.Value).LongPrintName,
+            void Print() => M.PrintWriteOffActRequisitionSlip(act, Current.Inspectorate.LongPrintName, new InspectorateDAO(uow).GetById(act.Inspector.Inspectorate_Id.Value).LongPrintName,
                 new InspectorateDAO(uow).GetZeroInspectorate().LongPrintName, regionInspector.InitialsName, O.RequestedName, O.RequestedPost, O.PermittedPost, O.PermittedName,
                 O.ReleasedPost, O.ReleasedName, O.ResponsiblePerformerPost, O.ResponsiblePerformerName, O.ReceivedPost, "1");
+            Print();
             const string t = "PrintRequisitionSlip";
             Assert.Equal("Инспекция Гостехнадзора № 2|Региональное управление Гостехнадзора", d.Cells(t, 7, 13) + "|" + d.Cells(t, 8, 13));
             Assert.Equal(Talon + "|АА 8-8|1|5", d.Cells(t, 18, 1, 14, 50, 56));
             Assert.Equal("АА 9-9|1|5", d.Cells(t, 19, 14, 50, 56));
             Assert.Equal("10|Иванов И.И.", d.Cells(t, 20, 56) + "|" + d.Cells(t, 29, 28));
+            act.WriteOffItem.First().SpecialDocumentBlock.Price = null;
+            Print();
+            Assert.Equal("АА 8-8||0", d.Cells(t, 18, 14, 56) + "|" + d.Cells(t, 20, 56));
         }
 
         [Fact]
@@ -241,6 +258,9 @@ namespace IS.DaldeNia.Tests
             Assert.Equal(Talon + " (серия:АА)|000003-000007|5|25", d.Cells(t, 16, 12, 21, 30, 41));
             Assert.Equal("000001-000003|300", d.Cells(t, 17, 21, 41));
             Assert.Equal("8|8|325", d.Cells(t, 18, 30, 34, 41));
+            waybill.TradingSpecialDocumentBlock.First().Price = null;
+            M.PrintTraidingOrganizationWayBill(waybill, new Person { Fullname = waybill.ReceivingPerson }, Current.Inspector, Current.Inspectorate.LongPrintName, "1");
+            Assert.Equal("|300", d.Cells(t, 16, 41) + "|" + d.Cells(t, 18, 41));
         }
 
         [Fact]

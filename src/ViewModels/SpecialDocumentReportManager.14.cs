@@ -245,10 +245,10 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 newArr[j, 29] = Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count;
                 newArr[j, 33] = Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count;
                 newArr[j, 37] = string.Format("{0:0.00}", Model.InspectorateSpecialDocumentBlock.ElementAt(j).SpecialDocumentBlock.Price);
-                // Price.Value throws when a block has no price; the total is the sum of count
-                // times unit price, e.g. 10 forms at 2.50 add 25.00.
-                allPrice += (decimal)Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count * (Model.InspectorateSpecialDocumentBlock.ElementAt(j).SpecialDocumentBlock.Price.Value);
-                newArr[j, 40] = string.Format("{0:0.00}", ((decimal)Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count * (Model.InspectorateSpecialDocumentBlock.ElementAt(j).SpecialDocumentBlock.Price.Value)));
+                // A block without a price adds nothing and leaves its amount empty; the total is
+                // the sum of count times unit price, e.g. 10 forms at 2.50 add 25.00.
+                allPrice += (decimal)Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count * (Model.InspectorateSpecialDocumentBlock.ElementAt(j).SpecialDocumentBlock.Price.GetValueOrDefault());
+                newArr[j, 40] = string.Format("{0:0.00}", ((decimal)Model.InspectorateSpecialDocumentBlock.ElementAt(j).Count * (Model.InspectorateSpecialDocumentBlock.ElementAt(j).SpecialDocumentBlock.Price)));
             }
 
             // Block j lands on row 16 + j, matching the rows inserted above.

@@ -210,11 +210,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 range[i, 26] = "Шт.";
                 range[i, 37] = item.SpecialDocumentBlock.Price.ToString();
                 range[i, 49] = item.Count;
-                range[i, 55] = (item.Count * item.SpecialDocumentBlock.Price).Value.ToString();
+                range[i, 55] = (item.Count * item.SpecialDocumentBlock.Price).ToString();
                 range[i, 82] = item.Note;
 
-                // Price.Value throws when Price is null, so every block here must have a price.
-                totalPrice += item.Count * item.SpecialDocumentBlock.Price.Value;
+                // A block without a price leaves its amount empty and adds nothing to the total.
+                totalPrice += item.Count * item.SpecialDocumentBlock.Price.GetValueOrDefault();
             }
 
             // The total is written before the table values are filled, but both target rows
@@ -277,12 +277,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     range[i, 26] = Model.SpecialDocumentBlock.ElementAt(i).Count.ToString();
                     range[i, 30] = Model.SpecialDocumentBlock.ElementAt(i).Count.ToString();
                     range[i, 35] = Model.SpecialDocumentBlock.ElementAt(i).Price.ToString().ToString();
-                    var sums = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.Value;
+                    var sums = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.GetValueOrDefault();
                     // Example: 10 pieces at 5.00 give a sum of 50.00, VAT of 9.00 and a total with
                     // VAT of 59.00. The VAT is taken from the unrounded sum, and rounding to two
                     // decimals happens only when the value is formatted.
-                    var sumsVat = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.Value * 0.18M;
-                    var sumsWithVat = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.Value * 1.18M;
+                    var sumsVat = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.GetValueOrDefault() * 0.18M;
+                    var sumsWithVat = Model.SpecialDocumentBlock.ElementAt(i).Count * Model.SpecialDocumentBlock.ElementAt(i).Price.GetValueOrDefault() * 1.18M;
                     range[i, 41] = String.Format("{0:0.00}", sums);
                     range[i, 47] = String.Format("{0:0.00}", sumsVat);
                     range[i, 53] = String.Format("{0:0.00}", sumsWithVat);

@@ -569,13 +569,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 data[i, 26] = "Шт.";
                 data[i, 37] = model.SpecialDocumentBlock.Price.ToString();
                 data[i, 49] = model.Count;
-                // Price is nullable, and the product is null when Price is null. In that case
-                // .Value throws and printing stops mid-document.
-                data[i, 55] = ((decimal) model.Count*model.SpecialDocumentBlock.Price).Value.ToString();
+                // Price is nullable, and the product is null when Price is null. The amount is
+                // then left empty and adds nothing to the total.
+                data[i, 55] = ((decimal) model.Count*model.SpecialDocumentBlock.Price).ToString();
                 data[i, 82] = model.Note;
 
                 // For example, items of 10 × 5.50 and 4 × 2.00 give fullPrice 63.00.
-                fullPrice += ((decimal) model.Count*model.SpecialDocumentBlock.Price).Value;
+                fullPrice += ((decimal) model.Count*model.SpecialDocumentBlock.Price) ?? 0;
             }
 
             // The total goes one row below the last item. For example, with 2 items data is in

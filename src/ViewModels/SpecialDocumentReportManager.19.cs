@@ -401,9 +401,10 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     dataMatrix[i, 29] = Model.TradingSpecialDocumentBlock.ElementAt(i).Count;
                     dataMatrix[i, 33] = Model.TradingSpecialDocumentBlock.ElementAt(i).Count;
                     dataMatrix[i, 37] = String.Format("{0:0.00}", Model.TradingSpecialDocumentBlock.ElementAt(i).Price);
-                    // The amount is count times price. Price.Value throws if a block has no price.
-                    total3 = total3 + (Model.TradingSpecialDocumentBlock.ElementAt(i).Count * Model.TradingSpecialDocumentBlock.ElementAt(i).Price.Value);
-                    dataMatrix[i, 40] = String.Format("{0:0.00}", (Model.TradingSpecialDocumentBlock.ElementAt(i).Count * Model.TradingSpecialDocumentBlock.ElementAt(i).Price.Value));
+                    // The amount is count times price. A block without a price adds nothing and
+                    // leaves its amount empty.
+                    total3 = total3 + (Model.TradingSpecialDocumentBlock.ElementAt(i).Count * Model.TradingSpecialDocumentBlock.ElementAt(i).Price.GetValueOrDefault());
+                    dataMatrix[i, 40] = String.Format("{0:0.00}", (Model.TradingSpecialDocumentBlock.ElementAt(i).Count * Model.TradingSpecialDocumentBlock.ElementAt(i).Price));
                 }
 
                 ExcelHelper.SetCellValues(ExSheet, 16, 1, Model.TradingSpecialDocumentBlock.Count + 15, 71, dataMatrix);
