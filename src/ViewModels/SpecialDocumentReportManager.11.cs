@@ -40,13 +40,17 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 oldStyle = ((global::Microsoft.Office.Interop.Excel.Application)xlApp).ReferenceStyle;
             xlBook = ExcelHelper.GetXlc(ReportTemplateConsts.ReportMovingSpecialDocumentByBlockRegion, ref xlApp);
             // Only template type "2" stops here on a missing workbook. In service mode it throws
-            // so the caller sees the failure, and otherwise it returns without a report.
+            // so the caller sees the failure, and otherwise it releases Excel and returns without
+            // a report.
             if (templatesType == "2")
                 if (xlBook == null)
                 {
                     if (ExcelHelper.IsService)
                         throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
 
+                    if (oldStyle != null)
+                        ((global::Microsoft.Office.Interop.Excel.Application)xlApp).ReferenceStyle = (global::Microsoft.Office.Interop.Excel.XlReferenceStyle)oldStyle;
+                    ExcelHelper.ReleaseExcel(xlApp, xlBook);
                     return;
                 }
             xlSheet = ExcelHelper.GetSheet(xlBook);

@@ -120,13 +120,16 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
 
       // As a service, a missing template must surface as an error. In the interactive UI the
-      // report quietly does nothing.
+      // report releases Excel and quietly does nothing.
       if (templatesType == "2" && xlWB == null)
       {
 	      if (ExcelHelper.IsService)
 	      {
 		      throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
 	      }
+        if (referenceStyle != null)
+          ((Microsoft.Office.Interop.Excel.Application)xlApp).ReferenceStyle = referenceStyle.Value;
+        ExcelHelper.ReleaseExcel(xlApp, xlWB, null, null);
         return;
       }
 
@@ -177,6 +180,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 				{
 					throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
 				}
+				if (referenceStyle != null)
+					((Microsoft.Office.Interop.Excel.Application)xlApp).ReferenceStyle = referenceStyle.Value;
+				ExcelHelper.ReleaseExcel(xlApp, xlWB, null, null);
 				return;
 			}
 
@@ -289,6 +295,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 				{
 					throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
 				}
+				if (referenceStyle != null)
+					((Microsoft.Office.Interop.Excel.Application)xlApp).ReferenceStyle = referenceStyle.Value;
+				ExcelHelper.ReleaseExcel(xlApp, xlWB, null, null);
 				return;
 			}
 

@@ -192,7 +192,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             excelWorkbook = ExcelHelper.GetXlc(ReportTemplateConsts.PrintReceptInvoiceWayBillForGive, ref excelApplication);
 
             // Only for template type "2" is a missing workbook handled: it throws when
-            // ExcelHelper.IsService is set, otherwise the method quietly returns with no output.
+            // ExcelHelper.IsService is set, otherwise the method releases Excel and returns with
+            // no output.
             if (templatesType == "2")
             {
                 if (excelWorkbook == null && ExcelHelper.IsService)
@@ -201,7 +202,15 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 }
                 else
                 {
-                    if (excelWorkbook == null) return;
+                    if (excelWorkbook == null)
+                    {
+                        if (excelAppOldReferenceStyle != null)
+                        {
+                            ((Microsoft.Office.Interop.Excel.Application)excelApplication).ReferenceStyle = (XlReferenceStyle)excelAppOldReferenceStyle;
+                        }
+                        ExcelHelper.ReleaseExcel(excelApplication, excelWorkbook, null, null);
+                        return;
+                    }
                 }
             }
 

@@ -45,13 +45,21 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             }
             xlc = ExcelHelper.GetXlc(ReportTemplateConsts.PrintWaybillReference, ref ExcelApp, true);
             // A missing template is checked only when templatesType is "2". When running as a
-            // service this throws. Otherwise the method returns quietly without printing.
+            // service this throws. Otherwise the method releases Excel and returns without
+            // printing.
             if (templatesType == "2")
                 if (xlc == null)
                     if (ExcelHelper.IsService)
                         throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                     else
+                    {
+                        if (rs != null)
+                        {
+                            ((Microsoft.Office.Interop.Excel.Application)ExcelApp).ReferenceStyle = (Excel.XlReferenceStyle)rs;
+                        }
+                        ExcelHelper.ReleaseExcel(ExcelApp, xlc);
                         return;
+                    }
 
             Sheet = ExcelHelper.GetSheet(xlc, 1);
 
@@ -159,7 +167,14 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     if (ExcelHelper.IsService)
                         throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                     else
+                    {
+                        if (rs != null)
+                        {
+                            ((Microsoft.Office.Interop.Excel.Application)ExcelApp).ReferenceStyle = (Excel.XlReferenceStyle)rs;
+                        }
+                        ExcelHelper.ReleaseExcel(ExcelApp, xlc);
                         return;
+                    }
             Sheet = ExcelHelper.GetSheet(xlc, 1);
 
             ExcelHelper.SetCell(Sheet, 2, 1, "ТРЕБОВАНИЕ-НАКЛАДНАЯ №" + Model.Number);
@@ -249,7 +264,14 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         if (ExcelHelper.IsService)
                             throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                         else
+                        {
+                            if (rs != null)
+                            {
+                                ((Microsoft.Office.Interop.Excel.Application)ExcelApp).ReferenceStyle = (Excel.XlReferenceStyle)rs;
+                            }
+                            ExcelHelper.ReleaseExcel(ExcelApp, xlc);
                             return;
+                        }
 
                 Sheet = ExcelHelper.GetSheet(xlc, 1);
 

@@ -14,7 +14,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         /// <summary>
         /// Prints the receipt reference for a waybill. Operation date, number and inspector must
         /// all be set, otherwise an exception lists the missing fields. If the template cannot be
-        /// loaded outside service mode, the method returns without printing.
+        /// loaded outside service mode, the method releases Excel and returns without printing.
         /// </summary>
         public static void PrintRegionWaybillReference(RegionReceiptInvoiceWaybill Model, string inspectorateLongPrintName, string templatesType)
         {
@@ -37,7 +37,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 #region Template
                 workbook = ExcelHelper.GetXlc(ReportTemplateConsts.PrintWaybillReference, ref excel);
                 // A missing template is only handled when templatesType is "2". In service mode it
-                // throws so the caller sees the failure. Otherwise the method silently returns.
+                // throws so the caller sees the failure. Otherwise the method releases Excel and
+                // silently returns.
                 if ((templatesType == "2") && workbook == null)
                 {
                     if (ExcelHelper.IsService)
@@ -46,6 +47,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     }
                     else
                     {
+                        if (refStyle != null)
+                        {
+                            ((Application)excel).ReferenceStyle = (XlReferenceStyle)refStyle;
+                        }
+                        ExcelHelper.ReleaseExcel(excel, workbook);
                         return;
                     }
                 }
@@ -185,6 +191,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             }
                             else
                             {
+                                if (refStyle != null)
+                                {
+                                    ((Application)excel).ReferenceStyle = (XlReferenceStyle)refStyle;
+                                }
+                                ExcelHelper.ReleaseExcel(excel, workbook);
                                 return;
                             }
                         }
@@ -296,6 +307,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             }
                             else
                             {
+                                if (refStyle != null)
+                                {
+                                    ((Application)excel).ReferenceStyle = (XlReferenceStyle)refStyle;
+                                }
+                                ExcelHelper.ReleaseExcel(excel, workbook);
                                 return;
                             }
                         }
@@ -429,6 +445,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             }
                             else
                             {
+                                if (refStyle != null)
+                                {
+                                    ((Application)excel).ReferenceStyle = (XlReferenceStyle)refStyle;
+                                }
+                                ExcelHelper.ReleaseExcel(excel, workbook);
                                 return;
                             }
                         }

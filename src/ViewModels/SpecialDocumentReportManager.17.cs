@@ -50,6 +50,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             // argument. On a missing template it always returns quietly, even in service mode.
             if (ClientOptionManager.TemplatesType == "2" && objWorkBook == null)
             {
+                if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXL).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                ExcelHelper.ReleaseExcel(oXL, objWorkBook, null, null);
                 return;
             }
 
@@ -121,7 +123,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 if (templatesType == "2" && objWorkBook == null)
                     if (ExcelHelper.IsService)
                         throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
-                    else return; // прекращаем печать отчета
+                    else
+                    {
+                        if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXL).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                        ExcelHelper.ReleaseExcel(oXL, objWorkBook, null, null);
+                        return; // прекращаем печать отчета
+                    }
 
 
                 objWorkSheet = ExcelHelper.GetSheet(objWorkBook, 1);
@@ -217,7 +224,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             if (templatesType == "2" && objWorkBook == null)
                 if (ExcelHelper.IsService)
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
-                else return; // прекращаем печать отчета
+                else
+                {
+                    if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXLReport).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                    ExcelHelper.ReleaseExcel(oXLReport, objWorkBook, null, null);
+                    return; // прекращаем печать отчета
+                }
 
             objWorkSheet = ExcelHelper.GetSheet(objWorkBook, 1);
 
@@ -341,7 +353,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             if (templatesType == "2" && objWorkBook == null)
                 if (ExcelHelper.IsService)
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
-                else return; // прекращаем печать отчета
+                else
+                {
+                    if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXL).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                    ExcelHelper.ReleaseExcel(oXL, objWorkBook, null, null);
+                    return; // прекращаем печать отчета
+                }
 
 
             objWorkSheet = ExcelHelper.GetSheet(objWorkBook, 1);
@@ -438,6 +455,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             // returns quietly even in service mode.
             if (ClientOptionManager.TemplatesType == "2" && objWorkBook == null)
             {
+                if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXL).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                ExcelHelper.ReleaseExcel(oXL, objWorkBook, null, null);
                 return;
             }
 
@@ -527,6 +546,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 {
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                 }
+                if (oldRS != null) { ((Microsoft.Office.Interop.Excel.Application)oXL).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)oldRS; }
+                ExcelHelper.ReleaseExcel(oXL, objWorkBook, null, null);
                 return;
             }
 

@@ -49,13 +49,18 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             xlc = ExcelHelper.GetXlc(ReportTemplateConsts.PrintIssuedWriteOffAct, ref app, true);
 
             // A missing template stops printing only for templates type "2". It throws when
-            // running as a service and otherwise returns silently.
+            // running as a service and otherwise releases Excel and returns silently.
             if (templatesType == "2" && xlc == null)
             {
                 if (ExcelHelper.IsService)
                 {
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                 }
+                if (oldReferenceStyle != null)
+                {
+                    ((Microsoft.Office.Interop.Excel.Application)app).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)(oldReferenceStyle);
+                }
+                ExcelHelper.ReleaseExcel(app, xlc);
                 return;
             }
 
@@ -265,6 +270,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 {
                    throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                 }
+                if (oldReferenceStyle != null)
+                {
+                    ((Microsoft.Office.Interop.Excel.Application)app).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)(oldReferenceStyle);
+                }
+                ExcelHelper.ReleaseExcel(app, xlc);
                 return;
             }
 

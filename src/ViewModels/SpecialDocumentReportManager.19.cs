@@ -54,14 +54,19 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 old = ((Microsoft.Office.Interop.Excel.Application)excelApp).ReferenceStyle;
 
             excelWb = ExcelHelper.GetXlc(ReportTemplateConsts.SpecialDocumentIssuedWriteOffNew, ref excelApp);
-            // A missing template stops silently in interactive use. Under the service it is raised
-            // as an error.
+            // A missing template releases Excel and stops silently in interactive use. Under the
+            // service it is raised as an error.
             if (templatesType == "2" && excelWb == null)
             {
                 if (ExcelHelper.IsService)
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                 else
+                {
+                    if (old != null)
+                        ((Microsoft.Office.Interop.Excel.Application)excelApp).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)old;
+                    ExcelHelper.ReleaseExcel(excelApp, excelWb);
                     return;
+                }
             }
 
             ExSheet = ExcelHelper.GetSheet(excelWb, 1);
@@ -303,7 +308,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 if (ExcelHelper.IsService)
                     throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                 else
+                {
+                    if (old != null)
+                        ((Microsoft.Office.Interop.Excel.Application)excelApp).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)old;
+                    ExcelHelper.ReleaseExcel(excelApp, excelWb);
                     return;
+                }
             }
 
             object ExSheet = ExcelHelper.GetSheet(excelWb, 1);
@@ -365,7 +375,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     if (ExcelHelper.IsService)
                         throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                     else
+                    {
+                        if (old != null)
+                            ((Microsoft.Office.Interop.Excel.Application)excelApp).ReferenceStyle = (Microsoft.Office.Interop.Excel.XlReferenceStyle)old;
+                        ExcelHelper.ReleaseExcel(excelApp, excelWb);
                         return;
+                    }
                 }
 
                 ExSheet = ExcelHelper.GetSheet(excelWb, 1);
