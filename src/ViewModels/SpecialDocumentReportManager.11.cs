@@ -22,7 +22,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         /// </summary>
         public static void PrintReportSpecialDocumentBlockByRegion(DateTime startDate, DateTime endDate, string templatesType, string inspectorateName = null)
         {
-            SpecialDocumentReportDAO reportProvider = new SpecialDocumentReportDAO(new UnitOfWork(false));
+            using var unitOfWork = new UnitOfWork(false);
+            SpecialDocumentReportDAO reportProvider = new SpecialDocumentReportDAO(unitOfWork);
 
             // Each row holds one subtype's opening, received, issued and closing blocks for the
             // period.

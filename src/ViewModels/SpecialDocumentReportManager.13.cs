@@ -24,7 +24,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 			    "Внимание!", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
 		    return;
 	    }
-      var movingOnTypeList = new SpecialDocumentReportDAO(new UnitOfWork(false)).ReportMovingOnTypeRegion(startDate, endDate);
+      using var unitOfWork = new UnitOfWork(false);
+      var movingOnTypeList = new SpecialDocumentReportDAO(unitOfWork).ReportMovingOnTypeRegion(startDate, endDate);
 
       object xlApp = null;
       object xlWB = null;
@@ -105,7 +106,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
     public static void PrintReportMovingOnTypeByRegion(DateTime startDate, DateTime endDate, string templatesType, string inspectorateName = null)
     {
-      var movingOnTypeList = new SpecialDocumentReportDAO(new UnitOfWork(false)).ReportMovingOnTypeRegion(startDate, endDate);
+      using var unitOfWork = new UnitOfWork(false);
+      var movingOnTypeList = new SpecialDocumentReportDAO(unitOfWork).ReportMovingOnTypeRegion(startDate, endDate);
 
       object xlApp = null;
       object xlWB = null;
