@@ -335,9 +335,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             //В наличии на начало дня
                             if (table.RemainsOnStartDay.Count > i)
                             {
-                                // Receipts write the same series and number columns as the opening
-                                // remainder. When both exist at the same index, the receipt's
-                                // range overwrites the opening one.
+                                // Receipts share the series and number columns with the opening
+                                // remainder. When both exist at the same index, the opening
+                                // range is kept and the receipt fills only its own count and sum.
                                 allValues[Counter1 + 1, 10] = table.RemainsOnStartDay[i].Serie;
                                 // Block numbers are zero-padded to six digits. For example, 42
                                 // becomes 000042.
@@ -354,9 +354,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                             //Приход блоков
                             if (table.ReceptSpecialDocumentBlock.Count > i)
                             {
-                                allValues[Counter1 + 1, 10] = table.ReceptSpecialDocumentBlock[i].Serie;
-                                allValues[Counter1 + 1, 11] = table.ReceptSpecialDocumentBlock[i].Number.ToString().PadLeft(6, '0');
-                                allValues[Counter1 + 1, 12] = table.ReceptSpecialDocumentBlock[i].EndNumber.ToString().PadLeft(6, '0');
+                                allValues[Counter1 + 1, 10] ??= table.ReceptSpecialDocumentBlock[i].Serie;
+                                allValues[Counter1 + 1, 11] ??= table.ReceptSpecialDocumentBlock[i].Number.ToString().PadLeft(6, '0');
+                                allValues[Counter1 + 1, 12] ??= table.ReceptSpecialDocumentBlock[i].EndNumber.ToString().PadLeft(6, '0');
                                 allValues[Counter1 + 1, 22] = table.ReceptSpecialDocumentBlock[i].Count;
                                 allValues[Counter1, 22] = string.Format("{0:0.00}", table.ReceptSpecialDocumentBlock[i].Sum);
                                 countReceptSpecialDocumentBlock += table.ReceptSpecialDocumentBlock[i].Sum.GetValueOrDefault();
