@@ -106,6 +106,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         /// </summary>
         public void Print(string templatesType)
         {
+            object xApp = null;
+            Excel.Workbook fullName = null;
             try
             {
                 _view.SetWaitCursor();
@@ -154,13 +156,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
                 
                 // Excel is started before the template is taken, and GetXlc receives it by ref.
-                object xApp = ExcelHelper.OpenWorkbook();
+                xApp = ExcelHelper.OpenWorkbook();
                 if (xApp != null)
                 {
                     var referenceStyle = ((Excel.Application)xApp).ReferenceStyle;
                 }
                 //путь к шаблону
-                var fullName = ExcelHelper.GetXlc(ReportTemplateConsts.SpecialDocumentQRCodeGeneration, ref xApp, true);
+                fullName = ExcelHelper.GetXlc(ReportTemplateConsts.SpecialDocumentQRCodeGeneration, ref xApp, true);
                 //Получим первый лист шаблона
                 Excel.Worksheet ws = (Excel.Worksheet)ExcelHelper.GetSheet(fullName, 1);
 
@@ -189,8 +191,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     
                     // Each image is written to the same file next to the executable and
                     // overwritten on the next pass, so it must be inserted into the sheet before
-                    // the loop moves on.
+                    // the loop moves on; the bitmap itself is no longer needed once saved.
                     qrCodeImage.Save(Path.Combine(System.Windows.Forms.Application.StartupPath, "uinQR.jpeg"));
+                    qrCodeImage.Dispose();
 
                     // Data rows start at sheet row 5, so row = index + 5; rows above it belong to
                     // the template header.
@@ -221,7 +224,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             catch (Exception exc)
             {
                 // Any failure, including parse errors and Excel errors, ends up here as a message
-                // rather than propagating.
+                // rather than propagating; an Excel already opened is released.
+                if (xApp != null)
+                {
+                    ExcelHelper.ReleaseExcel(xApp, fullName);
+                }
                 _view.ShowMessage(
                     string.Format("Ошибка формирования QR-кодов: {0}", exc.Message), 
                     MessageBoxButton.OK, MessageBoxImage.Hand);
