@@ -284,6 +284,11 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("2|Талон ТО|000005 - 000006|2|10", d.Cells(t, 63, 1, 2, 4, 5, 6));
             Assert.Equal("Региональное управление|3|000010|5", d.Cells(t, 64, 2) + "|" + d.Cells(t, 65, 1, 4, 6));
             Assert.Equal("4|115", d.Cells(t, 66, 5, 6));
+            var uow = new UnitOfWork();
+            uow.Set<SpecialDocumentBlock>().Single(x => x.Serie == "АА").Price = null;
+            uow.SaveChanges();
+            M.PrintWriteOff("февраль", 2024, null);
+            Assert.Equal("|100", d.Cells(t, 63, 6) + "|" + d.Cells(t, 66, 6));
         }
 
         [Fact]

@@ -109,7 +109,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 offsetRows += (int)((item.EndNumber - item.StartNumber + 1));
                 newArr[counter + addedRows, 5] = ((item.PriceOfOne * (item.EndNumber - item.StartNumber + 1)).ToString());
 
-                priceSum += (decimal)((item.PriceOfOne * (item.EndNumber - item.StartNumber + 1)));
+                priceSum += (item.PriceOfOne * (item.EndNumber - item.StartNumber + 1)) ?? 0;
                 newArr[counter + addedRows, 6] = item.Reason;
                 i++;
 				//Новую строку добавляем только если это не последняя строка
