@@ -342,7 +342,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             {
                 var dao = this.GetDAO<SpecialDocumentStateDAO>();
                 // Tracking is turned off while states are added in bulk and turned back on
-                // afterwards. An exception thrown in the loop skips the re-enable.
+                // afterwards. Any other exception thrown in the loop skips the re-enable.
                 this._parentViewModel._context.TrackerEnabled(false);
 
                 foreach (SpecialDocument d in newSpecDocuments)
@@ -376,10 +376,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     
                     d.SpecialDocumentState.Add(item);
                     
-                    // This check runs after the new state was added to d. An exception here leaves
-                    // the earlier blanks changed and change tracking turned off.
+                    // This check runs after the new state was added to d, so the states added in
+                    // this call up to d are taken back and tracking turned on before the error.
                     if (this._writeOffAct.WriteOffType.Id == 3 && locoption.ValueData == "1" && d.IsSpoiledPreviousStateByChangedate && Current.InspectorateCode != 0)
                     {
+                        this.GetDAO<SpecialDocumentDAO>().ChangeStateToLast(begin, d.Number.Value, this.SpecialDocumentBlockSelected.Id, this.Model, false, true, false);
+                        this._parentViewModel._context.TrackerEnabled(true);
                         throw new NotImplementedException(String.Format(@"Бланк с номером {0} испорчен. Нельзя добавить его в акт списания с типом ""Возврат""", d.Number));
                     }
 
