@@ -550,7 +550,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                                 }
 
                                 // блок изменился по конечному номер, причем сокращение интервала за счет конечного номера
-                                if (this.oldBlock.EndNumber != this.Model.EndNumber)
+                                // A failure at the start edge leaves the end edge as it was, so the
+                                // item is refused.
+                                if (!isCompleteAG && this.oldBlock.EndNumber != this.Model.EndNumber)
                                 {
                                     var dao = this.GetDAO<SpecialDocumentDAO>();
                                     if (this.oldBlock.EndNumber > Model.EndNumber)
@@ -559,9 +561,6 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                                     }
                                     else if (this.oldBlock.EndNumber < this.Model.EndNumber)
                                     {
-                                        // A failure here overwrites the result of the start-edge
-                                        // call, so only the end-edge result decides whether the
-                                        // item is added to the act.
                                         isCompleteAG = AddSpecialDocument(oldBlock.EndNumber.Value + 1, this.Model.EndNumber.Value, false);
                                     }
                                 }
