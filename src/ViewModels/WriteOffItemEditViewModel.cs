@@ -414,8 +414,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         private void DeleteFromModel(int startNumber, int endNumber)
         {
             // Puts each blank in the range back to its last state before this act, within the
-            // item's block.
-            this.GetDAO<SpecialDocumentDAO>().ChangeStateToLast(startNumber, endNumber, this.Model.SpecialDocumentBlock.Id, this.Model, this._isGlodalEdit, true, false);
+            // item's block as it was before the edit.
+            this.GetDAO<SpecialDocumentDAO>().ChangeStateToLast(startNumber, endNumber, this.oldBlock.SpecialDocumentBlock.Id, this.Model, this._isGlodalEdit, true, false);
         }
 
         /// <summary>
@@ -509,12 +509,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         }
                         else
                         {
-                            // Edited range lies wholly before or wholly after the old one, with no
-                            // overlap. E.g. old 100..110, new 200..210: every old blank is
-                            // restored and every new one written off. The last-act check is
-                            // skipped because the item already belongs to the act.
+                            // Edited range lies in another block, or wholly before or wholly after
+                            // the old one, with no overlap. E.g. old 100..110, new 200..210: every
+                            // old blank is restored and every new one written off. The last-act
+                            // check is skipped because the item already belongs to the act.
                             if (!isCompleteAG && (
-                                (
+                                oldBlock.SpecialDocumentBlock.Id != Model.SpecialDocumentBlock.Id
+                                ||(
                                     oldBlock.StartNumber < Model.StartNumber 
                                     && oldBlock.EndNumber < Model.EndNumber
                                     && oldBlock.EndNumber < Model.StartNumber
