@@ -87,7 +87,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 }
             }
 
-            if (executeType == ExecuteType.Modify)
+            if (executeType == ExecuteType.Modify || executeType == ExecuteType.View)
             {
                 // A snapshot of the range before editing. Save compares against it to find the
                 // changed numbers, and Cancel restores from it.
