@@ -56,11 +56,11 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             {
                 IsEdit = false;
             }
-            if (executeType == ExecuteType.eUpdate)
+            if (executeType == ExecuteType.eUpdate || executeType == ExecuteType.eView)
             {
-                // Snapshot of the block before editing; Cancel restores from it and the update
-                // check compares against it. Price, StartNumber and EndNumber must be set, or
-                // .Value throws here.
+                // Snapshot of the block before editing or viewing; Cancel restores from it and the
+                // update check compares against it. Price, StartNumber and EndNumber must be set,
+                // or .Value throws here.
                 oldBlock = new SpecialDocumentBlock(item.Serie, item.Note, item.Price.Value, item.StartNumber.Value, item.EndNumber.Value, item.IsCreatedInInspectorate, item.Subtype.Id, item.Subtype, item.ReceiptInvoiceWaybill);
             }
 
