@@ -115,6 +115,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 if (Model.Subtype != null && Model.Subtype.Id == 53 || Model.Subtype_Id == 53)
                 {
                     IsTaxiType = true;
+                    IsPsmEAC = false;
                     return;
                 }
                 else if (Model.Subtype != null && Model.Subtype_Id == 59)
