@@ -81,7 +81,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             // list is only searched by Id later.
             this.Subtypes = this.Subtypes.OrderBy(x => x.Id).ToList();
             SpecilaDocumentBlockCollection.CurrentChanged += SelectSpecialDocumentBlock;
-            if (executeType == ExecuteType.Edit)
+            if (executeType == ExecuteType.Edit || executeType == ExecuteType.LinkedEdit)
             {
                 GetDAO<SubtypeDAO>().GetById(item.SpecialDocumentBlock.Subtype.Id);
                 // Snapshot of the numbers, note and links before editing, used by Cancel to
