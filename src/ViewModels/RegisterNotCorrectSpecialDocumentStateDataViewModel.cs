@@ -169,9 +169,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         // Запуск просмотра истории
                         _view.SpecialDocumentStateHistory.Execute(DataFormExecuteType.View, a =>
                         {
-                            // Runs when the history form closes and refreshes only the row that
+                            // Runs when the history form closes and refetches only the row that
                             // was viewed, since its status may have changed there.
-                            CollectionHelper.RefreshItem(DataCollectionHistory, document);
+                            CollectionHelper.RefreshItem(DataCollectionHistory, this.Client.GetNotCorrectSpecialDocumentById(Platform.DAL.Common.Current.Inspectorate_Id, document.Id));
                             OnPropertyChanged(() => DataCollectionHistory);
                         }, document.Id);
                     }
