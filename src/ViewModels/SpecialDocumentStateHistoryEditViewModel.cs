@@ -46,8 +46,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 {
                     Platform.Core.Data.SpecialDocument specilaDocument = new SpecialDocumentDAO(_context).GetById(SpecilaDocument_Id);
 
-                    // A form with no status history at all is never saved through this path, even
-                    // when creating.
+                    // A form with no status history yet has no date to be later than, so its first
+                    // entry is saved as well.
                     if (specilaDocument.SpecialDocumentState.Count > 0)
                     {
                         // New entries must be strictly later than the current status, so equal
@@ -56,22 +56,22 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         {                            
                             throw new ApplicationException(string.Format("Дата последнего статуса спецпродукции не может быть большей или равной дате выдачи спецпродукции! Дата выдачи спецпродукции должна быть позже {0:dd.MM.yyyy H:mm:ss}.", specilaDocument.CurrentState.ChangeDate));
                         }
-                        // Status types 4 and 3 are allowed only when the current status type is 2.
-                        if ((Model.SpecialDocumentStateType_Id == 4L) || (Model.SpecialDocumentStateType_Id == 3L))
-                        {
-                            if (specilaDocument.CurrentState.SpecialDocumentStateType_Id != 2L)
-                                throw new ApplicationException(string.Format("Спецпродукция {0} находится в неверном статусе. Выдача спецпродукции доступна только из статуса Получена!", specilaDocument.SerieNumber));
-                        }
-
-                        Model.SpecialDocument = GetDAO<SpecialDocumentDAO>().GetById(SpecilaDocument_Id);
-                        // Status type 1 is assigned to the first non-deleted inspector of
-                        // inspectorate code 0; other types go to the logged-in inspector.
-                        if (Model.SpecialDocumentStateType_Id == 1L)
-                            Model.Inspector = GetDAO<InspectorDAO>().GetByInspectorateCode(0).First(x => !x.IsUserDeleted);
-                        else
-                            Model.Inspector = GetDAO<InspectorDAO>().GetById(IS.DaldeNia.Platform.DAL.Common.Current.Inspector_Id);
-                        base.Save(true);
                     }
+                    // Status types 4 and 3 are allowed only when the current status type is 2.
+                    if ((Model.SpecialDocumentStateType_Id == 4L) || (Model.SpecialDocumentStateType_Id == 3L))
+                    {
+                        if (specilaDocument.CurrentState?.SpecialDocumentStateType_Id != 2L)
+                            throw new ApplicationException(string.Format("Спецпродукция {0} находится в неверном статусе. Выдача спецпродукции доступна только из статуса Получена!", specilaDocument.SerieNumber));
+                    }
+
+                    Model.SpecialDocument = GetDAO<SpecialDocumentDAO>().GetById(SpecilaDocument_Id);
+                    // Status type 1 is assigned to the first non-deleted inspector of
+                    // inspectorate code 0; other types go to the logged-in inspector.
+                    if (Model.SpecialDocumentStateType_Id == 1L)
+                        Model.Inspector = GetDAO<InspectorDAO>().GetByInspectorateCode(0).First(x => !x.IsUserDeleted);
+                    else
+                        Model.Inspector = GetDAO<InspectorDAO>().GetById(IS.DaldeNia.Platform.DAL.Common.Current.Inspector_Id);
+                    base.Save(true);
                 }
                 else
                     base.Save(true);
