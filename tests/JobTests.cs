@@ -117,7 +117,7 @@ namespace IS.DaldeNia.Tests
             Assert.Equal(5, Export1CHelper.SupplierNPP[1]);
             var obj = root.SelectSingleNode("Объект[@Нпп='5' and @Тип='СправочникСсылка.Контрагенты' and @ИмяПравила='Контрагенты']");
             Assert.NotNull(obj);
-            Assert.Equal(new[] { "001", "АО «Гознак»", "true" },
+            Assert.Equal(new[] { "001", "АО «Гознак»", "false" },
                 obj.SelectNodes("Ссылка[@Нпп='5']/Свойство/Значение").Cast<XmlNode>().Select(x => x.InnerText));
             Assert.Equal("Наименование", obj.SelectSingleNode("Ссылка/Свойство[2]").Attributes["Имя"].Value);
             Assert.Equal(5, obj.SelectNodes("Свойство[Пусто and not(Значение)]").Count);

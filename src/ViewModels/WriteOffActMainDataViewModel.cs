@@ -179,7 +179,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
             AddProperty(_doc, referenceNode, "Код", "Строка", supplier.Code);
             AddProperty(_doc, referenceNode, "Наименование", "Строка", supplier.Name);
-            AddProperty(_doc, referenceNode, "ЭтоГруппа", "Булево", "true");
+            AddProperty(_doc, referenceNode, "ЭтоГруппа", "Булево", "false");
             AddProperty(_doc, objectNode, "НаименованиеДП", "Строка", null);
             AddProperty(_doc, objectNode, "НаименованиеРП", "Строка", null);
             AddProperty(_doc, objectNode, "ПометкаУдаления", "Булево", "false");
