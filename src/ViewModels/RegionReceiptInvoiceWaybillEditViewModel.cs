@@ -212,8 +212,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                         }
                     }
 
-                    catch (InvalidOperationException)
+                    catch (InvalidOperationException ex)
                     {
+                        _view.ShowMessage("Ошибка при удалении блока спецпродукции. " + ex.Message, MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
                 // The grid is rebuilt from Model.SpecialDocumentBlock after every outcome,
