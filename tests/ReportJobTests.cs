@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.DAL.SpecialDocument;
 using IS.DaldeNia.Platform.Core.Data;
@@ -99,6 +100,21 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("Итого|0|325|215|110", d.Cells(t, 21, 1, 14, 23, 30, 35));
             Assert.Equal("0|8|5|3", d.Cells(t, 22, 14, 23, 30, 35));
             Assert.Equal("110|3", d.Cells(t, 7, 35) + "|" + d.Cells(t, 8, 35));
+        }
+
+        [Fact]
+        public void SaldoSheetWithBlocksCountsAClosingRangeSpanningTwoOpeningRangesOnce()
+        {
+            var d = Build();
+            var uow = new UnitOfWork();
+            foreach (var doc in uow.Set<Platform.Core.Data.SpecialDocument>().Where(x => x.SpecialDocumentBlock.Serie == "АА" && x.Number >= 4 && x.Number <= 6))
+            {
+                doc.SpecialDocumentState.Add(new SpecialDocumentState { SpecialDocument = doc, ChangeDate = new DateTime(2024, 3, 10), SpecialDocumentStateType_Id = 2, Inspector_Id = 1 });
+            }
+            uow.SaveChanges();
+            M.PrintReportSpecialDocumentCircularSaldoSheetWithBlocks(InspectorateOf(1), new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), "1");
+            const string t = "ReportSpecialDocumentCircularSaldoSheetWithBlocks";
+            Assert.Equal("125|6", d.Cells(t, 7, 35) + "|" + d.Cells(t, 8, 35));
         }
 
         [Fact]

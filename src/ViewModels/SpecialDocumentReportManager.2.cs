@@ -98,8 +98,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     foreach (var doc4 in spoiled) doc4.IsAdd = true;
                     // Closing stock also matches when it shares the start number or the end number
                     // with the opening range. This way a range that was only partly issued during
-                    // the period still lands in the same group.
-                    var remainsEnd = doc.RemainsOnEndDay.Where(x => x.Subtype_Id == query.SubtypeId
+                    // the period still lands in the same group, unless an earlier group took it.
+                    var remainsEnd = doc.RemainsOnEndDay.Where(x => !x.IsAdd && x.Subtype_Id == query.SubtypeId
                                                   && x.Serie == startDay.Serie
                                                   && (x.Number >= startDay.Number || x.EndNumber == startDay.EndNumber)
                                                   && (x.EndNumber <= startDay.EndNumber || startDay.Number == x.Number)).ToList();

@@ -84,9 +84,10 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     // This match is looser than for receipts and issues. A closing range also
                     // joins the group when it shares the opening range's start number or end
                     // number. For example, opening 100–200 takes closing 100–250, because both
-                    // start at 100.
+                    // start at 100. A closing range already taken by an earlier group is skipped.
                     var endDayBlocks = remain.RemainsOnEndDay.Where(
                         x =>
+                            !x.IsAdd &&
                             x.Subtype_Id == tabelByHierarchies.SubtypeId &&
                             x.Serie == RemainsOnStartDay.Serie &&
                             (x.Number >= RemainsOnStartDay.Number ||
