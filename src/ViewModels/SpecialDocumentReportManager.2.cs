@@ -245,7 +245,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
                     // countCells sets the height of the value array. A group always reserves at
                     // least one row.
-                    if (curCount > 0) countCells += curCount;
+                    if (maxCount > 0) countCells += maxCount;
                     else countCells += 1;
                 }
 
@@ -326,7 +326,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                                 printBlockInfoAt(cell, currentRow, 10, endDay.Serie, endDay.Number, endDay.EndNumber, endDay.Count);
                                 isAdd = true;
                             }                            
-                            if (isRegion)
+                            if (isRegion && isAdd)
                             {
                                 cell[currentRow, 12] = doc.InspectorateId;
                             }
