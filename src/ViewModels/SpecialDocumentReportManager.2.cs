@@ -20,7 +20,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
         /// <summary>
         /// Builds the blank movement report for one inspectorate, or for the whole region when
         /// inspectorate is null. Returns early without a report if the template type is rejected,
-        /// if cancellation is requested, or if there are too many rows.
+        /// if cancellation is requested, or if there are too many rows; once Excel is open it is
+        /// released on every return.
         /// </summary>
         public static void PrintReportSpecialDocumentTornenor(
         List<TableForReportMoving> specDocs,
@@ -225,7 +226,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             var q = 0;
             foreach (var st in subtypes)
             {
-                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) return; }
+                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) { if (currentStyle != null) ((Application)oXl).ReferenceStyle = (XlReferenceStyle)currentStyle; ExcelHelper.ReleaseExcel(oXl, oxlc); return; } }
                 q++;
                 synchronizer?.SetProgress(q, subtypes.Count);
                 var curCount = 0;
@@ -270,7 +271,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             q = 0;
             foreach (var type in subtypes)
             {
-                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) return; }
+                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) { if (currentStyle != null) ((Application)oXl).ReferenceStyle = (XlReferenceStyle)currentStyle; ExcelHelper.ReleaseExcel(oXl, oxlc); return; } }
                 q++;
                 synchronizer?.SetProgress(q, subtypes.Count);
                 // Dictionary.Add throws if two subtypes share a name, so subtype names must be
@@ -345,6 +346,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             if (countCells > 64000)
             {
                 MdiManager.ShowMessage($"Найдено {countCells} позиций, что превышает максимальное количество строк в Excel.", "Ошибка", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                if (currentStyle != null)
+                    ((Application)oXl).ReferenceStyle = (XlReferenceStyle)currentStyle;
+                ExcelHelper.ReleaseExcel(oXl, oxlc);
                 return;
             }
             synchronizer?.SetState("Форматирование строк таблицы");
@@ -352,7 +356,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             ExcelHelper.SetCellValues(oSHT, 9, 1, countCells + 9 - 1, len, cell);
             for (var i = 0; i < currentRow; i++)
             {
-                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) return; }
+                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) { if (currentStyle != null) ((Application)oXl).ReferenceStyle = (XlReferenceStyle)currentStyle; ExcelHelper.ReleaseExcel(oXl, oxlc); return; } }
                 synchronizer?.SetProgress(i + 1, currentRow);
                 var fillRow = 9 + i;
                 // Within each of the five category pairs, the first column (series and numbers) is
@@ -373,7 +377,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             // порядковый № и название типа
             for (var i = 0; i < countOfTableTypes.Count; i++)
             {
-                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) return; }
+                if (synchronizer != null) { if (synchronizer.Token.IsCancellationRequested) { if (currentStyle != null) ((Application)oXl).ReferenceStyle = (XlReferenceStyle)currentStyle; ExcelHelper.ReleaseExcel(oXl, oxlc); return; } }
                 synchronizer?.SetProgress(i + 1, countOfTableTypes.Count);
                 ExcelHelper.SetCell(oSHT, row, 2, subtypes[i].Name);
                 ExcelHelper.SetCell(oSHT, row, 1, (i + 1).ToString());
