@@ -152,9 +152,9 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             object[,] arr = new object[(list.Count + 1), subtypeCount];
             var row = 3;
             // Subtype headers go into sheet row 3 from column 3 onward. They are taken from the
-            // first office only, so every office must list its subtypes in the same order. The
-            // list must also not be empty.
-            while (row < (list[0].Subtype.Count + 3))
+            // first office only, so every office must list its subtypes in the same order. An
+            // empty list gets no headers.
+            while (list.Count > 0 && row < (list[0].Subtype.Count + 3))
             {
                 var h = list[0].Subtype[row - 3];
                 ExcelHelper.SetCell(ls, 3, row, h.Subtype);

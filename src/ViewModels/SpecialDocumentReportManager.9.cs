@@ -384,8 +384,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             // to the sheet below.
             var rows = new object[report.Count + 1, countColumns];
             // Assumes every report row lists the same subtypes in the same order; only the first
-            // row is used to build headers, and an empty report fails here on report[0].
-            for (int i = 3; i < report[0].Subtype.Count + 3; i++)
+            // row is used to build headers, and an empty report gets none.
+            for (int i = 3; report.Count > 0 && i < report[0].Subtype.Count + 3; i++)
             {
                 int addColumn = 0;
                 if (i > 3)
