@@ -129,11 +129,12 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
         public static void PrintReportAllRemians(System.DateTime endDate)
         {
-            var list = new SpecialDocumentReportDAO(new UnitOfWork(false)).ReportAllRemiansOnInspectorates(endDate);
+            using var unitOfWork = new UnitOfWork(false);
+            var list = new SpecialDocumentReportDAO(unitOfWork).ReportAllRemiansOnInspectorates(endDate);
 
             // There is one column per subtype allowed for issue, plus two leading columns for the
             // row number and office name. With 6 such subtypes, the sheet gets 8 columns.
-            var subtypeCount = new SubtypeDAO(new UnitOfWork(false)).GetAll().Where(x => x.IsAllowedIssue).Count() + 2;
+            var subtypeCount = new SubtypeDAO(unitOfWork).GetAll().Where(x => x.IsAllowedIssue).Count() + 2;
             object xls = null, xlc = null, ls = null;
             object savedReferenceStyle = null;
 

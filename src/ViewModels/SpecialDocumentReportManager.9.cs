@@ -23,6 +23,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
             using (var unitOfWork = new IS.DaldeNia.DAL.Common.UnitOfWork(false))
             {
                 report = new SpecialDocumentReportDAO(unitOfWork).ReportGaveReceiptSpecialDocumentJournal(inspectorate.Id, startDate, endDate);
+                zeroInspectorate = zeroInspectorate ?? new InspectorateDAO(unitOfWork).GetZeroInspectorate();
             }
 
             object application = null;
@@ -51,8 +52,8 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 rows[i, 0] = i + 1;
                 rows[i, 1] = item.OperationDate;
                 // When the waybill was not created in this inspectorate the zero inspectorate's
-                // name is used; if none is passed in it is loaded again for every such row.
-                rows[i, 2] = (item.IsCreatedInInspectorate.Value ? inspectorate.LongPrintName : (zeroInspectorate != null ? zeroInspectorate.LongPrintName : new InspectorateDAO(new IS.DaldeNia.DAL.Common.UnitOfWork(false)).GetZeroInspectorate().LongPrintName)) + ",  Накладная №" + item.WayBillNumber;
+                // name is used; if none is passed in it was loaded once with the report.
+                rows[i, 2] = (item.IsCreatedInInspectorate.Value ? inspectorate.LongPrintName : zeroInspectorate.LongPrintName) + ",  Накладная №" + item.WayBillNumber;
                 rows[i, 3] = item.SdCount;
                 rows[i, 4] = item.SerieNumberRange;
                 i++;
@@ -159,7 +160,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     // In region mode the zero inspectorate is loaded so its name appears in the
                     // title; this makes the inspectorate == null branch of the title unreachable
                     // here.
-                    inspectorate = new InspectorateDAO(new IS.DaldeNia.DAL.Common.UnitOfWork(false)).GetZeroInspectorate();
+                    inspectorate = new InspectorateDAO(unitOfWork).GetZeroInspectorate();
                 }
 
             }
@@ -357,12 +358,13 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
 
         public static void PrintReportAllFullRemians(DateTime startDate, DateTime endDate)
         {
-            var report = new SpecialDocumentReportDAO(new IS.DaldeNia.DAL.Common.UnitOfWork(false)).ReportAllFullRemiansOnInspectorates(startDate, endDate);
+            using var unitOfWork = new IS.DaldeNia.DAL.Common.UnitOfWork(false);
+            var report = new SpecialDocumentReportDAO(unitOfWork).ReportAllFullRemiansOnInspectorates(startDate, endDate);
 
             // Two leading columns (row number and name) plus four per issuable subtype; this must
             // match the number of subtypes in each report row, or the inner loop writes past the
             // array.
-            var countColumns = new SubtypeDAO(new IS.DaldeNia.DAL.Common.UnitOfWork(false)).GetAll().Where(x => x.IsAllowedIssue).Count() * 4 + 2;
+            var countColumns = new SubtypeDAO(unitOfWork).GetAll().Where(x => x.IsAllowedIssue).Count() * 4 + 2;
 
             object application = null;
             object workbook = null;
