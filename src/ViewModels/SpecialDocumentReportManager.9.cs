@@ -198,11 +198,14 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                 i++;
             }
 
-            // The limit is checked only after the whole array has been filled, and the early
-            // return skips restoring ReferenceStyle and releasing Excel.
+            // The limit is checked only after the whole array has been filled; the early return
+            // still restores ReferenceStyle and releases Excel.
             if (report.Count > 64000)
             {
                 MdiManager.ShowMessage("Найдено " + report.Count + " позиций, что превышает максимальное количество строк в Excel.", "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (referenceStyle != null)
+                    ((dynamic)application).ReferenceStyle = referenceStyle;
+                ExcelHelper.ReleaseExcel(application, workbook, null, null);
                 return;
             }
             ExcelHelper.SetCellValues(Worksheet, 5, 1, 5 + report.Count - 1, 8, rows);
@@ -237,13 +240,19 @@ namespace IS.DaldeNia.UI.SpecialDocument.ViewModels
                     workbook = ExcelHelper.GetXlc(ReportTemplateConsts.PrintInvoice, ref application, true);
 
                     // With template type "2" a missing template is fatal only when running as a
-                    // service; in the UI the method returns silently, leaving Excel open.
+                    // service; in the UI the user is told and Excel is released.
                     if (templatesType == "2" && workbook == null)
                     {
                         if (ExcelHelper.IsService)
                             throw new Exception("Включена печать в Open Office. Не удалось загрузить шаблон!");
                         else
+                        {
+                            MdiManager.ShowMessage("Включена печать в Open Office. Не удалось загрузить шаблон!");
+                            if (referenceStyle != null)
+                                ((dynamic)application).ReferenceStyle = referenceStyle;
+                            ExcelHelper.ReleaseExcel(application, workbook, null, null);
                             return;
+                        }
                     }
                     Worksheet = ExcelHelper.GetSheet(workbook, 1);
 
