@@ -100,12 +100,8 @@ namespace IS.DaldeNia.Tests
             Assert.Equal("Итого|0|325|215|110", d.Cells(t, 21, 1, 14, 23, 30, 35));
             Assert.Equal("0|8|5|3", d.Cells(t, 22, 14, 23, 30, 35));
             Assert.Equal("110|3", d.Cells(t, 7, 35) + "|" + d.Cells(t, 8, 35));
-        }
 
-        [Fact]
-        public void SaldoSheetWithBlocksCountsAClosingRangeSpanningTwoOpeningRangesOnce()
-        {
-            var d = Build();
+            // 10.03 АА 4-6 снова получены: остаток на конец АА 3-7 охватывает два начальных диапазона и считается один раз.
             var uow = new UnitOfWork();
             foreach (var doc in uow.Set<Platform.Core.Data.SpecialDocument>().Where(x => x.SpecialDocumentBlock.Serie == "АА" && x.Number >= 4 && x.Number <= 6))
             {
@@ -113,7 +109,6 @@ namespace IS.DaldeNia.Tests
             }
             uow.SaveChanges();
             M.PrintReportSpecialDocumentCircularSaldoSheetWithBlocks(InspectorateOf(1), new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), "1");
-            const string t = "ReportSpecialDocumentCircularSaldoSheetWithBlocks";
             Assert.Equal("125|6", d.Cells(t, 7, 35) + "|" + d.Cells(t, 8, 35));
         }
 
