@@ -24,6 +24,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.Infrastructure.SpoiledReleFolder
         private Inspectorate SelectedInspectorateBlanks;
         private RangeListCollectionView SpecialDocumentListCollectionView;
         private SpecialDocumentDAO dao;
+        private UnitOfWork uow;
 
         public SpoiledRele(List<SpecialDocumentView> selectedDocument, DateTime StartDate, DateTime EndDate, Inspectorate SelectedInspectorateBlanks, RangeListCollectionView SpecialDocumentListCollectionView)
         {
@@ -33,14 +34,15 @@ namespace IS.DaldeNia.UI.SpecialDocument.Infrastructure.SpoiledReleFolder
             this.SelectedInspectorateBlanks = SelectedInspectorateBlanks;
             this.SpecialDocumentListCollectionView = SpecialDocumentListCollectionView;
             // The unit of work is created once per instance, so every document in a batch goes
-            // through the same DAO.
-            UnitOfWork uow = new UnitOfWork(false);
+            // through the same DAO; the batch method disposes it when it ends.
+            uow = new UnitOfWork(false);
             dao = new SpecialDocumentDAO(uow);
 
         }
 
         public void ChangeStatusAllSelected()
         {
+            using var batchWork = uow;
             // This guard checks the grid's current item, not selectedDocument, so an empty
             // selection with a current row still gets past it and does nothing.
             if (SpecialDocumentListCollectionView.CurrentItem == null)
@@ -135,6 +137,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.Infrastructure.SpoiledReleFolder
 
         public void ChangeStatusAllSelectedSearchTab()
         {
+            using var batchWork = uow;
             if (SpecialDocumentListCollectionView.CurrentItem == null)
             {
                 MdiManager.ShowMessage("Не выбрана запись", "", MessageBoxButton.OK, MessageBoxImage.Information);
