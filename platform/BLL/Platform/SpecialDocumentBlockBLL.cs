@@ -58,15 +58,15 @@ namespace IS.DaldeNia.Platform.BLL.SpecialDocument
         {
             var inspector = CurrentInspector;
             var now = DateTime.Now;
-            var received = StateType(1);
-            var got = isRegion ? null : StateType(2);
+            var received = StateType(BlankStates.Received);
+            var inspectorateReceived = isRegion ? null : StateType(BlankStates.InspectorateReceived);
             for (var number = start; number <= end; number++)
             {
                 var document = new Core.Data.SpecialDocument { Number = number, NoUsmt = false, SpecialDocumentBlock = block };
                 AddState(document, received, now, inspector);
-                if (got != null)
+                if (inspectorateReceived != null)
                 {
-                    AddState(document, got, now, inspector);
+                    AddState(document, inspectorateReceived, now, inspector);
                 }
                 block.SpecialDocument.Add(document);
                 Context.Add(document);
@@ -84,7 +84,7 @@ namespace IS.DaldeNia.Platform.BLL.SpecialDocument
             {
                 return new ValidateResult();
             }
-            var lastFree = p.IsRegion ? 1 : 2;
+            var lastFree = p.IsRegion ? BlankStates.Received : BlankStates.InspectorateReceived;
             bool Busy(Core.Data.SpecialDocument d) => d.SpecialDocumentState.Any(s => BlankStates.TypeOf(s) > lastFree);
             var dropped = block.SpecialDocument.Where(d => d.Number < block.StartNumber || d.Number > block.EndNumber).ToList();
             var stuck = dropped.FirstOrDefault(Busy);

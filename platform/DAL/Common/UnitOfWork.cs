@@ -410,9 +410,9 @@ namespace IS.DaldeNia.DAL.Common
                 var cur = nav.Get(c) as DomainObject;
                 var target = cur;
                 DomainObject owner = null, old = null;
-                if (nav.Pair != null && owners.TryGetValue(nav.Pair, out var map2))
+                if (nav.Pair != null && owners.TryGetValue(nav.Pair, out var pairOwners))
                 {
-                    map2.TryGetValue(c, out owner);
+                    pairOwners.TryGetValue(c, out owner);
                     old = owner;
                 }
                 if (cur == null ? orig == null : cur.Id == orig && !IsNew(cur))

@@ -138,7 +138,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         public List<ReportWriteOffRow> ReportWriteOff(string month, int year)
         {
             var from = new DateTime(year, MonthOf(month), 1);
-            return StepsIn(from, from.AddMonths(1)).Where(x => x.Type == 6)
+            return StepsIn(from, from.AddMonths(1)).Where(x => x.Type == BlankStates.WrittenOff)
                 .GroupBy(x => new { Inspectorate = InspectorateOf(x.From ?? HolderOf(InspectorId(x.State)))?.Name, x.SubtypeId, x.Block.Serie, x.Block.Price, Reason = Reason(x) })
                 .SelectMany(g => BlankStates.Runs(g, x => x.Number).Select(run => new ReportWriteOffRow
                 {
@@ -158,7 +158,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
             var atEnd = HeldAt(holder, to).ToLookup(x => x.SubtypeId);
             var received = moves.Where(x => x.To == holder && x.From != holder).ToLookup(x => x.SubtypeId);
             var gave = moves.Where(x => x.From == holder && x.To != holder).ToLookup(x => x.SubtypeId);
-            var spoiled = moves.Where(x => x.To == holder && x.Type == 5).ToLookup(x => x.SubtypeId);
+            var spoiled = moves.Where(x => x.To == holder && x.Type == BlankStates.Spoiled).ToLookup(x => x.SubtypeId);
             return Subtypes().Select(s =>
             {
                 var given = Ranges(gave[s.Id], code, byPrice, true, x => x.Type);
@@ -285,7 +285,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
         {
             var (from, to) = Period(start, end);
             return StepsIn(from, to)
-                .Where(x => x.From.HasValue && x.To.HasValue && x.Type != 5 && (x.From != RegionStore || x.To == RegionStore)
+                .Where(x => x.From.HasValue && x.To.HasValue && x.Type != BlankStates.Spoiled && (x.From != RegionStore || x.To == RegionStore)
                     && InspectorId(x.State) != InspectorId(x.Previous.State) && (holder == null || x.From == holder || x.To == holder))
                 .GroupBy(x => new { x.Date, FromId = InspectorId(x.Previous.State), ToId = InspectorId(x.State), x.From, x.To, x.SubtypeId, x.Block.Serie })
                 .SelectMany(g => BlankStates.Runs(g, x => x.Number).Select(run => new TransferSpecialDocumentView

@@ -50,7 +50,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
 
         private static bool IsIssue(long type) => type == 3 || type == 4;
 
-        private static bool IsWriteOff(long type) => type == 6 || type == 7;
+        private static bool IsWriteOff(long type) => type == BlankStates.WrittenOff || type == BlankStates.Returned;
 
         /// <summary>Все статусы всех бланков по порядку (дата, уровень типа, Id), с держателями.</summary>
         private List<Step> Steps()
@@ -79,7 +79,7 @@ namespace IS.DaldeNia.DAL.SpecialDocument
                 {
                     var step = new Step { Doc = doc, Block = block, State = state, Previous = previous, Date = state.ChangeDate.Value,
                         Type = state.SpecialDocumentStateType_Id ?? 0, From = previous?.To };
-                    step.To = step.Type == 1 || step.Type == 2 || step.Type == 5 ? HolderOf(InspectorId(state)) : (long?)null;
+                    step.To = step.Type == BlankStates.Received || step.Type == BlankStates.InspectorateReceived || step.Type == BlankStates.Spoiled ? HolderOf(InspectorId(state)) : (long?)null;
                     _steps.Add(step);
                     previous = step;
                 }
