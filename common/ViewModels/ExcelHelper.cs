@@ -149,7 +149,7 @@ namespace IS.DaldeNia.UI.Common.ViewModels
 
         /// <summary>Рамка вокруг прямоугольника: флаги краёв (1 — есть) слева, сверху, справа, снизу; толщина и цвет линии.</summary>
         public static void SetRangeBorder(object sheet, int startRow, int startColumn, int endRow, int endColumn,
-                                          int left = 1, int top = 1, int right = 1, int bottom = 1, int weight = 2, int LineColor = -4105)
+                                          int left = 1, int top = 1, int right = 1, int bottom = 1, int weight = (int)Excel.XlBorderWeight.xlThin, int LineColor = -4105)
         {
             var range = Cells(sheet, startRow, startColumn, endRow, endColumn);
             int[] flags = { left, top, right, bottom };

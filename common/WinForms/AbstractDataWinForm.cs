@@ -132,7 +132,7 @@ namespace IS.DaldeNia.UI.Common.WinForms
         private ToolStripItem CreateItem(MyCommand command)
         {
             var group = command as MyGroupCommand;
-            var color = command as MyParentCommand;
+            var parentCommand = command as MyParentCommand;
             ToolStripItem item;
             if (group != null)
             {
@@ -140,9 +140,9 @@ namespace IS.DaldeNia.UI.Common.WinForms
                 dropDown.DropDownItems.AddRange(group.Commands.Where(c => c != null).Select(CreateItem).ToArray());
                 item = dropDown;
             }
-            else if (color != null && color.Type == MyParentCommandType.Color)
+            else if (parentCommand != null && parentCommand.Type == MyParentCommandType.Color)
             {
-                item = new ToolStripLabel { BackColor = color.Color };
+                item = new ToolStripLabel { BackColor = parentCommand.Color };
             }
             else
             {

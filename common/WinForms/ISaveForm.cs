@@ -38,10 +38,10 @@ namespace IS.DaldeNia.UI.Common.WinForms
             {
                 return;
             }
-            var v = parts.Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            var values = parts.Select(x => int.Parse(x, CultureInfo.InvariantCulture)).ToArray();
             form.StartPosition = FormStartPosition.Manual;
-            form.Bounds = new Rectangle(v[0], v[1], v[2], v[3]);
-            form.WindowState = (FormWindowState)v[4] == FormWindowState.Minimized ? FormWindowState.Normal : (FormWindowState)v[4];
+            form.Bounds = new Rectangle(values[0], values[1], values[2], values[3]);
+            form.WindowState = (FormWindowState)values[4] == FormWindowState.Minimized ? FormWindowState.Normal : (FormWindowState)values[4];
         }
 
         private static string FileOf(Form form)

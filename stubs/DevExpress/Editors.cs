@@ -785,10 +785,9 @@ namespace DevExpress.XtraEditors
             _buttons.Controls.Clear();
             foreach (var button in Properties.Buttons.Where(ShowsButton))
             {
-                var pressed = button;
                 var control = new Button
                 {
-                    Text = pressed.Kind == ButtonPredefines.Undo ? "<" : "v",
+                    Text = button.Kind == ButtonPredefines.Undo ? "<" : "v",
                     Size = new Size(20, 20),
                     Margin = Padding.Empty,
                     Padding = Padding.Empty,
@@ -796,7 +795,7 @@ namespace DevExpress.XtraEditors
                     Enabled = !ReadOnly,
                     TabStop = false
                 };
-                control.Click += (s, e) => OnButtonClick(new ButtonPressedEventArgs(pressed));
+                control.Click += (s, e) => OnButtonClick(new ButtonPressedEventArgs(button));
                 _buttons.Controls.Add(control);
             }
             _buttons.Visible = _buttons.Controls.Count > 0;
@@ -837,10 +836,10 @@ namespace DevExpress.XtraEditors
             var item = (RepositoryItemLookUpEditBase)Item;
             item.RaisePopup(this);
             FillRows();
-            var combo = item.Buttons.FirstOrDefault(b => b.Kind == ButtonPredefines.Combo);
-            if (combo != null)
+            var comboButton = item.Buttons.FirstOrDefault(b => b.Kind == ButtonPredefines.Combo);
+            if (comboButton != null)
             {
-                OnButtonClick(new ButtonPressedEventArgs(combo));
+                OnButtonClick(new ButtonPressedEventArgs(comboButton));
             }
         }
 

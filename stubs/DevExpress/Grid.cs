@@ -356,19 +356,19 @@ namespace DevExpress.XtraGrid
             {
                 var property = MemberPath.Find(itemType, column.FieldName);
                 var type = property == null ? null : Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-                DataGridViewColumn cell = type == typeof(bool) ? (DataGridViewColumn)new DataGridViewCheckBoxColumn() : new DataGridViewTextBoxColumn();
-                cell.HeaderText = column.Caption ?? column.FieldName;
-                cell.Name = column.Name;
-                cell.Tag = column;
-                cell.Width = Math.Max(column.Width, 20);
-                cell.FillWeight = Math.Max(column.Width, 1);
-                cell.SortMode = DataGridViewColumnSortMode.NotSortable;
-                cell.ReadOnly = property == null || property.IsReadOnly || column.FieldName.Contains('.') || column.ColumnEdit is RepositoryItemLookUpEditBase;
-                _grid.Columns.Add(cell);
+                DataGridViewColumn gridColumn = type == typeof(bool) ? (DataGridViewColumn)new DataGridViewCheckBoxColumn() : new DataGridViewTextBoxColumn();
+                gridColumn.HeaderText = column.Caption ?? column.FieldName;
+                gridColumn.Name = column.Name;
+                gridColumn.Tag = column;
+                gridColumn.Width = Math.Max(column.Width, 20);
+                gridColumn.FillWeight = Math.Max(column.Width, 1);
+                gridColumn.SortMode = DataGridViewColumnSortMode.NotSortable;
+                gridColumn.ReadOnly = property == null || property.IsReadOnly || column.FieldName.Contains('.') || column.ColumnEdit is RepositoryItemLookUpEditBase;
+                _grid.Columns.Add(gridColumn);
             }
-            foreach (DataGridViewColumn cell in _grid.Columns)
+            foreach (DataGridViewColumn gridColumn in _grid.Columns)
             {
-                cell.Frozen = ((GridColumn)cell.Tag).Fixed == FixedStyle.Left;
+                gridColumn.Frozen = ((GridColumn)gridColumn.Tag).Fixed == FixedStyle.Left;
             }
             _grid.RowCount = _rows.Count;
             _grid.Invalidate();

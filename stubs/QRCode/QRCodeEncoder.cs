@@ -23,7 +23,7 @@ namespace MessagingToolkit.QRCode.Codec
         /// <summary>Кодирует текст в QR-код версии 7: чёрные модули на белом, без свободного поля.</summary>
         public Bitmap Encode(string content)
         {
-            var ecc = (QRCodeGenerator.ECCLevel)(int)QRCodeErrorCorrect;
+            var ecc = (QRCodeGenerator.ECCLevel)QRCodeErrorCorrect;
             using (QRCodeData data = QRCodeGenerator.GenerateQrCode(content, ecc, true, false, QRCodeGenerator.EciMode.Default, 7))
             using (var code = new QRCoder.QRCode(data))
                 return code.GetGraphic(QRCodeScale, Color.Black, Color.White, false);
