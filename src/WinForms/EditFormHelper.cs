@@ -40,8 +40,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
         /// <summary>То же без строки кнопок печати.</summary>
         public static TableLayoutPanel CreateLayout(Form form, EditFormButtonsControl buttons, int width, int height)
         {
-            FlowLayoutPanel printButtons;
-            return CreateLayout(form, buttons, width, height, out printButtons);
+            return CreateLayout(form, buttons, width, height, out _);
         }
 
         /// <summary>
@@ -72,8 +71,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             toolBar.Items.Clear();
             foreach (var command in bars.SelectMany(b => b.Commands).Where(c => c != null && c.IsVisible))
             {
-                var run = command;
-                toolBar.Items.Add(new ToolStripButton(run.Caption, run.SmallGlyph, (s, e) => run.Execute(null)) { Enabled = run.IsEnabled });
+                toolBar.Items.Add(new ToolStripButton(command.Caption, command.SmallGlyph, (s, e) => command.Execute(null)) { Enabled = command.IsEnabled });
             }
             return toolBar;
         }

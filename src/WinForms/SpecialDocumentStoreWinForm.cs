@@ -141,7 +141,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
                 picker.Items.Add(nullText);
             }
             picker.Items.AddRange(items.Cast<object>().ToArray());
-            picker.SelectedItem = selected ?? (nullText != null ? (object)nullText : null);
+            picker.SelectedItem = selected ?? nullText;
             picker.SelectedIndexChanged += (s, e) => select(picker.SelectedItem is string ? null : picker.SelectedItem);
             return picker;
         }

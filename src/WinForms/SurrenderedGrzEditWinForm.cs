@@ -46,7 +46,7 @@ namespace IS.DaldeNia.UI.SpecialDocument.WinForms
             _fields.AddField("Серия", new TextEdit { Dock = DockStyle.Fill }, "EditValue", _model, "Serie");
             _number = _fields.AddField("Номер", EditFormHelper.NumberEdit(), "EditValue", _model, "Number");
             _fields.AddField("Дата сдачи", new DateEdit { Dock = DockStyle.Fill }, "EditValue", _model, "SurrenderDate");
-            _subtype.EditValueChanged += (s, e) => EditFormHelper.SetNumberMask((_subtype.EditValue as Subtype)?.Id == 53, _number);
+            _subtype.EditValueChanged += (s, e) => EditFormHelper.SetNumberMask((_subtype.EditValue as Subtype)?.Id == ModelFormat.TaxiSubtypeId, _number);
             Text = "Сдача ГРЗ";
         }
     }
