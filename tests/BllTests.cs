@@ -27,15 +27,15 @@ namespace IS.DaldeNia.Tests
     internal sealed class BllStock
     {
         public readonly UnitOfWork Uow = new UnitOfWork(false);
-        public readonly RegionReceiptInvoiceWaybill Region;
+        public readonly RegionReceiptInvoiceWaybill RegionWaybill;
         public readonly SpecialDocumentBlock Block;
 
         public BllStock()
         {
             TestStore.Fresh();
-            Region = Uow.Add(new RegionReceiptInvoiceWaybill { Number = "П-1", DocumentDate = new DateTime(2024, 3, 1) });
-            Block = Uow.Add(new SpecialDocumentBlock { Serie = "АА", Price = 10, StartNumber = 1, EndNumber = 10, Subtype_Id = 1, Subtype = Uow.Set<Subtype>().First(x => x.Id == 1), ReceiptInvoiceWaybill = Region });
-            Region.SpecialDocumentBlock.Add(Block);
+            RegionWaybill = Uow.Add(new RegionReceiptInvoiceWaybill { Number = "П-1", DocumentDate = new DateTime(2024, 3, 1) });
+            Block = Uow.Add(new SpecialDocumentBlock { Serie = "АА", Price = 10, StartNumber = 1, EndNumber = 10, Subtype_Id = 1, Subtype = Uow.Set<Subtype>().First(x => x.Id == 1), ReceiptInvoiceWaybill = RegionWaybill });
+            RegionWaybill.SpecialDocumentBlock.Add(Block);
             new SpecialDocumentBlockBLL(Current.UserRights, Uow).AddSpecialDocument(Block, 1, 10, true);
             Uow.SaveChanges();
         }
@@ -158,10 +158,10 @@ namespace IS.DaldeNia.Tests
         {
             var s = new BllStock();
             var bll = new SpecialDocumentBlockBLL(Current.UserRights, s.Uow);
-            var p = new SpecialDocumentBlockParamValidate { IsRegion = true, ReceiptInvoiceWaybill = s.Region };
+            var p = new SpecialDocumentBlockParamValidate { IsRegion = true, ReceiptInvoiceWaybill = s.RegionWaybill };
             var block = new SpecialDocumentBlock { Serie = "аа", Price = 5, Subtype_Id = 1, StartNumber = 990000, EndNumber = 1000001 };
             Assert.Equal("Номер бланка этого подтипа — не более 6 цифр", bll.IsValidate(block, p).Message);
-            block.Subtype_Id = 53;
+            block.Subtype_Id = ModelFormat.TaxiSubtypeId;
             var taxi = bll.IsValidate(block, p);
             Assert.True(taxi.IsValidate);
             Assert.Equal("В блоке 10002 бланков. Сохранить блок?", Assert.Single(taxi.Questions).Message);
@@ -178,7 +178,7 @@ namespace IS.DaldeNia.Tests
             Assert.True(bll.IsExistOtherReceiptInvoiceWaybill(block, p).IsValidate);
 
             s.Issue(10, 10);
-            p.OldBlockState = new SpecialDocumentBlock("АА", null, 10, 1, 10, false, 1, s.Block.Subtype, s.Region);
+            p.OldBlockState = new SpecialDocumentBlock("АА", null, 10, 1, 10, false, 1, s.Block.Subtype, s.RegionWaybill);
             s.Block.EndNumber = 9;
             Assert.Equal("Бланк АА 000010 уже выдан или списан: исключить его из блока нельзя", bll.CheckEditAndAddStatus(s.Block, p).Message);
             s.Block.Serie = "АБ";
@@ -266,10 +266,10 @@ namespace IS.DaldeNia.Tests
             var uow = new UnitOfWork(false);
             var bll = new SpecialProductionRequestStatusChangeBLL(Current.UserRights, uow);
             var request = uow.Add(new SpecialProductionRequest { Number = 1, Date = DateTime.Today, Inspector_Id = 1 });
-            request.SpecialProductionRequestStatus.Add(uow.Add(new SpecialProductionRequestStatus { ChangeDate = DateTime.Now.AddHours(-1), SpecialProductionRequestStatusType_Id = 1, SpecialProductionRequest = request }));
+            request.SpecialProductionRequestStatus.Add(uow.Add(new SpecialProductionRequestStatus { ChangeDate = DateTime.Now.AddHours(-1), SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Принято, SpecialProductionRequest = request }));
             uow.SaveChanges();
             var p = new SpecialProductionRequestStatusChangeParamValidate { SpecialProductionRequestId = request.Id };
-            var status = new SpecialProductionRequestStatus { ChangeDate = DateTime.Now, SpecialProductionRequestStatusType_Id = 2, SpecialProductionRequest_Id = request.Id };
+            var status = new SpecialProductionRequestStatus { ChangeDate = DateTime.Now, SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Утверждено, SpecialProductionRequest_Id = request.Id };
             Assert.True(bll.IsValidate(status, p).IsValidate);
             string Refusal(long type, DateTime date)
             {
@@ -277,11 +277,11 @@ namespace IS.DaldeNia.Tests
                 status.ChangeDate = date;
                 return bll.IsValidate(status, p).Message;
             }
-            Assert.Equal("Заявка уже имеет статус «Принято»", Refusal(1, DateTime.Now));
-            Assert.Equal("Статус «Выполнено» заявка получает при создании накладной по ней", Refusal(3, DateTime.Now));
-            Assert.Equal("Дата смены статуса раньше даты предыдущего статуса", Refusal(2, DateTime.Now.AddHours(-2)));
+            Assert.Equal("Заявка уже имеет статус «Принято»", Refusal(SpecialProductionRequestStatusType.Принято, DateTime.Now));
+            Assert.Equal("Статус «Выполнено» заявка получает при создании накладной по ней", Refusal(SpecialProductionRequestStatusType.Выполнено, DateTime.Now));
+            Assert.Equal("Дата смены статуса раньше даты предыдущего статуса", Refusal(SpecialProductionRequestStatusType.Утверждено, DateTime.Now.AddHours(-2)));
             request.InspectorateReceiptInvoiceWaybill_Id = 5;
-            Assert.Equal("По заявке уже создана накладная, смена статуса запрещена", Refusal(2, DateTime.Now));
+            Assert.Equal("По заявке уже создана накладная, смена статуса запрещена", Refusal(SpecialProductionRequestStatusType.Утверждено, DateTime.Now));
         }
     }
 
@@ -303,7 +303,7 @@ namespace IS.DaldeNia.Tests
             var s = new BllStock();
             var waybill = s.Issue(1, 5).InspectorateReceiptInvoiceWaybill;
             var request = s.Uow.Add(new SpecialProductionRequest { Number = 7, InspectorateReceiptInvoiceWaybill = waybill });
-            request.SpecialProductionRequestStatus.Add(s.Uow.Add(new SpecialProductionRequestStatus { ChangeDate = DateTime.Now, SpecialProductionRequestStatusType_Id = 3, SpecialProductionRequest = request }));
+            request.SpecialProductionRequestStatus.Add(s.Uow.Add(new SpecialProductionRequestStatus { ChangeDate = DateTime.Now, SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Выполнено, SpecialProductionRequest = request }));
             s.Uow.SaveChanges();
 
             var p = new SpecialProductionRequestParamValidate();

@@ -10,6 +10,7 @@ using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.DAL.SpecialDocument;
 using IS.DaldeNia.DAL.Stealing;
 using IS.DaldeNia.Platform.Core.Data;
+using IS.DaldeNia.Platform.Core.Data.Consts;
 using IS.DaldeNia.Platform.Core.Data.Enum;
 using IS.DaldeNia.Platform.DAL.Common;
 using IS.DaldeNia.UI.Common;
@@ -87,7 +88,7 @@ namespace IS.DaldeNia.Tests
             stolen.Serie = "АА";
             stolen.StartNumber = 3;
             stolen.EndNumber = 5;
-            stolen.Subtype_Id = 53;
+            stolen.Subtype_Id = ModelFormat.TaxiSubtypeId;
             uow.SaveChanges();
             var read = new UnitOfWork();
 
@@ -132,7 +133,7 @@ namespace IS.DaldeNia.Tests
             TestStore.Fresh();
             var view = new FakeEditView();
             var subtype = new SubtypeEditViewModel(ExecuteType.Add, null, view, true);
-            Assert.Equal(new long[] { 2, 1 }, subtype.ListSpecialDocumentType.Select(x => x.Id));
+            Assert.Equal(new[] { PlatformSpecialDocumentTypeConsts.Grz, PlatformSpecialDocumentTypeConsts.Checkup }, subtype.ListSpecialDocumentType.Select(x => x.Id));
             subtype.SelectedArticleViolations = subtype.ListSpecialDocumentType[0];
             subtype.Model.Name = "ГРЗ тип 3";
             subtype.SaveCommand.Execute(null);
@@ -144,7 +145,7 @@ namespace IS.DaldeNia.Tests
 
             Assert.Empty(view.Messages);
             var read = new UnitOfWork();
-            Assert.Equal(2, new SubtypeDAO(read).GetAll().Single(x => x.Name == "ГРЗ тип 3").SpecialDocumentType_Id);
+            Assert.Equal(PlatformSpecialDocumentTypeConsts.Grz, new SubtypeDAO(read).GetAll().Single(x => x.Name == "ГРЗ тип 3").SpecialDocumentType_Id);
             Assert.Equal("ФГУП «Гознак»", new SupplierDAO(read).GetAll().Single().Name);
         }
 
@@ -159,7 +160,7 @@ namespace IS.DaldeNia.Tests
             request.Inspector_Id = 1;
             var accepted = new SpecialProductionRequestStatusDAO(uow).Create();
             accepted.ChangeDate = DateTime.Now.AddHours(-1);
-            accepted.SpecialProductionRequestStatusType_Id = 1;
+            accepted.SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Принято;
             request.SpecialProductionRequestStatus.Add(accepted);
             uow.SaveChanges();
             var view = new FakeEditView();
@@ -167,17 +168,17 @@ namespace IS.DaldeNia.Tests
             var vm = new SpecialProductionRequestStatusChangeViewModel(ExecuteType.Add, request.Id, null, view);
             vm.ExecutionFinished += x => finished = x;
 
-            vm.Model.SpecialProductionRequestStatusType_Id = 3;
+            vm.Model.SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Выполнено;
             vm.SaveCommand.Execute(null);
             Assert.Equal(new[] { "Статус «Выполнено» заявка получает при создании накладной по ней" }, view.Messages);
             Assert.Null(finished);
             Assert.Single(new SpecialProductionRequestDAO(new UnitOfWork()).GetById(request.Id).SpecialProductionRequestStatus);
 
-            vm.Model.SpecialProductionRequestStatusType_Id = 2;
+            vm.Model.SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Утверждено;
             vm.SaveCommand.Execute(null);
             Assert.Same(vm.Model, finished);
             var last = new SpecialProductionRequestDAO(new UnitOfWork()).GetById(request.Id).LastStatus;
-            Assert.Equal(new object[] { 2L, Current.Inspector_Id }, new object[] { last.SpecialProductionRequestStatusType_Id, last.Inspector_Id });
+            Assert.Equal(new object[] { SpecialProductionRequestStatusType.Утверждено, Current.Inspector_Id }, new object[] { last.SpecialProductionRequestStatusType_Id, last.Inspector_Id });
         }
 
         [Fact]

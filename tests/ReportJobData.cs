@@ -8,6 +8,7 @@ using IS.DaldeNia.Core.Data;
 using IS.DaldeNia.Core.Data.View;
 using IS.DaldeNia.DAL.Common;
 using IS.DaldeNia.Platform.Core.Data;
+using IS.DaldeNia.Platform.Core.Data.Consts;
 using IS.DaldeNia.Platform.DAL.Common;
 using O = IS.DaldeNia.UI.Common.ClientOptionManager;
 
@@ -99,8 +100,8 @@ namespace IS.DaldeNia.Tests
             Act(2, new DateTime(2024, 2, 21), region, 5, 6, (talon, 10, 10));
             Act(1, new DateTime(2024, 3, 5), second, 3, 7, (talon, 8, 8), (talon, 9, 9));
             var grzAct = uow.Add(new SurrenderedGrzWriteOffAct { Number = 3, WriteOffDate = new DateTime(2024, 2, 25), Inspector = first });
-            uow.Add(new SurrenderedGrz { Serie = "ВВ", Number = 11, Subtype_Id = 2, SpecialDocumentType_Id = 2, SurrenderDate = new DateTime(2024, 2, 15), Inspector = first, WriteOffAct = grzAct });
-            uow.Add(new SurrenderedGrz { Serie = "АВ", Number = 12, SpecialDocumentType_Id = 2, SurrenderDate = new DateTime(2024, 2, 16), Inspector = first, WriteOffAct = grzAct });
+            uow.Add(new SurrenderedGrz { Serie = "ВВ", Number = 11, Subtype_Id = 2, SpecialDocumentType_Id = PlatformSpecialDocumentTypeConsts.Grz, SurrenderDate = new DateTime(2024, 2, 15), Inspector = first, WriteOffAct = grzAct });
+            uow.Add(new SurrenderedGrz { Serie = "АВ", Number = 12, SpecialDocumentType_Id = PlatformSpecialDocumentTypeConsts.Grz, SurrenderDate = new DateTime(2024, 2, 16), Inspector = first, WriteOffAct = grzAct });
             uow.SaveChanges();
             Current.SignIn(signIn);
             return data;

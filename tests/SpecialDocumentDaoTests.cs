@@ -133,8 +133,7 @@ namespace IS.DaldeNia.Tests
             Assert.Single(dao.GetSpoiled(2));
 
             dao.SpoiledOrRecoverSpecialDocument(id, 1);
-            var blank = Reload(id);
-            Assert.Equal(new long?[] { 1, 2 }, blank.SpecialDocumentState.OrderBy(x => x.ChangeDate).Select(x => x.SpecialDocumentStateType_Id));
+            Assert.Equal(new long?[] { 1, 2 }, Reload(id).SpecialDocumentState.OrderBy(x => x.ChangeDate).Select(x => x.SpecialDocumentStateType_Id));
         }
 
         [Fact]
@@ -336,13 +335,13 @@ namespace IS.DaldeNia.Tests
             var h = new History();
             var block = h.Block(1, 2);
             var dao = new WriteOffActDAO(h.Uow);
-            WriteOffAct Act(int number, int day)
+            WriteOffAct Act(int blankNumber, int day)
             {
                 var act = dao.Create();
                 act.Inspector = new InspectorDAO(h.Uow).GetById(2);
                 act.OperationDate = T0.AddDays(day);
-                act.WriteOffItem.Add(new WriteOffItem(number, number, null, act, block));
-                h.State(block.SpecialDocument.Single(x => x.Number == number), 6, T0.AddDays(day), 2);
+                act.WriteOffItem.Add(new WriteOffItem(blankNumber, blankNumber, null, act, block));
+                h.State(block.SpecialDocument.Single(x => x.Number == blankNumber), 6, T0.AddDays(day), 2);
                 return act;
             }
             var first = Act(1, 1);
@@ -454,22 +453,21 @@ namespace IS.DaldeNia.Tests
             var saving = new UnitOfWork(false);
             var request = new SpecialProductionRequestDAO(saving).Create();
             request.Inspector_Id = 2;
-            request.SpecialProductionRequestStatus.Add(new SpecialProductionRequestStatus { ChangeDate = T0, SpecialProductionRequestStatusType_Id = 1 });
+            request.SpecialProductionRequestStatus.Add(new SpecialProductionRequestStatus { ChangeDate = T0, SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Принято });
             saving.SaveChanges();
             var list = new SpecialProductionRequestDAO(new UnitOfWork());
-            Assert.Equal(1L, list.GetByInspectorateId(null).Single().LastStatus.SpecialProductionRequestStatusType_Id);
+            Assert.Equal(SpecialProductionRequestStatusType.Принято, list.GetByInspectorateId(null).Single().LastStatus.SpecialProductionRequestStatusType_Id);
 
             var other = new UnitOfWork(false);
             var approved = new SpecialProductionRequestStatusDAO(other).Create();
             approved.SpecialProductionRequest_Id = request.Id;
-            approved.SpecialProductionRequestStatusType_Id = 2;
+            approved.SpecialProductionRequestStatusType_Id = SpecialProductionRequestStatusType.Утверждено;
             approved.ChangeDate = T0.AddDays(1);
             new SpecialProductionRequestDAO(other).Create().Inspector_Id = 2;
             other.SaveChanges();
 
-            var rows = list.GetByInspectorateId(null);
-            Assert.Equal(2, rows.Count);
-            Assert.Equal(2L, list.GetById(request.Id).LastStatus.SpecialProductionRequestStatusType_Id);
+            Assert.Equal(2, list.GetByInspectorateId(null).Count);
+            Assert.Equal(SpecialProductionRequestStatusType.Утверждено, list.GetById(request.Id).LastStatus.SpecialProductionRequestStatusType_Id);
         }
 }
 }
